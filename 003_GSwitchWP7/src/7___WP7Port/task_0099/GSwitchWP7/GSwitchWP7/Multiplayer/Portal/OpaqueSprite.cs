@@ -1,0 +1,6 @@
+namespace GSwitchWP7
+{
+	public class OpaqueSprite : CCSprite
+	{
+	}//class
+}

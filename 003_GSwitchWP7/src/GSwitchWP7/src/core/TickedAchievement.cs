@@ -1,0 +1,6 @@
+public class TickedAchievement : Achievement
+{
+    public virtual void tick(float dt)
+    {
+    }
+}

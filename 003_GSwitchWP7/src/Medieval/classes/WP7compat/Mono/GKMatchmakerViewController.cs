@@ -1,0 +1,7 @@
+public class GKMatchmakerViewController
+{
+}
+
+public class GKMatchmakerVC : GKMatchmakerViewController
+{
+}

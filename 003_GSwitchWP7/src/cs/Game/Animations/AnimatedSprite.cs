@@ -1,0 +1,4 @@
+public class AnimatedSprite : CCSprite 
+{
+  public string name{ get; set; }
+}
