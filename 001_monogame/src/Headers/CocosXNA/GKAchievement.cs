@@ -2,14 +2,14 @@ using Microsoft.Xna.Framework.GamerServices;
 
 public class GKAchievement : NSObject
 {
-	private Achievement achievement;
+	private Microsoft.Xna.Framework.GamerServices.Achievement achievement;
 	private string _identifier;
 	
     public GKAchievement()
 {
 }
 
-    protected GKAchievement( Achievement achievement )
+    protected GKAchievement( Microsoft.Xna.Framework.GamerServices.Achievement achievement )
     {
 		this.achievement = achievement;
 		this._identifier = achievement.Key;
@@ -102,7 +102,7 @@ public class GKAchievement : NSObject
 			NSMutableArray achievementList = new NSMutableArray();
 			for ( int i = 0; i < achievements.Count; ++i )
 			{
-				Achievement achievement = achievements[ i ];
+				Microsoft.Xna.Framework.GamerServices.Achievement achievement = achievements[ i ];
 				var complete = new GKAchievement( achievement );
 				achievementList.addObject( complete );
 			}

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-public static class global
+public static partial class global
 {
 	public const int GL_BLEND = gl.GL_BLEND;
 	public const int GL_TEXTURE_2D = gl.GL_TEXTURE_2D;

@@ -21,6 +21,7 @@ public struct CGPoint
 	public CGPoint(float a, float b) { x = a; y = b; }
 	public CGPoint(CGSize s) { x = s.width; y = s.height; }
 	public CGPoint(Vector2 p) { x = p.X; y = p.Y; }
+	public static CGPoint operator *(CGPoint p, float f) { return new CGPoint(p.x * f, p.y * f); }
 }
 
 [DebuggerStepThroughAttribute]
@@ -32,6 +33,7 @@ public struct CGSize
 
 	public CGSize(float a, float b) { width = a; height = b; }
 	public CGSize(Vector2 size) { width = size.X; height = size.Y; }
+	public static CGSize operator *(CGSize s, float f) { return new CGSize(s.width * f, s.height * f); }
 }
 
 [DebuggerStepThroughAttribute]
@@ -155,7 +157,7 @@ public class id : StdC
     }
 }
 
-public class NSObject : id
+public partial class NSObject : id
 {
 	const string numberChars = "0123456789.-";
 	static char[] numberCharsArray = new char[]
@@ -573,6 +575,8 @@ public class NSObject : id
 		if (t != null) return t; // first priority is to search the calling assembly - i.e. the app assembly code that calls this function.
 		t = System.Reflection.Assembly.GetExecutingAssembly().GetType(name);
 		if (t != null) return t; // second priority is object type within this assembly.
+		foreach (Type type in System.Reflection.Assembly.GetExecutingAssembly().GetTypes())
+			if (type.Name == name) return type; // Objective-C class names carry no namespace.
 		return null;
 	}
 
@@ -697,7 +701,7 @@ public class UIView : NSObject
 
 	public void removeFromSuperview()
 	{
-		throw new NotImplementedException();
+		// views are not kept in a hierarchy: nothing to remove from
 	}
 
 	public CGRect bounds() { return bounds_; }
@@ -714,7 +718,7 @@ public class UIViewController : NSObject
 
     public void dismissModalViewControllerAnimated(bool p)
     {
-        throw new NotImplementedException();
+        // no modal view controllers are presented: nothing to dismiss
     }
 }
 

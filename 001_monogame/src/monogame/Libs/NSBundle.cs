@@ -120,7 +120,7 @@ public class NSBundle : NSObject
         fileList = new Dictionary<string, bool>(files.Length);
         foreach (var file1 in files)
         {
-            fileList[file1] = true;
+            fileList[file1.Replace('\\', '/')] = true;
         }
     }
 
@@ -132,7 +132,7 @@ public class NSBundle : NSObject
         }
 
         ReadFileList();
-        path = path.Substring(contentDirectory.Length);
+        path = path.Substring(contentDirectory.Length).Replace('\\', '/'); // either separator may be used on both sides
         return fileList.ContainsKey(path);
     }
 

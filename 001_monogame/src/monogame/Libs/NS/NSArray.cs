@@ -7,7 +7,7 @@ using System.Collections;
 [DebuggerDisplay("{GetType()} Count={items.Count}")]
 [DebuggerStepThrough]
 [DebuggerTypeProxy(typeof(_ArrayDebugView))]
-public class NSArray<T> : NSObject, IArrayDebugValues where T : class
+public class NSArray<T> : NSObject, IArrayDebugValues, IEnumerable<T> where T : class
 {
     internal List<T> items;
 
@@ -51,6 +51,21 @@ public class NSArray<T> : NSObject, IArrayDebugValues where T : class
     public List<T>.Enumerator GetEnumerator()
     {
         return items.GetEnumerator();
+    }
+
+    IEnumerator<T> IEnumerable<T>.GetEnumerator()
+    {
+        return items.GetEnumerator();
+    }
+
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+        return items.GetEnumerator();
+    }
+
+    public T this[int index]
+    {
+        get { return items[index]; }
     }
 
     public IEnumerable<T> objectEnumerator()
@@ -293,6 +308,12 @@ public class NSMutableArray : NSArray
 [DebuggerTypeProxy(typeof(_ArrayDebugView))]
 public class NSSet : NSArray
 {
+    public new NSSet initWithObjects(params object[] objects)
+    {
+        base.initWithObjects(objects);
+        return this;
+    }
+
     public NSMutableSet mutableCopy()
     {
         return (NSMutableSet)new NSMutableSet().initWithArray(this);
