@@ -327,7 +327,7 @@ public class AchievementsScreen : XboxLiveScreen
 		    // create list of achievements in achievement screen
 		    for (int i = 0; i < this.achievements.Count; i++)
 		    {
-				Achievement achievement = achievements[i];
+				Microsoft.Xna.Framework.GamerServices.Achievement achievement = achievements[i];
 		
 		        // update max gamescore user can get
 		        maxGamerScore += achievement.GamerScore;

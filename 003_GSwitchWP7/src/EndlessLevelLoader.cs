@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using com.shephertz.app42.gaming.multiplayer.client;
 
 
 // ----------------------------------------------
@@ -115,7 +114,7 @@ public ActiveSection addSectionWithData(CGPoint outPos, float speedX, Gravity gr
   if (speedX>1350f*iPadToLocal)
     newStartX -= tileWidth;
 
-  newElement = new ActiveSection().initSection(section, newStartX, this).autorelease();
+  newElement = (ActiveSection)new ActiveSection().initSection(section, newStartX, this).autorelease();
   newElement.outSpeed = Utils.calcSpeedAtX(newElement.outX, outPos.x, speedX, accelBaseSpeedX);  
 
   _activeSections.addObject(newElement);
@@ -130,7 +129,7 @@ public ActiveSection addStartSection(Controller controller)
   var section = _startSection;
   var startSpeedX = (float)0;
   
-  newElement = new ActiveSection().initSection(section, startSpeedX, this).autorelease();
+  newElement = (ActiveSection)new ActiveSection().initSection(section, startSpeedX, this).autorelease();
   newElement.outSpeed = Utils.calcSpeedAtX(newElement.section.exitPoint.position.x, newElement.section.entryPoint.position.x, startSpeed.baseSpeed.x, accelBaseSpeedX);  
 
   _activeSections.addObject(newElement);
@@ -172,7 +171,7 @@ public virtual object initEndlessWithStartLevel(string startLevel, string sectio
 
             foreach (string sectionName in sectionNames)
             {
-                var section = new EndlessSection().initWithLevelName(sectionName).autorelease();
+                var section = (EndlessSection)new EndlessSection().initWithLevelName(sectionName).autorelease();
                 sectionsArray.addObject(section);
                 sectionsDic.setObject(section, sectionName);
                 section.findEntryAndExitPoints();
@@ -195,9 +194,9 @@ public virtual object initEndlessWithStartLevel(string startLevel, string sectio
                     _repeatSection.ajustPoints(41 * Manager.sharedManager().configuration.iPadToLocal);
                     var startSpeedX = Utils.lerp(_repeatSection.entryPoint.minSpeed, _repeatSection.entryPoint.maxSpeed, speedFactor);
                     var parametersDic = NSMutableDictionary.dictionary();
-                    parametersDic.setObject(NSNumber.numberWithBool((int)_repeatSection.entryPoint.gravity), "GravityDown");
+                    parametersDic.setObject(NSNumber.numberWithBool((int)_repeatSection.entryPoint.gravity != 0), "GravityDown");
                     parametersDic.setObject(NSNumber.numberWithFloat(startSpeedX / Manager.sharedManager().configuration.iPadToLocal), "StartSpeedX");
-                    var spawnPointInfo = new EntityInfo().initWithPosition(_repeatSection.entryPoint.position, "SpawnPoint", NSDictionary.dictionaryWithDictionary(parametersDic)).autorelease();
+                    var spawnPointInfo = (EntityInfo)new EntityInfo().initWithPosition(_repeatSection.entryPoint.position, "SpawnPoint", NSDictionary.dictionaryWithDictionary(parametersDic)).autorelease();
                     _repeatSection.entityBlocks.addObject(spawnPointInfo);
 
                     var startPointX = _repeatSection.entryPoint.position.x;
@@ -209,7 +208,7 @@ public virtual object initEndlessWithStartLevel(string startLevel, string sectio
                 }
 
                 // transition stuff
-                _transitionSectionsArray = new NSArray<EndlessSection>().initWithObjects(new EndlessSection().initWithLevelName("levelSPTestSection").autorelease());
+                _transitionSectionsArray = new NSArray<EndlessSection>().initWithObjects((EndlessSection)new EndlessSection().initWithLevelName("levelSPTestSection").autorelease());
                 _transitionSectionsDic = new NSDictionary<EndlessSection>().initWithObjectsAndKeys(_transitionSectionsArray.objectAtIndex(0), _transitionSectionsArray.objectAtIndex(0).name, null);
                 var _transitionEntryPoints = NSMutableArray.arrayWithCapacity(2);
                 var trasitionEntryPoints = _transitionSectionsArray.objectAtIndex(0).getEntitiesOfType("EndlessSPEntryPoint");
@@ -244,7 +243,7 @@ public virtual object initEndlessWithStartLevel(string startLevel, string sectio
 
                 // remove my point from the transition section
                 var temp = NSMutableArray<EntityInfo>.arrayWithArray(_transitionSectionsArray.objectAtIndex(0).entityBlocks);
-                foreach (var p in _transitionEntryPoints)
+                foreach (EntityInfo p in _transitionEntryPoints)
                 {
                     temp.removeObject(p);
                 }
@@ -257,7 +256,7 @@ public virtual object initEndlessWithStartLevel(string startLevel, string sectio
                 _repeatSection = null;
             }
 
-            _newHighscoreAnimation = new NewHighscoreAnimation().init();
+            _newHighscoreAnimation = (NewHighscoreAnimation)new NewHighscoreAnimation().init();
             _sectionStartOverride = -1;
         }
     return this;
@@ -333,7 +332,7 @@ if (_repeatSection!=null && _activeSections.count()>0)
 
        // add vertical collider cleanup
        var middlePosX = (newElement.sectionStartOffset + prevElement.outX) / 2f;
-       var verticalColliderInfo = new EntityInfo().initWithPosition(new CGPoint(middlePosX, 0), "EndlessColliderCleanupEntity", null, null).autorelease();
+       var verticalColliderInfo = (EntityInfo)new EntityInfo().initWithPosition(new CGPoint(middlePosX, 0), "EndlessColliderCleanupEntity", null, null).autorelease();
        entityBlocks.addObject(verticalColliderInfo);
 
        _currentSectionIndex++;
@@ -348,14 +347,14 @@ if (_repeatSection!=null && _activeSections.count()>0)
     if (camSetupEntities.count() == 0)
     {
         var camPosition = new CGPoint(firstSection.section.entryPoint.position.x + 512 * Manager.sharedManager().configuration.iPadToLocal, firstSection.section.entryPoint.position.y);
-        var camSetupInfo = new EntityInfo().initWithPosition(camPosition, "CamSetupEntity", null, NSDictionary.dictionary()).autorelease();
+        var camSetupInfo = (EntityInfo)new EntityInfo().initWithPosition(camPosition, "CamSetupEntity", null, NSDictionary.dictionary()).autorelease();
         entityBlocks.addObject(camSetupInfo);
     }
 
     if (_repeatSection!=null)
     {
         var randomPosition = new CGPoint(firstSection.section.entryPoint.position.x + 200 * Manager.sharedManager().configuration.iPadToLocal, firstSection.section.entryPoint.position.y);
-        var spawnPursuitEntityInfo = new EntityInfo().initWithPosition(randomPosition, "CallFuncEntity", null, NSDictionary.dictionaryWithObject("spawnPursuitGuys", "funcName")).autorelease();
+        var spawnPursuitEntityInfo = (EntityInfo)new EntityInfo().initWithPosition(randomPosition, "CallFuncEntity", null, NSDictionary.dictionaryWithObject("spawnPursuitGuys", "funcName")).autorelease();
       entityBlocks.addObject(spawnPursuitEntityInfo);
     }
 
@@ -475,10 +474,10 @@ public override void restartFromCheckpoint()
     player.allowPlaySounds = true;
     
     _steppedEntities.removeAllObjects();
-    collisionInfoBlocks = NSMutableArray<CollisionBlockInfo>.arrayWithCapacity((uint)3000);
-    visualBlocks = NSMutableArray<VisualBlock>.arrayWithCapacity((uint)3000);
-    frontBlocks = NSMutableArray<VisualBlock>.arrayWithCapacity((uint)200);
-    entityBlocks = NSMutableArray<EntityInfo>.arrayWithCapacity((uint)200);
+    collisionInfoBlocks = NSMutableArray<CollisionBlockInfo>.arrayWithCapacity(3000);
+    visualBlocks = NSMutableArray<VisualBlock>.arrayWithCapacity(3000);
+    frontBlocks = NSMutableArray<VisualBlock>.arrayWithCapacity(200);
+    entityBlocks = NSMutableArray<EntityInfo>.arrayWithCapacity(200);
 
     calculateLevel(Manager.sharedManager().controller);
 
@@ -494,9 +493,9 @@ public override void restartFromCheckpoint()
 
         var parametersDic = NSMutableDictionary.dictionaryWithCapacity(2);
         parametersDic.setObject(NSNumber.numberWithFloat(newStartSpeedX / Manager.sharedManager().configuration.iPadToLocal), "StartSpeedX");
-        parametersDic.setObject(NSNumber.numberWithBool((int)activeSection.section.entryPoint.gravity), "GravityDown");
+        parametersDic.setObject(NSNumber.numberWithBool((int)activeSection.section.entryPoint.gravity != 0), "GravityDown");
 
-        var info = new EntityInfo().initWithPosition(worldPosiont, "SpawnPoint", null, parametersDic).autorelease();
+        var info = (EntityInfo)new EntityInfo().initWithPosition(worldPosiont, "SpawnPoint", null, parametersDic).autorelease();
         player.restartFromSpawnPoint(info);
         _sectionStartOverride = -1;
         
@@ -517,6 +516,20 @@ public void notifyHighscoreReached()
         Manager.sharedManager().controller.addChild(_newHighscoreAnimation, 19);
     }
     _newHighscoreAnimation.start();
+}
+
+// Keeps the names of the sections of the current run (debug: "save run" on the endless end screen).
+public void saveLevel()
+{
+    var names = NSMutableArray.array();
+    for (int i = 0; i < _activeSections.count(); i++)
+    {
+        names.addObject(_activeSections.objectAtIndex(i).section.name);
+    }
+    var level = NSMutableDictionary.dictionary();
+    level.setObject(names, "sections");
+    NSUserDefaults.standardUserDefaults().setObject(level, "endlessSavedLevel");
+    NSUserDefaults.standardUserDefaults().synchronize();
 }
 
 }

@@ -1,6 +1,4 @@
 using cocos2d;
-using Foundation;
-using UIKit;
 
 public class HideSpriteOnClickMenuItem : CallbackButtonMenuItem
 {

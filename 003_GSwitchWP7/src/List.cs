@@ -1,6 +1,4 @@
 using System;
-using Foundation;
-using UIKit;
 using cocos2d;
 
 public class List : CCLayer
@@ -162,7 +160,7 @@ public class List : CCLayer
 			speed=NSObject.ccpSub(prev,current);
 		}
 	}
-	public override void ccTouchEnded (cocos2d.UITouch touch, UIEvent _event)
+	public override void ccTouchEnded (UITouch touch, UIEvent _event)
 	{
 		dragging=false;
 	}

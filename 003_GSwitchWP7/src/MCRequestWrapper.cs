@@ -1,6 +1,4 @@
 using cocos2d;
-using Foundation;
-using UIKit;
 
 // The purpose of this class is to remove the reference that NorronorHighscoreRequest has on its delegate
 public class MCRequestWrapper : NSObject, NorronorHighscoreRequestDelegate

@@ -7,6 +7,7 @@ public class NSValue : NSObject
 }
 
 // A boxed number or bool with value equality (it is used as a dictionary key).
+// Its values are read through ObjectExtensions (intValue(), boolValue(), ...), which answer 0 for nil as Objective-C does.
 public class NSNumber : NSValue
 {
 	object number = 0;
@@ -37,36 +38,36 @@ public class NSNumber : NSValue
 		return this;
 	}
 
-	public int intValue()
+	internal int toInt()
 	{
 		if (number is bool) return (bool)number ? 1 : 0;
 		if (number is float || number is double) return (int)Convert.ToDouble(number, CultureInfo.InvariantCulture);
 		return (int)Convert.ToInt64(number, CultureInfo.InvariantCulture);
 	}
 
-	public long longValue()
+	internal long toLong()
 	{
 		if (number is bool) return (bool)number ? 1 : 0;
 		if (number is float || number is double) return (long)Convert.ToDouble(number, CultureInfo.InvariantCulture);
 		return Convert.ToInt64(number, CultureInfo.InvariantCulture);
 	}
 
-	public float floatValue()
+	internal float toFloat()
 	{
-		return (float)doubleValue();
+		return (float)toDouble();
 	}
 
-	public double doubleValue()
+	internal double toDouble()
 	{
 		if (number is bool) return (bool)number ? 1 : 0;
 		if (number is float) return (float)number;
 		return Convert.ToDouble(number, CultureInfo.InvariantCulture);
 	}
 
-	public bool boolValue()
+	internal bool toBool()
 	{
 		if (number is bool) return (bool)number;
-		return doubleValue() != 0;
+		return toDouble() != 0;
 	}
 
 	public string stringValue()
@@ -80,8 +81,8 @@ public class NSNumber : NSValue
 	public NSComparisonResult compare(NSNumber other)
 	{
 		int c;
-		if (IsIntegral && other.IsIntegral) c = longValue().CompareTo(other.longValue());
-		else c = doubleValue().CompareTo(other.doubleValue());
+		if (IsIntegral && other.IsIntegral) c = toLong().CompareTo(other.toLong());
+		else c = toDouble().CompareTo(other.toDouble());
 		return c < 0 ? NSComparisonResult.NSOrderedAscending : (c > 0 ? NSComparisonResult.NSOrderedDescending : NSComparisonResult.NSOrderedSame);
 	}
 
@@ -104,7 +105,7 @@ public class NSNumber : NSValue
 
 	public override int GetHashCode()
 	{
-		return doubleValue().GetHashCode();
+		return toDouble().GetHashCode();
 	}
 
 	public override string description()

@@ -1,6 +1,3 @@
-using System.Diagnostics;
-using System.Runtime.CompilerServices;
-
 public partial class NSObject
 {
 	// Text alignment of labels (the values of UITextAlignment*).
@@ -11,10 +8,4 @@ public partial class NSObject
 		NSTextAlignmentRight = 1,
 	}
 
-	// Objective-C's implicit _cmd: the selector of the method that reads it.
-	protected SEL _cmd
-	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		get { return new SEL(new StackFrame(1, false).GetMethod().Name); }
-	}
 }

@@ -71,7 +71,7 @@ public static class ObjectExtensions
 	public static double doubleValue(this object obj)
 	{
 		if (obj == null) return 0;
-		if (obj is NSNumber) return ((NSNumber)obj).doubleValue();
+		if (obj is NSNumber) return ((NSNumber)obj).toDouble();
 		if (obj is string) return ParseLeadingNumber((string)obj);
 		if (obj is bool) return (bool)obj ? 1 : 0;
 		if (obj is float) return (float)obj;
@@ -80,13 +80,13 @@ public static class ObjectExtensions
 
 	public static float floatValue(this object obj)
 	{
-		if (obj is NSNumber) return ((NSNumber)obj).floatValue();
+		if (obj is NSNumber) return ((NSNumber)obj).toFloat();
 		return (float)doubleValue(obj);
 	}
 
 	public static int intValue(this object obj)
 	{
-		if (obj is NSNumber) return ((NSNumber)obj).intValue();
+		if (obj is NSNumber) return ((NSNumber)obj).toInt();
 		if (obj is int) return (int)obj;
 		if (obj is long) return (int)(long)obj;
 		return (int)doubleValue(obj);
@@ -94,7 +94,7 @@ public static class ObjectExtensions
 
 	public static long longValue(this object obj)
 	{
-		if (obj is NSNumber) return ((NSNumber)obj).longValue();
+		if (obj is NSNumber) return ((NSNumber)obj).toLong();
 		if (obj is long) return (long)obj;
 		if (obj is int) return (int)obj;
 		return (long)doubleValue(obj);
@@ -103,7 +103,7 @@ public static class ObjectExtensions
 	public static bool boolValue(this object obj)
 	{
 		if (obj == null) return false;
-		if (obj is NSNumber) return ((NSNumber)obj).boolValue();
+		if (obj is NSNumber) return ((NSNumber)obj).toBool();
 		if (obj is bool) return (bool)obj;
 		if (obj is string)
 		{

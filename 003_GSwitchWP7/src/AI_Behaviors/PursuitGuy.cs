@@ -580,7 +580,7 @@ public class PursuitGuy : Player
     public void drawCustom() { }
 
     public override void playLoopedSound(string soundName) { }
-    public override Mm.SoundSource playAndReturnLoopedSound(string soundName) { return null; }
+    public override SoundSource playAndReturnLoopedSound(string soundName) { return null; }
 
     public void startDontKillTimer()
     {

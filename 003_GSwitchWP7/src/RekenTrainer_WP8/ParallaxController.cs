@@ -1,9 +1,4 @@
 using System;
-using Gnome.Framework.Graphics;
-using Gnome.Framework.Graphics.Nodal;
-using Gnome.Framework.Physics;
-using Gnome.Framework.Primitive;
-using Gnome.Framework.Parser;
 
 public class ParallaxController : CCNode
 {

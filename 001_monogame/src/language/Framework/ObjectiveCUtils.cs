@@ -837,6 +837,7 @@ public class UIFont : NSObject
 	{
 		string forcedName = name.Replace(".ttf", "") + (int)Math.Round(size) + "pt";
 		if (fontCache.ContainsKey(forcedName)) return fontCache[forcedName];
+		if (XNAGlue.contentManager == null) return null; // no graphics device (tests): no font, sizes are estimated
         SpriteFont f = null;
         bool isDebugFont = false;
         try
@@ -856,6 +857,7 @@ public class UIFont : NSObject
 	public static CGSize MeasureString(string text, string fontName, float fontSize)
 	{
 		var font = GetFont(fontName, fontSize);
+		if (font == null) return EstimateSize(text, fontSize);
 		return new CGSize(font.MeasureString(text));
 	}
 
@@ -868,7 +870,13 @@ public class UIFont : NSObject
 
 	public CGSize sizeWithText(string text)
 	{
+		if (sprite == null) return EstimateSize(text, size);
 		return new CGSize(sprite.MeasureString(text));
+	}
+
+	static CGSize EstimateSize(string text, float fontSize)
+	{
+		return new CGSize(text.Length * fontSize * 0.5f, fontSize);
 	}
 }
 

@@ -1,4 +1,3 @@
-using Cocos2D;
 
 public class ComicSquare : CCSpriteBatchNode
 {

@@ -1,8 +1,6 @@
 using cocos2d;
 using System;
 using System.Collections.Generic;
-using GSwitch;
-using CoreGraphics;
 public class Collider : CCNode{	private const int SIZE_OF_COLLISION_CACHE = 20;
 	private const int AREA_DICTIONARY_CAPACITY = 80;
 	private const int SIZE_OF_COLLISION_AREA_CACHE = 160;

@@ -1008,8 +1008,8 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 				spawnPoint = new EntityInfo().initWithPosition(spawnPointPos, "SpawnPoint", NSDictionary.dictionaryWithDictionary(parameters)).autorelease() as EntityInfo;
 				
 				float x = spawnPoint.screenPosition.x;
-				CGSize winSize = CCDirector.sharedDirector().winSize();
-				float offset = spawnPoint.screenPosition.x + winSize.width * 0.5f;
+				CGSize winSize2 = CCDirector.sharedDirector().winSize();
+				float offset = spawnPoint.screenPosition.x + winSize2.width * 0.5f;
 				
 				_triggerSystem.forcePlayerPos(x, offset, this);
 				_triggerSystem.storeCheckpointData();
@@ -1882,8 +1882,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			fx.tick(dt);
 		}
 		
-		int i = _effectsToRemove.count() - 1;
-		for ( ; i >= 0; i--)
+		for (int i = _effectsToRemove.count() - 1; i >= 0; i--)
 		{
 			Effect fx = (Effect)_effectsToRemove.objectAtIndex(i);
 			_effects.removeObject(fx);
@@ -2069,8 +2068,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			fx.tick(dt);
 		}
 		
-		int i = _effectsToRemove.count() - 1;
-		for ( ; i >= 0; i--)
+		for (int i = _effectsToRemove.count() - 1; i >= 0; i--)
 		{
 			Effect fx = (Effect)_effectsToRemove.objectAtIndex(i);
 			_effects.removeObject(fx);

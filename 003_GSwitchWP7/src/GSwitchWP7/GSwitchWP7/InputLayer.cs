@@ -1,6 +1,4 @@
 using cocos2d;
-using MonoTouch.UIKit;
-using MonoTouch.Foundation;
 
 public class InputLayer : CCLayer 
 {

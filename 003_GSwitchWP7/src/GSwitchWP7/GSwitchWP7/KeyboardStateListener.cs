@@ -1,5 +1,3 @@
-using MonoTouch.UIKit;
-using MonoTouch.Foundation;
 
 public class KeyboardStateListener : NSObject
 {

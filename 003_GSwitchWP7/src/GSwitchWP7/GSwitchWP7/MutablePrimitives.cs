@@ -1,5 +1,4 @@
 using cocos2d;
-using MonoTouch.Foundation;
 
 public class MutableInt : NSObject, NSCopying
 {

@@ -1,9 +1,4 @@
 using cocos2d;
-using MonoTouch.UIKit;
-using MonoTouch.Foundation;
-using MonoTouch.CoreGraphics;
-using scoring;
-using scoring.ScoreChallenges;
 
 public class NewsFeedPopup : CCNode
 {

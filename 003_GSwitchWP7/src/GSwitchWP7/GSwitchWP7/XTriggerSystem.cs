@@ -1,6 +1,4 @@
 using cocos2d;
-using MonoTouch.Foundation;
-using scoring.EntityScene;
 
 public class XTriggerSystem : NSObject {
 	private NSArray<XTriggered> _playerTriggers;

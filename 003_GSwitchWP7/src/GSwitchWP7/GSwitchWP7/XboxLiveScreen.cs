@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using cocos2d;
 using XboxLiveWP7Sample;
-using MonoTouch.UIKit;
-using MonoTouch.Foundation;
-using MonoTouch.CoreGraphics;
 
 public class XboxLiveScreen : CCXnaLayer
 {

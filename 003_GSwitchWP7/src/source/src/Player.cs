@@ -233,7 +233,7 @@ public class Player : CCNode, AnimationTarget {
 
 	public virtual void createSonicBoom() {
 		_sonicBoom =
-			((SonicBoom)new SonicBoom()).init();
+			(SonicBoom)((SonicBoom)new SonicBoom()).init();
 		addChild(_sonicBoom);
 	}
 
@@ -241,7 +241,7 @@ public class Player : CCNode, AnimationTarget {
 		if ((base.init()) != null) {
 			this._isDead = false;
 			this._allowPlaySounds = true;
-			_animation = ((AnimationController)new AnimationController())
+			_animation = (AnimationController)((AnimationController)new AnimationController())
 				.initWithAnimationTarget(this);
 			if (isMultiplayer) {
 				if (Manager.sharedManager().isOnlineMultiplayer) {

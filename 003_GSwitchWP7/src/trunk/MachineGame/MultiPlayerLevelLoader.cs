@@ -1,6 +1,4 @@
 using System;
-using ObjCBirdge;
-using CSToObjCRuntime;
 using System.Collections.Generic;
 using System.Collections;
 using Random = System.Random;

@@ -1,8 +1,4 @@
-using CSToObjCRuntime;
-using ObjCBirdge;
 #if GSWITCHWP7
-using SynergyXNA;
-using SynergyXNA.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;

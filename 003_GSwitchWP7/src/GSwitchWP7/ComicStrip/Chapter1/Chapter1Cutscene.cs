@@ -1,10 +1,6 @@
 namespace GSwitchWP7
 {
 	using cocos2d;
-	using GSwitchWP7.Manager;
-	using MonoTouch.ObjCRuntime;
-	using MonoTouch.UIKit;
-	using GSWP7;
 
 	public class Chapter1Cutscene : ComicStripScene
 	{
@@ -28,7 +24,7 @@ namespace GSwitchWP7
 			CCNode scene = CCNode.node();
 			this._scenes.addObject(scene);
 
-			string path = Manager.Manager.sharedManager().bundle.pathForResource("cutscene", "png");
+			string path = Manager.sharedManager().bundle.pathForResource("cutscene", "png");
 			NSMutableDictionary dictionary = (NSMutableDictionary)this._nameToSprite.objectAtIndex(i - 1);
 			CCSprite black = (CCSprite)this._sceneBlacks.objectAtIndex(i - 1);
 			ComicSquare comicSquare = (ComicSquare)new ComicSquare().initWithPath(path, new CGRect(black.position.x, black.position.y, black.scaleX, black.scaleY)).autorelease();
@@ -83,7 +79,7 @@ namespace GSwitchWP7
 			CCNode scene = CCNode.node();
 			this._scenes.addObject(scene);
 
-			string path = Manager.Manager.sharedManager().bundle.pathForResource("cutscene", "png");
+			string path = Manager.sharedManager().bundle.pathForResource("cutscene", "png");
 			NSMutableDictionary dictionary = (NSMutableDictionary)this._nameToSprite.objectAtIndex(i - 1);
 			CCSprite black = (CCSprite)this._sceneBlacks.objectAtIndex(i - 1);
 			ComicSquare comicSquare = (ComicSquare)new ComicSquare().initWithPath(path, new CGRect(black.position.x, black.position.y, black.scaleX, black.scaleY)).autorelease();
@@ -170,7 +166,7 @@ namespace GSwitchWP7
 			CCNode scene = CCNode.node();
 			this._scenes.addObject(scene);
 
-			string path = Manager.Manager.sharedManager().bundle.pathForResource("cutscene", "png");
+			string path = Manager.sharedManager().bundle.pathForResource("cutscene", "png");
 			NSMutableDictionary dictionary = (NSMutableDictionary)this._nameToSprite.objectAtIndex(i - 1);
 			CCSprite black = (CCSprite)this._sceneBlacks.objectAtIndex(i - 1);
 			ComicSquare comicSquare = (ComicSquare)new ComicSquare().initWithPath(path, new CGRect(black.position.x, black.position.y, black.scaleX, black.scaleY)).autorelease();
@@ -300,7 +296,7 @@ namespace GSwitchWP7
 			int sceneLevel = 1;
 			Animator scene1Animator = (Animator)this._sceneAnimators.objectAtIndex(sceneLevel - 1);
 
-			this._cutsceneAudio = SoundManager.SoundManager.sharedManager().playSound("gs_cutscene.mp3");
+			this._cutsceneAudio = SoundManager.sharedManager().playSound("gs_cutscene.mp3");
 			NSMutableDictionary dictionary = (NSMutableDictionary)this._nameToSprite.objectAtIndex(sceneLevel - 1);
 
 			CCIntervalAction action = null;

@@ -96,7 +96,7 @@ public class TimedAchievement : TickedAchievement
         if (!_isComplete)
         {
             state.setObject(NSNumber.numberWithFloat(_currentTime), "currentTime");
-            state.setObject(NSNumber.numberWithInt(_isTimeCounting), "isStarted");
+            state.setObject(NSNumber.numberWithBool(_isTimeCounting), "isStarted");
         }
     }
 	

@@ -1,10 +1,4 @@
 using System;
-using _42os;
-using _42os.views;
-using _42os.views.game;
-using _42os.actions;
-using _42os.singletons;
-using Evvinix;
 
 public class Act2Rescue : InGameAnimation
 {

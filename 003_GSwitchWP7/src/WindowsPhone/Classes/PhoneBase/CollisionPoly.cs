@@ -1,4 +1,3 @@
-using Cocos2D;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -6,8 +5,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 
-using WelnofenGame;
-using WelnofenLevelEditor;
 
 public class CollisionPoly : CCNode
 {

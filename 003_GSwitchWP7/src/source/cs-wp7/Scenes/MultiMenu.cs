@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using javax.microedition.khronos.opengles;
 
-using cs.System.Windows;
 using Microsoft.Phone.Marketplace;
 
 public class MultiMenu : MCScene, GKLeaderboardViewControllerDelegate,
@@ -668,7 +666,7 @@ public class MultiMenu : MCScene, GKLeaderboardViewControllerDelegate,
 
     public void displayNewsfeedButton(double dt)
     {
-        unschedule(_cmd);
+        unschedule(new SEL("displayNewsfeedButton"));
 
         if (NewsProcessor.sharedNewsProcessor().loaded)
         {
@@ -717,7 +715,7 @@ public class MultiMenu : MCScene, GKLeaderboardViewControllerDelegate,
 
     public void cleanup(float dt)
     {
-        unschedule(_cmd);
+        unschedule(new SEL("cleanup"));
 
         NSArray<object> subviews = (NSArray<object>)CCDirector.sharedDirector().openGLView.subviews;
 
@@ -881,7 +879,7 @@ public class MultiMenu : MCScene, GKLeaderboardViewControllerDelegate,
         SoundManager.sharedManager().playSound("gs_click.mp3");
         Manager.sharedManager().isOnlineMultiplayer = false;
 
-        if (Savegame.sharedSavegame().currentPracticeCheckpoint >= 0 || Savegame.sharedSavegame().currentCheckpointForAct(ActLevelLoaderId.kAct2) >= 0)
+        if (Savegame.sharedSavegame().currentPracticeCheckpoint >= 0 || Savegame.sharedSavegame().currentCheckpointForAct((int)ActLevelLoaderId.kAct2) >= 0)
         {
             Manager.sharedManager().initEndlessLevel();
         }

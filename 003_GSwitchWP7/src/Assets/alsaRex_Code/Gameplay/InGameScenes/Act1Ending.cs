@@ -1,7 +1,4 @@
 using cocos2d;
-using CoreGraphics;
-using Foundation;
-using UnityCocosSharp;
 
 public class Act1Ending : InGameAnimation
 {
@@ -40,12 +37,12 @@ public class Act1Ending : InGameAnimation
     _ccn2.position      = _spawningPoint;
     AnimationDefinition ad   = Manager.sharedManager().getPlayerAnimationDefinitionWithName("bike");
 
-    _bikeAnim = new Animation().initWithDefinition(ad);
+    _bikeAnim = (Animation)new Animation().initWithDefinition(ad);
     _bike     = (CCSprite)new CCSprite().initWithSpriteFrame(ad.getFrame(0));
 
     ad = Manager.sharedManager().getPlayerAnimationDefinitionWithName("endC");
 
-    _pgEndAnim = new Animation().initWithDefinition(ad);
+    _pgEndAnim = (Animation)new Animation().initWithDefinition(ad);
     _pursuitGuyEndingImage = (CCSprite)new CCSprite().initWithSpriteFrame(ad.getFrame(0));
     _bike.texture.setAntiAliasTexParameters();
     _pursuitGuyEndingImage.texture.setAntiAliasTexParameters();
@@ -84,7 +81,7 @@ public class Act1Ending : InGameAnimation
             _bikeMovement = BikeMovement.kMoveBikeRightFall;
             _elapsedBikeTime = 0.0f;
             AnimationDefinition ad = Manager.sharedManager().getAnimationDefinitionWithName("spark");
-            _sparkAnim = new Animation().initWithDefinition(ad);
+            _sparkAnim = (Animation)new Animation().initWithDefinition(ad);
             _sparkSprite = (CCSprite)new CCSprite().initWithSpriteFrame(ad.getFrame(0));
             _sparkSprite.position = new CGPoint(315865.16f*@global.IPADTOLOCAL,431.0f*@global.IPADTOLOCAL);
             CCIntervalAction _anim = _animator.getAnimationByName(BIKE_ANIM_NAME);

@@ -1,7 +1,4 @@
-using Foundation;
-using UnityCocosSharp;
 using cocos2d;
-using CoreGraphics;
 
 public class InGameAnimation : CCNode
 {

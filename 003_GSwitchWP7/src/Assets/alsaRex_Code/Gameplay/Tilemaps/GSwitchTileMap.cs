@@ -1,8 +1,5 @@
 using System;
 using cocos2d;
-using CoreGraphics;
-using Foundation;
-using UnityCocosSharp;
 
 public class GSwitchTileMap : CCNode
 {

@@ -1,5 +1,4 @@
 using cocos2d;
-using CoreGraphics;
 public class CPPoint : NSObject{	private NSNumber _x;
 	private NSNumber _y;
 	public NSNumber x{get{ return _x; } set { _x = value; }}

@@ -1,8 +1,5 @@
 using System;
 using cocos2d;
-using GSGraphics;
-using Sound;
-using Comic;
 
 public class Manager : NSObject
 {

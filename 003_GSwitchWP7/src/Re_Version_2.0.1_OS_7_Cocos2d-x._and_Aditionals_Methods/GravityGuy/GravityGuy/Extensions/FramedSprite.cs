@@ -1,5 +1,4 @@
 using System;
-using Foundation;
 
 public class FramedSprite : CCNode, CCRGBAProtocol {
     private FramedSpriteTile[,] _placeSprites = new FramedSpriteTile[3, 3];

@@ -1,5 +1,4 @@
 using System;
-using Foundation;
 
 public class FramedSpriteCache : NSObject
 {
@@ -25,7 +24,7 @@ public class FramedSpriteCache : NSObject
 	#region Objective-C yep
 	public override object init() {
 		if(base.init() != null) {
-			_framedSpritesDescriptions = new NSMutableDictionary().initWithCapacity((UInt32)10);
+			_framedSpritesDescriptions = new NSMutableDictionary().initWithCapacity(10);
 		}
 		
 		return this;

@@ -1,6 +1,3 @@
-using MonoTouch.UIKit;
-using MonoTouch.Foundation;
-using MonoTouch.CoreGraphics;
 
 public class ColliderArea : CCNode {
 	NSMutableArray _blocks;

@@ -1,15 +1,4 @@
 using System;
-using Foundation;
-using GravityGuy.Core.Collector;
-using GravityGuy.Core.Notifications;
-using GravityGuy.Core.Sound;
-using GravityGuy.Controller;
-using GravityGuy.Core.GameManager;
-using GravityGuy.Core.Res;
-using GravityGuy.Core.Store;
-using GravityGuy.Core.GameUtils;
-using GravityGuy.Core.Popup;
-using GravityGuy.Core.Screens;
 
 public class GameSlowdown : CCNode
 {

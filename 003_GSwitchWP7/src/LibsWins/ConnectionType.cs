@@ -1,0 +1,6 @@
+// Network connection kinds returned by Utils.getConnectionType.
+
+public enum ConnectionType
+{
+	kConnectionTypeNone = 0
+}

@@ -1,0 +1,53 @@
+using System;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Drives the game as Program and Cocos2DGame do, without a window: launch, frames, touches, the back key.
+public static class Phone
+{
+	public static GSwitchAppDelegate app;
+
+	public static GSwitchAppDelegate Start()
+	{
+		app = new GSwitchAppDelegate();
+		UIApplication._delegate = app;
+		app.application(UIApplication.sharedApplication(), null);
+		return app;
+	}
+
+	public static void Tick(int frames = 1, float dt = 1 / 30f)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			CCDirector director = CCDirector.sharedDirector();
+			director.calculateDeltaTime();
+			if (!director.isPaused)
+				CCScheduler.sharedScheduler().tick(dt);
+			director.drawScene();
+		}
+	}
+
+	public static void TickUntil(Func<bool> done, int maxFrames = 3000)
+	{
+		for (int i = 0; i < maxFrames && !done(); i++)
+			Tick();
+		Assert.True(done(), "not reached in " + maxFrames + " frames");
+	}
+
+	// A tap at a point of the game's landscape space (origin bottom left, 800x480).
+	public static void Tap(float x, float y)
+	{
+		UITouch touch = new UITouch(480 - y, x);
+		UIView.touchDelegate.touchesBegan(new NSSet().initWithObjects(touch), new UIEvent());
+		Tick();
+		UIView.touchDelegate.touchesEnded(new NSSet().initWithObjects(touch), new UIEvent());
+		Tick();
+	}
+
+	public static void Back()
+	{
+		app.applicationBackButton(UIApplication.sharedApplication());
+		Tick();
+	}
+}
