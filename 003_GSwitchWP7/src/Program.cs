@@ -14,6 +14,7 @@ public static class Program
 		appDelegate.ConstructDLC(0, new LaunchParameters());
 		using (Cocos2DGame game = new Cocos2DGame(appDelegate))
 		{
+			game.GraphicsDeviceManager.IsFullScreen = false;
 			TouchPanel.EnableMouseTouchPoint = true;
 			appDelegate.InitDLC(game);
 			game.Components.Add(new BackKey(game, appDelegate));

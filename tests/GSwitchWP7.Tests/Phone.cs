@@ -16,6 +16,21 @@ public static class Phone
 		return app;
 	}
 
+	// The main menu running, launched once per test run; later calls reload it as a purchase does (checkForPurchase).
+	public static MultiMenu AtMenu()
+	{
+		if (app == null)
+			Start();
+		else
+		{
+			CCDirector.sharedDirector().resume();
+			Manager.sharedManager().clearObjects();
+			Manager.sharedManager().initMenuScene();
+		}
+		TickUntil(() => CCDirector.sharedDirector().runningScene is MultiMenu);
+		return (MultiMenu)CCDirector.sharedDirector().runningScene;
+	}
+
 	public static void Tick(int frames = 1, float dt = 1 / 30f)
 	{
 		for (int i = 0; i < frames; i++)
