@@ -108,6 +108,10 @@ public class AchievementsScreen : XboxLiveScreen
 			this.OnExitButtonClicked(this);
 		}
 		
+		// a gamer already signed in raises no SignedIn event
+		if (this.gamestate == AchievementsScreen.GameState.WaitingForSignIn && Gamer.SignedInGamers.Count > 0)
+			this.GamerSignedInCallback(this, new SignedInEventArgs(Gamer.SignedInGamers[0]));
+		
 		// get touch state
 		TouchCollection touches = this.GetTouchPanelState();
 		bool processed = false;

@@ -17,8 +17,12 @@ namespace Microsoft.Phone.Tasks
 
 	public class MarketplaceReviewTask
 	{
+		// How often the review page was asked for (there is no marketplace to open it in).
+		public static int TimesShown;
+
 		public void Show()
 		{
+			TimesShown++;
 		}
 	}
 

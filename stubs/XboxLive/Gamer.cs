@@ -1,4 +1,4 @@
-// Stands in for XNA's Gamer, SignedInGamer, SignedInGamerCollection and SignedInEventArgs (Xbox LIVE profiles): one local gamer who signs in through Guide.ShowSignIn; achievements awarded and leaderboard entries written are kept in memory.
+// Stands in for XNA's Gamer, SignedInGamer, SignedInGamerCollection and SignedInEventArgs (Xbox LIVE profiles): one local gamer who signs in through Guide.ShowSignIn; the title's achievements (from the game's AchievementDescription.plist), those awarded and leaderboard entries written are kept in memory.
 using System;
 using System.Collections.Generic;
 
@@ -56,8 +56,9 @@ namespace Microsoft.Xna.Framework.GamerServices
 	{
 		const string LocalGamertag = "Player";
 
-		// Achievements this stand-in service knows, by key, in the order they became known.
-		static readonly Dictionary<string, Achievement> achievements = new Dictionary<string, Achievement>();
+		// Achievements this stand-in service knows, by key, in the order they became known: the title's own,
+		// configured as the game describes them (Content/AchievementDescription.plist), none earned yet.
+		static readonly Dictionary<string, Achievement> achievements = TitleAchievements();
 
 		LeaderboardWriter leaderboardWriter;
 
@@ -82,6 +83,26 @@ namespace Microsoft.Xna.Framework.GamerServices
 			{
 				SignedIn(null, new SignedInEventArgs(gamer));
 			}
+		}
+
+		static Dictionary<string, Achievement> TitleAchievements()
+		{
+			Dictionary<string, Achievement> title = new Dictionary<string, Achievement>();
+			using (System.IO.Stream stream = TitleContainer.OpenStream("Content/AchievementDescription.plist"))
+			{
+				Claunia.PropertyList.NSDictionary plist = (Claunia.PropertyList.NSDictionary)Claunia.PropertyList.PropertyListParser.Parse(stream);
+				foreach (KeyValuePair<string, Claunia.PropertyList.NSObject> entry in plist)
+				{
+					Claunia.PropertyList.NSDictionary parameters = (Claunia.PropertyList.NSDictionary)((Claunia.PropertyList.NSDictionary)entry.Value)["params"];
+					Achievement achievement = new Achievement(entry.Key);
+					if (parameters.ContainsKey("name"))
+					{
+						achievement.Name = ((Claunia.PropertyList.NSString)parameters["name"]).Content;
+					}
+					title[entry.Key] = achievement;
+				}
+			}
+			return title;
 		}
 
 		public bool IsSignedInToLive
@@ -133,7 +154,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 		}
 
 		public string Key { get; private set; }
-		public string Name { get; private set; }
+		public string Name { get; internal set; }
 		public string Description { get; private set; }
 		public int GamerScore { get; private set; }
 		public bool IsEarned { get; internal set; }

@@ -24,9 +24,13 @@ namespace Microsoft.Xna.Framework.GamerServices
 			get { return false; }
 		}
 
+		// How many times the marketplace was asked for (tests read it).
+		public static int MarketplaceShown;
+
 		// Would open the marketplace to buy the full game: nothing is bought, the licence stays as it is.
 		public static void ShowMarketplace(PlayerIndex player)
 		{
+			MarketplaceShown++;
 		}
 
 		// Signs the gamer in (once) and raises SignedInGamer.SignedIn.

@@ -33,12 +33,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 			values[key] = value;
 		}
 
-		public int GetValueInt32(string key)
-		{
-			object value;
-			return values.TryGetValue(key, out value) ? (int)value : 0;
-		}
-
 		public DateTime GetValueDateTime(string key)
 		{
 			object value;

@@ -109,11 +109,11 @@ namespace cocos2d
 					return;
 				}
 			}
-			// After every handler of the same or a lower priority value.
+			// After every handler of a lower priority value, before those of the same one (the last added comes first, as in cocos2d).
 			int index = list.Count;
 			for (int i = 0; i < list.Count; i++)
 			{
-				if (list[i].priority > handler.priority)
+				if (list[i].priority >= handler.priority)
 				{
 					index = i;
 					break;

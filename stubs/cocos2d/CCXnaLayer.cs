@@ -75,7 +75,16 @@ namespace cocos2d
 			{
 				return;
 			}
+			// XNA drawing (SpriteBatch) leaves its own device states; the engine's drawing expects its own back.
+			RasterizerState rasterizerState = GraphicsDevice.RasterizerState;
+			BlendState blendState = GraphicsDevice.BlendState;
+			DepthStencilState depthStencilState = GraphicsDevice.DepthStencilState;
+			SamplerState samplerState = GraphicsDevice.SamplerStates[0];
 			Draw(new GameTime(totalTime_, TimeSpan.Zero));
+			GraphicsDevice.RasterizerState = rasterizerState;
+			GraphicsDevice.BlendState = blendState;
+			GraphicsDevice.DepthStencilState = depthStencilState;
+			GraphicsDevice.SamplerStates[0] = samplerState;
 		}
 	}
 }

@@ -24,10 +24,11 @@ public static class Phone
 		else
 		{
 			CCDirector.sharedDirector().resume();
+			TickUntil(() => !(CCDirector.sharedDirector().runningScene is ScreenTransition));
 			Manager.sharedManager().clearObjects();
 			Manager.sharedManager().initMenuScene();
 		}
-		TickUntil(() => CCDirector.sharedDirector().runningScene is MultiMenu);
+		TickUntil(() => CCDirector.sharedDirector().runningScene is MultiMenu && CCDirector.sharedDirector().runningScene == Manager.sharedManager().menuScene);
 		return (MultiMenu)CCDirector.sharedDirector().runningScene;
 	}
 
@@ -53,7 +54,7 @@ public static class Phone
 	// A tap at a point of the game's landscape space (origin bottom left, 800x480).
 	public static void Tap(float x, float y)
 	{
-		UITouch touch = new UITouch(480 - y, x);
+		UITouch touch = new UITouch(y, x);
 		UIView.touchDelegate.touchesBegan(new NSSet().initWithObjects(touch), new UIEvent());
 		Tick();
 		UIView.touchDelegate.touchesEnded(new NSSet().initWithObjects(touch), new UIEvent());

@@ -50,7 +50,7 @@ public class Score : NSObject
 	
 	// GET
 	public int lastTimeBonusAdded {
-		get { return (int)_timeBonusToAdd; }
+		get { return (int)-_timeBonusToAdd; }
 	}
 	
 	public float calcCheckpointBonus(int checkpoint)

@@ -284,7 +284,7 @@ public class XNAGlue : NSObject
 			if (hackPortrait)
 			{
 				float swap = mx;
-				mx = game.Window.ClientBounds.Width - my;
+				mx = DeviceWidth - my;
 				my = swap;
 			}
 

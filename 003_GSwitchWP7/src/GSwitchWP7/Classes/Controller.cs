@@ -3297,8 +3297,8 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 
 		if (!Utils.isFull() && resetScores)
 		{
-			Savegame.sharedSavegame().currentCheckpoint = -1;
-			Savegame.sharedSavegame().currentScore = 0.0f;
+			Savegame.sharedSavegame().setCurrentCheckpoint(-1, 0);
+			Savegame.sharedSavegame().setCurrentScore(0.0f, 0);
 			Savegame.sharedSavegame().didTutorial = false;
 			Savegame.sharedSavegame().gameTime = 0.0f;
 			Savegame.sharedSavegame().save();

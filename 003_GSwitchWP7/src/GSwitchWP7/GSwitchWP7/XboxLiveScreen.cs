@@ -30,7 +30,7 @@ public class XboxLiveScreen : CCXnaLayer
 	
 	public void backButtonClick()
 	{
-		parent.removeChild(this, true);
+		if (parent != null) parent.removeChild(this, true);
 	}
 	
 	private void UpdateMouseTouch(Microsoft.Xna.Framework.Input.Touch.TouchLocationState state, CGPoint newPosition, CGPoint oldPosition)

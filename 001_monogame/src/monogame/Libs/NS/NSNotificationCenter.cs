@@ -44,7 +44,7 @@ public class NSNotificationCenter : NSObject
 
         NSNotification notification = new NSNotification(name, @object, userInfo);
 
-        var observersOfName = observers[name];
+        var observersOfName = new List<ObserverInfo>(observers[name]);
         for (int i = 0; i < observersOfName.Count; i++)
         {
             if (observersOfName[i].Object == @object || observersOfName[i].Object == null)

@@ -288,11 +288,11 @@ public class LeaderboardsScreen : XboxLiveScreen
                 strOffset.X = 0;
                 spriteBatch.DrawString(detailFont, entry.Gamer.Gamertag, strOffset + screenPosition, color);
 
-                text = entry.Columns.GetValueInt32("BestScore").ToString();
+                text = entry.Rating.ToString();
                 strOffset.X = 320 - detailFont.MeasureString(text).X;
                 spriteBatch.DrawString(detailFont, text, strOffset + screenPosition, color);
 
-                text = entry.Columns.GetValueDateTime("LastPlayedDateTime").ToString("d");
+                text = entry.Columns.GetValueDateTime("TimeStamp").ToString("d");
                 strOffset.X = tableWidth - detailFont.MeasureString(text).X;
                 spriteBatch.DrawString(detailFont, text, strOffset + screenPosition, color);
 

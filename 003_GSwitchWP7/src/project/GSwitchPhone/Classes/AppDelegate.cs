@@ -338,6 +338,9 @@ public class GSwitchAppDelegate : NSObject, NorronorUIApplicationDelegate, UIApp
             (focusNode as NewsFeedPopup).backPressed();
             return;
         }
+        // Loading, screen transitions and a paused game with nothing on top (the 3-2-1 countdown) take no input.
+        if (focusNode is Loader || focusNode is ScreenTransition || focusNode is CCTransitionScene || Manager.sharedManager().controller != null)
+            return;
         NSObject.NSAssert(false, "No back button handler defined!");
     }
 

@@ -258,7 +258,7 @@ public class GameSlowdown : CCNode
             case SlowdownState.kSlowdown:
             {
                 CGRect fullRect = _fullBarRect;
-                fullRect.size.height = (Int32)(fullRect.size.width - ((fullRect.size.width * (Single)_elapsedTime) / 80));
+                fullRect.size.height = (Int32)(fullRect.size.height - ((fullRect.size.height * (Single)_elapsedTime) / 80));
                 _neonLight.setTextureRect(fullRect);
 
                 if(_elapsedTime > 75) {
@@ -277,7 +277,7 @@ public class GameSlowdown : CCNode
             case SlowdownState.k5slowSecondsLeft:
             {
                 CGRect fullRect = _fullBarRect;
-                fullRect.size.height = (Int32)(fullRect.size.width - ((fullRect.size.width * (Single)_elapsedTime) / 80));
+                fullRect.size.height = (Int32)(fullRect.size.height - ((fullRect.size.height * (Single)_elapsedTime) / 80));
                 _neonLight.setTextureRect(fullRect);
 
                 if(_elapsedTime > 80) {

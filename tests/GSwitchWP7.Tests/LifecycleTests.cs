@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.IO.IsolatedStorage;
+using Microsoft.Phone.Tasks;
+using Microsoft.Xna.Framework.GamerServices;
+using Xunit;
+
+// The review request, suspend and resume, and the back key on the screens (jobs 12 and 13).
+public class LifecycleTests
+{
+	// Sends an application event to the delegate by name, as Cocos2DGame does.
+	static void Send(string name)
+	{
+		SEL sel = new SEL(name);
+		if (ObjectRTTID.respondsToSelector(Phone.app, sel))
+			ObjectRTTID.performSelector(Phone.app, sel, UIApplication.sharedApplication());
+	}
+
+	// Cocos2DGame.OnDeactivated: the user switches away from the window.
+	static void Deactivate()
+	{
+		Send("applicationWillResignActive");
+		Send("applicationDidEnterBackground");
+	}
+
+	// Cocos2DGame.OnActivated: the user comes back.
+	static void Activate()
+	{
+		Send("applicationWillEnterForeground");
+		Send("applicationSignificantTimeChange");
+		Send("applicationDidBecomeActive");
+	}
+
+	// What the next start reads: the settings file as written by the last save.
+	static Dictionary<string, object> Saved(string key)
+	{
+		return (Dictionary<string, object>)new IsolatedStorageSettings()[key];
+	}
+
+	static T ChildOf<T>(CCNode node) where T : CCNode
+	{
+		foreach (CCNode child in node.children)
+			if (child is T)
+				return (T)child;
+		return null;
+	}
+
+	static Popup PopupOn(CCNode node)
+	{
+		return ChildOf<Popup>(node);
+	}
+
+	// Taps the middle of a menu item's area.
+	static void TapItem(CCMenuItem item)
+	{
+		CGRect r = item.rect();
+		CGPoint p = NSObject.CGPointApplyAffineTransform(new CGPoint(r.size.width / 2, r.size.height / 2), item.nodeToWorldTransform());
+		Phone.Tap(p.x, p.y);
+	}
+
+	// The popup's button items in the order of popups.plist.
+	static List<CCMenuItem> Buttons(Popup popup)
+	{
+		List<CCMenuItem> items = new List<CCMenuItem>();
+		foreach (CCNode child in popup.menu.children)
+			if (child is CallbackButtonMenuItem && !(child is AbsorbMenuItem))
+				items.Add((CCMenuItem)child);
+		return items;
+	}
+
+	// The licence as the stand-in reports it: the running menu sees a change and rebuilds itself.
+	static MultiMenu MenuWithLicence(bool trial)
+	{
+		Guide.SimulateTrialMode = trial;
+		Phone.AtMenu();
+		GSwitchAppDelegate.notifyCheckForPurchase();
+		Phone.Tick();
+		Phone.TickUntil(() => CCDirector.sharedDirector().runningScene is MultiMenu);
+		return (MultiMenu)CCDirector.sharedDirector().runningScene;
+	}
+
+	static MultiMenu FullMenu()
+	{
+		return MenuWithLicence(false);
+	}
+
+	static void RestoreTrial(bool trial)
+	{
+		CCDirector.sharedDirector().resume();
+		MenuWithLicence(trial);
+	}
+
+	// A fresh review state (defaults, a new session), as on a first start.
+	static ReviewRequest FreshReviewRequest()
+	{
+		ReviewRequest review = Manager.sharedManager().reviewRequest;
+		review.reset();
+		review.endCurrentSession();
+		return review;
+	}
+
+	[Fact]
+	public void RateNowOnTheReviewPopupIsKeptWhenTheGameIsLeftAndTheNextStartAsksNoMore()
+	{
+		bool trial = Guide.SimulateTrialMode;
+		ReviewRequest review = null;
+		try
+		{
+			MultiMenu menu = FullMenu();
+			review = FreshReviewRequest();
+			int shown = MarketplaceReviewTask.TimesShown;
+
+			// Back at the menu after the story's end screen (Manager.realInitMenuScene).
+			review.askForReviewWithTarget(menu, null);
+			Popup popup = PopupOn(menu);
+			Phone.Tick(30);
+
+			TapItem(Buttons(popup)[1]);
+			Phone.TickUntil(() => PopupOn(menu) == null);
+			Assert.Equal(shown + 1, MarketplaceReviewTask.TimesShown);
+
+			// The review page takes the user out of the game and back.
+			Deactivate();
+			Assert.True(CCDirector.sharedDirector().isPaused);
+			Assert.False(Convert.ToBoolean(Saved("ReviewRequest")["CanAskForReview"]));
+			Activate();
+			Assert.False(CCDirector.sharedDirector().isPaused);
+
+			ReviewRequest nextStart = (ReviewRequest)new ReviewRequest().initWithTarget(null, null);
+			Assert.False(nextStart.verifyRequestConditions());
+		}
+		finally
+		{
+			if (review != null)
+			{
+				review.reset();
+				review.save();
+			}
+			RestoreTrial(trial);
+		}
+	}
+
+	[Fact]
+	public void BackKeyOnTheReviewPopupAnswersLaterWhichCountsATry()
+	{
+		bool trial = Guide.SimulateTrialMode;
+		ReviewRequest review = null;
+		try
+		{
+			MultiMenu menu = FullMenu();
+			review = FreshReviewRequest();
+			int shown = MarketplaceReviewTask.TimesShown;
+			review.askForReviewWithTarget(menu, null);
+			Phone.Tick(30);
+
+			// The back key takes the popup's first button: LATER.
+			Phone.Back();
+			Phone.TickUntil(() => PopupOn(menu) == null);
+			Assert.Equal(shown, MarketplaceReviewTask.TimesShown);
+			review.save();
+			Assert.Equal(1, NSUserDefaults.standardUserDefaults().dictionaryForKey("ReviewRequest").objectForKey("NumberOfTries").intValue());
+
+			// Asked once this session: not again until the next one.
+			review.askForReviewWithTarget(menu, null);
+			Assert.Null(PopupOn(menu));
+		}
+		finally
+		{
+			if (review != null)
+			{
+				review.reset();
+				review.save();
+			}
+			RestoreTrial(trial);
+		}
+	}
+
+	static MultiMenu MenuWithSlots()
+	{
+		MultiMenu menu = Phone.AtMenu();
+		for (int i = 0; i < 100 && !menu.canClickSlot; i++)
+			Phone.Tick();
+		if (!menu.canClickSlot)
+		{
+			// The logo stage: a tap opens the slots.
+			Phone.Tap(400, 240);
+			Phone.TickUntil(() => menu.canClickSlot);
+		}
+		return menu;
+	}
+
+	// The slot's area on the menu (the last one made for it).
+	static CCMenuItem SlotItem(MultiMenu menu, int index)
+	{
+		List<MultiMenuSlot> slots = new List<MultiMenuSlot>();
+		foreach (CCNode child in menu.children)
+			if (child is MultiMenuSlot)
+				slots.Add((MultiMenuSlot)child);
+		CCMenuItem found = null;
+		foreach (CCNode child in menu.menu.children)
+			if (child is TransparentMenuItem && ((CCMenuItem)child).invocation.target() == slots[index])
+				found = (CCMenuItem)child;
+		return found;
+	}
+
+	[Fact]
+	public void BackKeyOnTheOptionsScreenReturnsToTheMainScreen()
+	{
+		MultiMenu menu = MenuWithSlots();
+		Assert.Equal(-1, menu.backOption);
+
+		TapItem(SlotItem(menu, 3));
+		Phone.TickUntil(() => menu.canClickSlot);
+		Assert.Equal(4, menu.backOption);
+
+		Phone.Back();
+		Phone.TickUntil(() => menu.canClickSlot);
+		Assert.Equal(-1, menu.backOption);
+		Assert.Same(menu, CCDirector.sharedDirector().runningScene);
+	}
+
+	[Fact]
+	public void LeavingTheWindowPausesTheGameBehindThePauseScreenAndSavesAndTheBackKeyResumesIt()
+	{
+		Savegame save = Savegame.sharedSavegame();
+		int checkpoint = save.currentCheckpointForAct(0);
+		int deaths = save.numberDeathsLite;
+		try
+		{
+			Phone.AtMenu();
+			save.setCurrentCheckpoint(0, 0);
+			Manager.sharedManager().initSinglePlayerLevelWithAct(ActLevelLoaderId.kAct1);
+			Phone.TickUntil(() => CCDirector.sharedDirector().runningScene is Controller
+				&& ((Controller)CCDirector.sharedDirector().runningScene).levelState == LevelState.kLevelStateRunning);
+			Controller game = (Controller)CCDirector.sharedDirector().runningScene;
+			Phone.Tick(10);
+			save.numberDeathsLite = deaths + 1;
+
+			Deactivate();
+			Assert.True(CCDirector.sharedDirector().isPaused);
+			Assert.True(game.gamePaused);
+			Assert.NotNull(ChildOf<PauseScreen>(game));
+			Assert.Equal(deaths + 1, Convert.ToInt32(Saved("Savegame")["numberDeathsLite"]));
+
+			Activate();
+			Assert.False(CCDirector.sharedDirector().isPaused);
+			Phone.Tick(30);
+			Assert.True(game.gamePaused);
+
+			// RESUME by the back key: the pause screen goes, the 3-2-1 countdown (where the back key does nothing) resumes the game.
+			Phone.Back();
+			Phone.TickUntil(() => ChildOf<PauseScreen>(game) == null);
+			Assert.True(game.gamePaused);
+			Phone.Back();
+			Assert.Null(ChildOf<PauseScreen>(game));
+			Phone.TickUntil(() => !game.gamePaused);
+		}
+		finally
+		{
+			CCDirector.sharedDirector().resume();
+			Phone.TickUntil(() => !(CCDirector.sharedDirector().runningScene is ScreenTransition));
+			if (!(CCDirector.sharedDirector().runningScene is MultiMenu))
+			{
+				Manager.sharedManager().returnToMenu();
+				Phone.TickUntil(() => CCDirector.sharedDirector().runningScene is MultiMenu);
+			}
+			save.setCurrentCheckpoint(checkpoint, 0);
+			save.numberDeathsLite = deaths;
+			save.save();
+		}
+	}
+}
