@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
@@ -44,27 +46,53 @@ public static class Program
 	}
 
 	// MonoGame's SDL platform leaves the touch panel empty for the mouse (EnableMouseTouchPoint only works on Windows):
-	// hand the left button to the touch panel as the Windows platform does, so the glue reads it as the touch screen.
+	// the left button's SDL events are handed to the touch panel as the Windows platform does, so the glue reads them as the
+	// touch screen. One event a frame, so a click shorter than a frame still presses, and releases a frame later.
 	class MouseTouch : GameComponent
 	{
+		delegate int EventFilter(IntPtr userdata, IntPtr sdlEvent);
+
+		[DllImport("libSDL2-2.0.so.0")]
+		static extern void SDL_AddEventWatch(EventFilter filter, IntPtr userdata);
+
 		static readonly MethodInfo addEvent = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static,
 			null, new Type[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) }, null);
-		bool wasDown;
+		readonly EventFilter watch;
+		readonly Queue<Tuple<bool, Vector2>> buttons = new Queue<Tuple<bool, Vector2>>();
+		bool down;
 
 		public MouseTouch(Game game) : base(game)
 		{
+			watch = OnEvent;
+			SDL_AddEventWatch(watch, IntPtr.Zero);
+		}
+
+		// SDL_MOUSEBUTTONDOWN/UP of the left button: type, then button at 16, x at 20 and y at 24 (SDL_MouseButtonEvent).
+		int OnEvent(IntPtr userdata, IntPtr e)
+		{
+			int type = Marshal.ReadInt32(e);
+			if ((type == 0x401 || type == 0x402) && Marshal.ReadByte(e, 16) == 1)
+				lock (buttons)
+					buttons.Enqueue(Tuple.Create(type == 0x401, new Vector2(Marshal.ReadInt32(e, 20), Marshal.ReadInt32(e, 24))));
+			return 1;
 		}
 
 		public override void Update(GameTime gameTime)
 		{
-			MouseState mouse = Mouse.GetState();
-			bool down = Game.IsActive && mouse.LeftButton == ButtonState.Pressed;
-			if (down || wasDown)
+			Tuple<bool, Vector2> button = null;
+			lock (buttons)
+				if (buttons.Count > 0)
+					button = buttons.Dequeue();
+			if (button != null && button.Item1 != down)
 			{
-				TouchLocationState state = !wasDown ? TouchLocationState.Pressed : down ? TouchLocationState.Moved : TouchLocationState.Released;
-				addEvent.Invoke(null, new object[] { 0, state, new Vector2(mouse.X, mouse.Y), true });
+				down = button.Item1;
+				addEvent.Invoke(null, new object[] { 0, down ? TouchLocationState.Pressed : TouchLocationState.Released, button.Item2, true });
 			}
-			wasDown = down;
+			else if (down)
+			{
+				MouseState mouse = Mouse.GetState();
+				addEvent.Invoke(null, new object[] { 0, TouchLocationState.Moved, new Vector2(mouse.X, mouse.Y), true });
+			}
 		}
 	}
 }
