@@ -26,22 +26,24 @@ public static class Program
 		}
 	}
 
+	// Escape, taken from the window's key events so that a press shorter than a frame still counts; once a press.
 	class BackKey : GameComponent
 	{
 		GSwitchAppDelegate appDelegate;
-		bool wasDown;
+		bool held, pressed;
 
 		public BackKey(Game game, GSwitchAppDelegate appDelegate) : base(game)
 		{
 			this.appDelegate = appDelegate;
+			game.Window.KeyDown += (sender, e) => { if (e.Key == Keys.Escape && !held) held = pressed = true; };
+			game.Window.KeyUp += (sender, e) => { if (e.Key == Keys.Escape) held = false; };
 		}
 
 		public override void Update(GameTime gameTime)
 		{
-			bool down = Game.IsActive && Keyboard.GetState().IsKeyDown(Keys.Escape);
-			if (down && !wasDown)
+			if (pressed)
 				appDelegate.applicationBackButton(UIApplication.sharedApplication());
-			wasDown = down;
+			pressed = false;
 		}
 	}
 
