@@ -57,6 +57,10 @@ namespace cocos2d
 
 		public virtual void setAnchorPoint(CGPoint point)
 		{
+			if (point.x == anchorPoint_.x && point.y == anchorPoint_.y)
+			{
+				return;
+			}
 			anchorPoint_ = point;
 			anchorPointInPixels_ = new CGPoint(contentSize_.width * anchorPoint_.x, contentSize_.height * anchorPoint_.y);
 		}

@@ -8,6 +8,13 @@ public static class Phone
 {
 	public static GSwitchAppDelegate app;
 
+	// Each test run starts with no saved games: isolated storage goes to a new folder.
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void FreshStorage()
+	{
+		Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Directory.CreateTempSubdirectory("gswitch-tests").FullName);
+	}
+
 	public static GSwitchAppDelegate Start()
 	{
 		app = new GSwitchAppDelegate();
