@@ -47,24 +47,9 @@ namespace cocos2d
 			fontSize_ = fontSize;
 			// the text is drawn from the font; the texture only answers texture parameter calls
 			texture_ = new CCTexture2D();
-			font_ = loadFont(fontName, fontSize);
+			font_ = UIFont.fontWithName(fontName, fontSize);
 			setString(text);
 			return this;
-		}
-
-		// fonts load only with a graphics device (UIFont falls back to DebugFont)
-		static UIFont loadFont(string fontName, float fontSize)
-		{
-			if (Cocos2DGame.graphicsDevice == null || XNAGlue.contentManager == null)
-				return null;
-			try
-			{
-				return UIFont.fontWithName(fontName, fontSize);
-			}
-			catch (Exception)
-			{
-				return null;
-			}
 		}
 
 		// the size of the text itself (the label's box may be larger when it has dimensions)
