@@ -24,12 +24,7 @@ public class CreditsTests
 	{
 		Guide.SimulateTrialMode = false;
 		GSwitchAppDelegate.notifyCheckForPurchase();
-		MultiMenu menu = Phone.AtMenu();
-		Phone.Tick(30);
-		if (!menu.canClickSlot)
-			Phone.Tap(400, 240);
-		Phone.TickUntil(() => menu.canClickSlot);
-		return menu;
+		return Phone.MainMenu();
 	}
 
 	internal static void BackToTrial()

@@ -175,20 +175,6 @@ public class LifecycleTests
 		}
 	}
 
-	static MultiMenu MenuWithSlots()
-	{
-		MultiMenu menu = Phone.AtMenu();
-		for (int i = 0; i < 100 && !menu.canClickSlot; i++)
-			Phone.Tick();
-		if (!menu.canClickSlot)
-		{
-			// The logo stage: a tap opens the slots.
-			Phone.Tap(400, 240);
-			Phone.TickUntil(() => menu.canClickSlot);
-		}
-		return menu;
-	}
-
 	// The slot's area on the menu (the last one made for it).
 	static CCMenuItem SlotItem(MultiMenu menu, int index)
 	{
@@ -206,7 +192,7 @@ public class LifecycleTests
 	[Fact]
 	public void BackKeyOnTheOptionsScreenReturnsToTheMainScreen()
 	{
-		MultiMenu menu = MenuWithSlots();
+		MultiMenu menu = Phone.MainMenu();
 		Assert.Equal(-1, menu.backOption);
 
 		TapItem(SlotItem(menu, 3));

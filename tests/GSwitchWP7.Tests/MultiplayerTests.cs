@@ -24,11 +24,7 @@ public class MultiplayerTests
 	// PLAY, MULTI on the full version's main menu: the select screen.
 	static MultiplayerSelect OpenSelect()
 	{
-		MultiMenu menu = Phone.AtMenu();
-		Phone.Tick();
-		if (!menu.canClickSlot && !menu.isTransitionning)
-			Phone.Tap(400, 240);
-		Phone.TickUntil(() => menu.canClickSlot);
+		MultiMenu menu = Phone.MainMenu();
 		foreach (int slot in new[] { 0, 1 })
 		{
 			MultiMenuSlot s = menu.children.items.OfType<MultiMenuSlot>().ElementAt(slot);

@@ -39,6 +39,18 @@ public static class Phone
 		return (MultiMenu)CCDirector.sharedDirector().runningScene;
 	}
 
+	// The main menu with its slots ready for a tap (the first menu shows the logo stage: a tap opens the slots).
+	public static MultiMenu MainMenu()
+	{
+		MultiMenu menu = AtMenu();
+		for (int i = 0; i < 100 && !menu.canClickSlot; i++)
+			Tick();
+		if (!menu.canClickSlot)
+			Tap(400, 240);
+		TickUntil(() => menu.canClickSlot);
+		return menu;
+	}
+
 	public static void Tick(int frames = 1, float dt = 1 / 30f)
 	{
 		for (int i = 0; i < frames; i++)

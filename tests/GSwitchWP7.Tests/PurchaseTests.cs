@@ -78,16 +78,8 @@ public class PurchaseTests
 	{
 		LeaveGame();
 		SetLicence(trial);
-		MultiMenu menu = Phone.AtMenu();
+		MultiMenu menu = Phone.MainMenu();
 		Assert.Equal(trial, Utils.isLite());
-		for (int i = 0; i < 200 && !menu.canClickSlot; i++)
-			Phone.Tick();
-		if (!menu.canClickSlot)
-		{
-			// The first menu shows the logo stage: a tap anywhere opens the slots.
-			Phone.Tap(400, 240);
-			Phone.TickUntil(() => menu.canClickSlot);
-		}
 		return menu;
 	}
 

@@ -88,12 +88,7 @@ public class StoryTests : IDisposable
 		Leave();
 		Guide.SimulateTrialMode = trial;
 		GSwitchAppDelegate.notifyCheckForPurchase();
-		MultiMenu menu = Phone.AtMenu();
-		Phone.Tick(30);
-		if (!menu.canClickSlot)
-			Phone.Tap(400, 240);
-		Phone.TickUntil(() => menu.canClickSlot);
-		return menu;
+		return Phone.MainMenu();
 	}
 
 	// PLAY: in the trial it starts chapter 1 at once; in full it goes PLAY, SINGLE, STORY, RUN.
