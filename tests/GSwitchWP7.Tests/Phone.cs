@@ -8,11 +8,13 @@ public static class Phone
 {
 	public static GSwitchAppDelegate app;
 
-	// Each test run starts with no saved games: isolated storage goes to a new folder.
+	// Each test run starts with no saved games: isolated storage goes to a new folder, removed at the end.
 	[System.Runtime.CompilerServices.ModuleInitializer]
 	internal static void FreshStorage()
 	{
-		Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Directory.CreateTempSubdirectory("gswitch-tests").FullName);
+		string folder = System.IO.Directory.CreateTempSubdirectory("gswitch-tests").FullName;
+		Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+		AppDomain.CurrentDomain.ProcessExit += (sender, e) => System.IO.Directory.Delete(folder, true);
 	}
 
 	public static GSwitchAppDelegate Start()
