@@ -20,9 +20,7 @@ public class AchievementTests
 		GSwitchAppDelegate.checkForPurchase(false);
 		if (Phone.app == null)
 			Phone.AtMenu();
-		Phone.AtMenu();
-		Phone.TickUntil(() => CCDirector.sharedDirector().runningScene is MultiMenu menu && menu == Manager.sharedManager().menuScene && menu.canClickSlot);
-		return (MultiMenu)CCDirector.sharedDirector().runningScene;
+		return Phone.MainMenu();
 	}
 
 	// Runs what Cocos2DGame's XnaTaskQueue component runs each frame: the Xbox LIVE answers handed to the game thread.
