@@ -61,6 +61,7 @@ public static class Program
 			null, new Type[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) }, null);
 		readonly EventFilter watch;
 		readonly Queue<Tuple<bool, Vector2>> buttons = new Queue<Tuple<bool, Vector2>>();
+		Vector2 pointer;
 		bool down;
 
 		public MouseTouch(Game game) : base(game)
@@ -69,32 +70,38 @@ public static class Program
 			SDL_AddEventWatch(watch, IntPtr.Zero);
 		}
 
-		// SDL_MOUSEBUTTONDOWN/UP of the left button: type, then button at 16, x at 20 and y at 24 (SDL_MouseButtonEvent).
+		// SDL_MOUSEBUTTONDOWN/UP of the left button: type, then button at 16, x at 20 and y at 24 (SDL_MouseButtonEvent);
+		// SDL_MOUSEMOTION: x at 20 and y at 24 too (SDL_MouseMotionEvent), the pointer a held button's touch follows.
 		int OnEvent(IntPtr userdata, IntPtr e)
 		{
 			int type = Marshal.ReadInt32(e);
-			if ((type == 0x401 || type == 0x402) && Marshal.ReadByte(e, 16) == 1)
+			if (type == 0x400 || (type == 0x401 || type == 0x402) && Marshal.ReadByte(e, 16) == 1)
 				lock (buttons)
-					buttons.Enqueue(Tuple.Create(type == 0x401, new Vector2(Marshal.ReadInt32(e, 20), Marshal.ReadInt32(e, 24))));
+				{
+					pointer = new Vector2(Marshal.ReadInt32(e, 20), Marshal.ReadInt32(e, 24));
+					if (type != 0x400)
+						buttons.Enqueue(Tuple.Create(type == 0x401, pointer));
+				}
 			return 1;
 		}
 
 		public override void Update(GameTime gameTime)
 		{
 			Tuple<bool, Vector2> button = null;
+			Vector2 position;
 			lock (buttons)
+			{
 				if (buttons.Count > 0)
 					button = buttons.Dequeue();
+				position = pointer;
+			}
 			if (button != null && button.Item1 != down)
 			{
 				down = button.Item1;
 				addEvent.Invoke(null, new object[] { 0, down ? TouchLocationState.Pressed : TouchLocationState.Released, button.Item2, true });
 			}
 			else if (down)
-			{
-				MouseState mouse = Mouse.GetState();
-				addEvent.Invoke(null, new object[] { 0, TouchLocationState.Moved, new Vector2(mouse.X, mouse.Y), true });
-			}
+				addEvent.Invoke(null, new object[] { 0, TouchLocationState.Moved, position, true });
 		}
 	}
 }
