@@ -261,6 +261,23 @@ public class StoryTests : IDisposable
 	}
 
 	[Fact]
+	public void RestartAfterResumingAtACheckpointRunsTheChapterFromItsStart()
+	{
+		SavedProgress(3);
+		Savegame.sharedSavegame().setCompleted(true, RUN);
+		MultiMenu menu = Menu(true);
+		Play(menu);
+		Controller c = Level();
+		Phone.Back();
+		TapItem("restartButtonClick");
+		TapItem("restartControllerConfirmed");
+		Phone.TickUntil(() => c.checkpointNum == -1 && c.levelState == LevelState.kLevelStateRunning && !c.frontPlayer.isDead, 300);
+		bool died = false;
+		Phone.TickUntil(() => { died |= c.frontPlayer.isDead; return c.checkpointNum >= 0; }, 1500);
+		Assert.False(died);
+	}
+
+	[Fact]
 	public void PauseResumesAfterTheCountdownAndMenuLeavesAfterTheConfirmation()
 	{
 		SavedProgress(3);
