@@ -95,42 +95,56 @@ public class LifecycleTests
 	{
 		ReviewRequest review = Manager.sharedManager().reviewRequest;
 		review.reset();
+		review.save();
+		review.initWithTarget(null, new SEL("verifyReviewConditions"));
 		review.endCurrentSession();
 		return review;
 	}
 
+	class ActiveGame : Cocos2DGame
+	{
+		public ActiveGame() : base(Phone.app)
+		{
+			OnActivated(this, EventArgs.Empty);
+		}
+	}
+
 	[Fact]
-	public void RateNowOnTheReviewPopupIsKeptWhenTheGameIsLeftAndTheNextStartAsksNoMore()
+	public void RateNowAtTheEndOfTheCreditsLeavesForTheReviewPageAndComesBackToTheMenu()
 	{
 		bool trial = Guide.SimulateTrialMode;
 		ReviewRequest review = null;
+		// The game as Program makes it, its window active: the phone takes the program out to the review page and back through it.
+		Cocos2DGame game = new ActiveGame();
 		try
 		{
-			MultiMenu menu = FullMenu();
+			MultiMenu menu = CreditsTests.FullMenu();
 			review = FreshReviewRequest();
 			int shown = MarketplaceReviewTask.TimesShown;
+			CreditsTests.TapSlot(menu, 4);
+			Phone.TickUntil(() => CCDirector.sharedDirector().runningScene is Controller);
+			Controller c = (Controller)CCDirector.sharedDirector().runningScene;
+			Phone.TickUntil(() => c.levelState == LevelState.kLevelStateRunning);
+			Phone.Tap(400, 240);
 
-			// Back at the menu after the story's end screen (Manager.realInitMenuScene).
-			review.askForReviewWithTarget(menu, null);
-			Popup popup = PopupOn(menu);
+			// At the end of the credits the review request asks: RATE NOW.
+			Phone.TickUntil(() => PopupOn(c) != null);
 			Phone.Tick(30);
-
-			TapItem(Buttons(popup)[1]);
-			Phone.TickUntil(() => PopupOn(menu) == null);
+			TapItem(Buttons(PopupOn(c))[1]);
+			// back from the review page the credits are left at once
+			Phone.TickUntil(() => CCDirector.sharedDirector().runningScene != c, 15);
+			Phone.TickUntil(() => CCDirector.sharedDirector().runningScene is MultiMenu);
 			Assert.Equal(shown + 1, MarketplaceReviewTask.TimesShown);
 
-			// The review page takes the user out of the game and back.
-			Deactivate();
-			Assert.True(CCDirector.sharedDirector().isPaused);
+			// Leaving the game saved the answer: the next start asks no more.
 			Assert.False(Convert.ToBoolean(Saved("ReviewRequest")["CanAskForReview"]));
-			Activate();
-			Assert.False(CCDirector.sharedDirector().isPaused);
-
 			ReviewRequest nextStart = (ReviewRequest)new ReviewRequest().initWithTarget(null, null);
 			Assert.False(nextStart.verifyRequestConditions());
 		}
 		finally
 		{
+			game.Dispose();
+			UIApplication._game = null;
 			if (review != null)
 			{
 				review.reset();

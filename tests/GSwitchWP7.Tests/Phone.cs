@@ -7,6 +7,7 @@ using Xunit;
 public static class Phone
 {
 	public static GSwitchAppDelegate app;
+	static readonly XnaTaskQueue taskQueue = new XnaTaskQueue(null);
 
 	// Each test run starts with no saved games: isolated storage goes to a new folder, removed at the end.
 	[System.Runtime.CompilerServices.ModuleInitializer]
@@ -61,6 +62,8 @@ public static class Phone
 			director.calculateDeltaTime();
 			if (!director.isPaused)
 				CCScheduler.sharedScheduler().tick(dt);
+			// then the game's components, Cocos2DGame's XnaTaskQueue among them: what was handed to the game thread, the NSTimers
+			taskQueue.Update(new Microsoft.Xna.Framework.GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(dt)));
 			director.drawScene();
 		}
 	}
