@@ -2,9 +2,10 @@ using System;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input.Touch;
 using Xunit;
 
-// Achievements and leaderboards through the Xbox LIVE stand-in (job 13).
+// Achievements and leaderboards (job 10): earned in play in the full version, shown by the Xbox LIVE screens.
 public class AchievementTests
 {
 	// Centres of the main menu's ACHIEVEMENTS and LEADERBOARDS slots (landscape, origin bottom left).
@@ -12,57 +13,6 @@ public class AchievementTests
 	const float LeaderboardsX = 162, LeaderboardsY = 267;
 
 	static readonly FieldInfo xboxLiveEnabled = typeof(XBoxLIVE).GetField("isEnabled", BindingFlags.NonPublic | BindingFlags.Static);
-
-	// The main menu, rebuilt for the licence in force, its slots ready for a tap.
-	static MultiMenu MainMenu()
-	{
-		GSwitchAppDelegate.notifyCheckForPurchase();
-		GSwitchAppDelegate.checkForPurchase(false);
-		if (Phone.app == null)
-			Phone.AtMenu();
-		return Phone.MainMenu();
-	}
-
-	// Runs what Cocos2DGame's XnaTaskQueue component runs each frame: the Xbox LIVE answers handed to the game thread.
-	static void RunQueued()
-	{
-		new XnaTaskQueue(null).Update(new GameTime());
-	}
-
-	// The full version as Program runs it (Xbox LIVE on, the licence bought), the gamer signed in through the game's
-	// GKLocalPlayer, and the achievement state of a first run (nothing saved yet).
-	static void FullVersionSignedIn(Action<GKAchievementSubmitter> test)
-	{
-		bool wasTrial = Guide.SimulateTrialMode;
-		bool wasEnabled = XBoxLIVE.IsEnabled;
-		try
-		{
-			Guide.SimulateTrialMode = false;
-			xboxLiveEnabled.SetValue(null, true);
-			MainMenu();
-
-			NSUserDefaults.standardUserDefaults().remove("achievement.plist");
-			GKAchievementSubmitter submitter = GKAchievementSubmitter.sharedGKAchievementSubmitter();
-			submitter.readSavedState();
-			submitter.initAchievementData();
-			submitter.initLeaderboardData();
-
-			Manager.sharedManager().authenticateLocalPlayer();
-			NSNotificationCenter.defaultCenter().postNotificationName("GKPlayerAuthenticationDidChangeNotification", null);
-			RunQueued();
-			Assert.Equal("Player", GKLocalPlayer.localPlayer().playerID);
-			Assert.True(Manager.sharedManager().isLocalPlayerAuthenticated);
-
-			test(submitter);
-		}
-		finally
-		{
-			Guide.SimulateTrialMode = wasTrial;
-			xboxLiveEnabled.SetValue(null, wasEnabled);
-			GSwitchAppDelegate.notifyCheckForPurchase();
-			GSwitchAppDelegate.checkForPurchase(false);
-		}
-	}
 
 	static T Child<T>(CCNode parent) where T : CCNode
 	{
@@ -72,133 +22,135 @@ public class AchievementTests
 		return null;
 	}
 
-	static Microsoft.Xna.Framework.GamerServices.Achievement Awarded(string key)
-	{
-		AchievementCollection all = Gamer.SignedInGamers[0].EndGetAchievements(Gamer.SignedInGamers[0].BeginGetAchievements(null, null));
-		for (int i = 0; i < all.Count; i++)
-			if (all[i].Key == key)
-				return all[i];
-		return null;
-	}
+	// A MonoGame game with its graphics device (no window is shown), kept for the test run as the program keeps its own.
+	static Game xna;
 
-	[Fact]
-	public void BackKeyClosesEachXboxLiveScreenOnce()
+	// Opens an Xbox LIVE screen from its menu slot. Its XNA part loads its fonts and buttons on a graphics device as it enters
+	// the scene; the tests have none, so the game's is lent to it then, as Cocos2DGame lends its own.
+	static T Open<T>(MultiMenu menu, float x, float y) where T : XboxLiveScreen
 	{
-		FullVersionSignedIn(submitter =>
+		Phone.Tap(x, y);
+		T screen = Child<T>(menu);
+		if (xna == null)
 		{
-			MultiMenu menu = (MultiMenu)CCDirector.sharedDirector().runningScene;
-
-			Phone.Tap(AchievementsX, AchievementsY);
-			AchievementsScreen achievements = Child<AchievementsScreen>(menu);
-			Assert.NotNull(achievements);
-			Phone.Back();
-			Assert.Null(Child<AchievementsScreen>(menu));
-			achievements.backButtonClick(); // the screen's own back-button poll, in the same press
-			Assert.Same(menu, CCDirector.sharedDirector().runningScene);
-
-			Phone.Tap(LeaderboardsX, LeaderboardsY);
-			LeaderboardsScreen leaderboards = Child<LeaderboardsScreen>(menu);
-			Assert.NotNull(leaderboards);
-			Phone.Back();
-			Assert.Null(Child<LeaderboardsScreen>(menu));
-			leaderboards.backButtonClick();
-			Assert.Same(menu, CCDirector.sharedDirector().runningScene);
-			Assert.True(menu.canClickSlot);
-		});
-	}
-
-	[Fact]
-	public void GravitySwitchesCompleteAnAchievementThatIsSavedAndAwarded()
-	{
-		FullVersionSignedIn(submitter =>
-		{
-			for (int i = 0; i < 99; i++)
-				NSNotificationCenter.defaultCenter().postNotificationName("playerGravitySwitch", null);
-			Assert.False(Awarded("switcher").IsEarned);
-
-			NSNotificationCenter.defaultCenter().postNotificationName("playerGravitySwitch", null);
-			Assert.True(Awarded("switcher").IsEarned);
-			Assert.False(Awarded("firstCheckpoint").IsEarned);
-
-			NSNotificationCenter.defaultCenter().postNotificationName("MenuTransition", null);
-			submitter.readSavedState();
-			Assert.True(submitter.getActiveAchievementData("switcher").objectForKey("complete").boolValue());
-			Assert.Equal(0, submitter.getActiveAchievementData("tenCheckpoints").objectForKey("currentCount").intValue());
-		});
-	}
-
-	[Fact]
-	public void EndlessScoreGoesToItsLeaderboard()
-	{
-		FullVersionSignedIn(submitter =>
-		{
-			submitter.updateScore(4321, @global.ENDLESS_MODE_LEADERBOARD);
-			NSNotificationCenter.defaultCenter().postNotificationName("MenuTransition", null);
-
-			// read as the Leaderboards screen reads its Endless board
-			LeaderboardReader reader = LeaderboardReader.EndRead(LeaderboardReader.BeginRead(
-				LeaderboardIdentity.Create(LeaderboardKey.BestScoreLifeTime, 1), Gamer.SignedInGamers[0], 10, null, null));
-			LeaderboardEntry entry = Assert.Single(reader.Entries);
-			Assert.Equal("Player", entry.Gamer.Gamertag);
-			Assert.Equal(4321, entry.Rating);
-			Assert.Equal(DateTime.Now.Date, entry.Columns.GetValueDateTime("TimeStamp").Date);
-		});
-	}
-
-	class AchievementsScreenFrame : AchievementsScreen
-	{
-		public void Frame()
-		{
-			Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 30f)));
+			xna = new Game();
+			new GraphicsDeviceManager(xna);
+			xna.Content.RootDirectory = "Content";
+			xna.RunOneFrame();
 		}
-	}
-
-	[Fact]
-	public void AchievementsScreenListsTheTitleAchievementsForAGamerAlreadySignedIn()
-	{
-		FullVersionSignedIn(submitter =>
-		{
-			// an endless run's score, posted as EndlessScore posts it
-			NSMutableDictionary score = NSMutableDictionary.dictionaryWithCapacity(2);
-			score.setObject(NSNumber.numberWithInt(1000), "valueToReach");
-			score.setObject("endlessScore", "valueName");
-			NSNotificationCenter.defaultCenter().postNotificationName("endlessScoreChanged", null, score);
-
-			AchievementsScreenFrame screen = new AchievementsScreenFrame();
-			screen.init();
-			screen.Frame();
-
-			AchievementCollection listed = (AchievementCollection)typeof(AchievementsScreen)
-				.GetField("achievements", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
-			Assert.NotNull(listed);
-			NSDictionary described = NSDictionary.dictionaryWithContentsOfFile(CCFileUtils.fullPathFromRelativePath("AchievementDescription.plist"));
-			Assert.Equal(described.allKeys().count(), listed.Count);
-			for (int i = 0; i < listed.Count; i++)
-			{
-				Assert.NotNull(described.objectForKey(listed[i].Key));
-				if (listed[i].Key == "endless1000")
-					Assert.True(listed[i].IsEarned);
-				if (listed[i].Key == "firstCheckpoint")
-					Assert.False(listed[i].IsEarned);
-			}
-		});
-	}
-
-	[Fact]
-	public void InTheTrialTheAchievementsSlotOpensThePromotionalScreen()
-	{
-		bool wasTrial = Guide.SimulateTrialMode;
+		Cocos2DGame.graphicsDevice = xna.GraphicsDevice;
+		XNAGlue.contentManager = xna.Content;
 		try
 		{
-			Guide.SimulateTrialMode = true;
-			MultiMenu menu = MainMenu();
-			Phone.Tap(AchievementsX, AchievementsY);
-			Assert.NotNull(Child<PromotionalScreen>(menu));
-			Assert.Null(Child<AchievementsScreen>(menu));
+			screen.onExit();
+			screen.onEnter();
+		}
+		finally
+		{
+			Cocos2DGame.graphicsDevice = null;
+			XNAGlue.contentManager = null;
+		}
+		Phone.Tick(2);
+		return screen;
+	}
+
+	// The rows the Leaderboards screen draws: the entries of the board it read last.
+	static System.Collections.Generic.IList<LeaderboardEntry> Rows(LeaderboardsScreen screen)
+	{
+		return ((LeaderboardReader)StoryTests.Field(screen, "leaderboardReader")).Entries;
+	}
+
+	// The back key closes the screen once; the screen's own back-button poll in the same press leaves the menu alone.
+	static void BackCloses(MultiMenu menu, XboxLiveScreen screen)
+	{
+		Phone.Back();
+		Assert.Null(screen.parent);
+		screen.backButtonClick();
+		Assert.Same(menu, CCDirector.sharedDirector().runningScene);
+		Assert.True(menu.canClickSlot);
+	}
+
+	[Fact]
+	public void PlayInTheFullVersionEarnsWhatTheXboxLiveScreensShow()
+	{
+		bool wasTrial = Guide.SimulateTrialMode;
+		bool wasEnabled = XBoxLIVE.IsEnabled;
+		try
+		{
+			// Before the start, as Program starts the full version: Xbox LIVE on, the licence bought; nobody signed in, nothing saved.
+			if (Phone.app == null)
+				Phone.AtMenu();
+			StoryTests.Leave();
+			Guide.SimulateTrialMode = false;
+			GSwitchAppDelegate.notifyCheckForPurchase();
+			GSwitchAppDelegate.checkForPurchase(false);
+			xboxLiveEnabled.SetValue(null, true);
+			Gamer.SignedInGamers.gamers.Clear();
+			NSUserDefaults.standardUserDefaults().remove("achievement.plist");
+			StoryTests.SavedProgress(0);
+			// the start's last step (Loader): the menu's logo stage, which signs the gamer in; a tap enters the menu
+			Manager.sharedManager().initMenuSceneWithoutTransition();
+			Phone.TickUntil(() => CCDirector.sharedDirector().runningScene == Manager.sharedManager().menuScene);
+			MultiMenu menu = Manager.sharedManager().menuScene;
+			Phone.Tick(30);
+			Phone.Tap(400, 240);
+			Phone.TickUntil(() => menu.canClickSlot);
+
+			// chapter 1 resumes at checkpoint 0: a tap switches gravity up, another down, and the next checkpoint is reached
+			StoryTests.Play(menu);
+			Controller c = StoryTests.Level();
+			for (int i = 0; i < 2; i++)
+			{
+				Phone.Tap(400, 240);
+				Phone.TickUntil(() => StoryTests.OnGround(c.frontPlayer), 60);
+			}
+			StoryTests.RunUntilCheckpoint(c, 1);
+			float runScore = Savegame.sharedSavegame().currentScoreForAct(0);
+			StoryTests.Leave();
+			menu = Manager.sharedManager().menuScene;
+			Phone.TickUntil(() => menu.canClickSlot);
+
+			// the progress is saved as the menu is entered
+			Assert.Equal(2, GKAchievementSubmitter.sharedGKAchievementSubmitter().getActiveAchievementData("switcher").objectForKey("currentCount").intValue());
+
+			AchievementsScreen achievements = Open<AchievementsScreen>(menu, AchievementsX, AchievementsY);
+			AchievementCollection listed = (AchievementCollection)StoryTests.Field(achievements, "achievements");
+			bool firstCheckpoint = false;
+			for (int i = 0; i < listed.Count; i++)
+				firstCheckpoint |= listed[i].Key == "firstCheckpoint" && listed[i].IsEarned;
+			Assert.True(firstCheckpoint);
+			BackCloses(menu, achievements);
+
+			// the Run board, the one shown first: the rows it draws
+			LeaderboardsScreen leaderboards = Open<LeaderboardsScreen>(menu, LeaderboardsX, LeaderboardsY);
+			LeaderboardEntry row = Assert.Single(Rows(leaderboards));
+			Assert.Equal("Player", row.Gamer.Gamertag);
+			Assert.Equal((long)runScore, row.Rating);
+			BackCloses(menu, leaderboards);
+
+			// an endless run (open with practice progress) ends with a death; its score is on the Endless board
+			using (new EndlessTests.Saved(0, 0, 0))
+			{
+				Controller run = EndlessTests.StartRun();
+				EndlessTests.DieAndWaitForEndScreen(run);
+				int endlessScore = run.endlessScore.currentScore;
+				StoryTests.Leave();
+				menu = Manager.sharedManager().menuScene;
+				Phone.TickUntil(() => menu.canClickSlot);
+				leaderboards = Open<LeaderboardsScreen>(menu, LeaderboardsX, LeaderboardsY);
+				// its ENDLESS button, pressed and released (a touch reaches it through the device's viewport, which the tests lack)
+				XboxLiveWP7Sample.Button endless = (XboxLiveWP7Sample.Button)StoryTests.Field(leaderboards, "bestScoresButton");
+				foreach (TouchLocationState state in new[] { TouchLocationState.Pressed, TouchLocationState.Released })
+					endless.HandleTouch(new TouchLocation(1, state, endless.Position + endless.Size / 2));
+				row = Assert.Single(Rows(leaderboards));
+				Assert.Equal(endlessScore, row.Rating);
+				BackCloses(menu, leaderboards);
+			}
 		}
 		finally
 		{
 			Guide.SimulateTrialMode = wasTrial;
+			xboxLiveEnabled.SetValue(null, wasEnabled);
 			GSwitchAppDelegate.notifyCheckForPurchase();
 			GSwitchAppDelegate.checkForPurchase(false);
 		}

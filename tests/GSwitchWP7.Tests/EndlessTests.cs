@@ -18,7 +18,7 @@ public class EndlessTests
 		return menu;
 	}
 
-	static Controller StartRun()
+	internal static Controller StartRun()
 	{
 		TapEndless();
 		Phone.TickUntil(() => Scene is Controller && ((Controller)Scene).levelState == LevelState.kLevelStateRunning);
@@ -26,7 +26,7 @@ public class EndlessTests
 	}
 
 	// Lets the player run off the end of the start section without a tap; returns the end screen once it takes taps.
-	static EndlessEndLevelScreen DieAndWaitForEndScreen(Controller c)
+	internal static EndlessEndLevelScreen DieAndWaitForEndScreen(Controller c)
 	{
 		Phone.TickUntil(() => c.children.items.OfType<EndlessEndLevelScreen>().Any() || c.children.items.OfType<Popup>().Any());
 		if (!c.children.items.OfType<EndlessEndLevelScreen>().Any())
@@ -48,7 +48,7 @@ public class EndlessTests
 		return (string)typeof(CCLabel).GetField("string_", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(node.getChildByTag(tag));
 	}
 
-	sealed class Saved : IDisposable
+	internal sealed class Saved : IDisposable
 	{
 		readonly Savegame save = Savegame.sharedSavegame();
 		readonly int practice, act2, highest, deaths;

@@ -92,7 +92,7 @@ public class StoryTests : IDisposable
 	}
 
 	// PLAY: in the trial it starts chapter 1 at once; in full it goes PLAY, SINGLE, STORY, RUN.
-	static void Play(MultiMenu menu)
+	internal static void Play(MultiMenu menu)
 	{
 		int taps = Utils.isLite() ? 1 : 4;
 		for (int i = 0; i < taps; i++)

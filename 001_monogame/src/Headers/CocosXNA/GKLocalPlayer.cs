@@ -44,6 +44,7 @@ public class GKLocalPlayer : NSObject
             }
             Guide.ShowSignIn( 1, false );
             _authenticated = true;
+            NSNotificationCenter.defaultCenter().postNotificationName( GKPlayerAuthenticationDidChangeNotificationName, this );
             completionHandler.Invoke( null );
         }
         else
