@@ -200,6 +200,13 @@ public class MultiplayerTests
 				for (int j = 0; j < 4; j++)
 					Assert.True((i == j) == (before[j] != PlayerWithId(c, all[j]).gravity), "tap " + all[i] + " at " + quadrant[i].x + "," + quadrant[i].y + " player " + all[j] + " " + before[j] + " -> " + PlayerWithId(c, all[j]).gravity);
 			}
+
+			// two fingers in one corner at once switch that player once
+			Gravity first = PlayerWithId(c, all[0]).gravity;
+			NSSet fingers = new NSSet().initWithObjects(new UITouch(quadrant[0].y, quadrant[0].x), new UITouch(quadrant[0].y + 10, quadrant[0].x + 10));
+			UIView.touchDelegate.touchesBegan(fingers, new UIEvent());
+			UIView.touchDelegate.touchesEnded(fingers, new UIEvent());
+			SwitchDone(() => first != PlayerWithId(c, all[0]).gravity);
 		});
 	}
 

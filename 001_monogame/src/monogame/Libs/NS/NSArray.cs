@@ -177,7 +177,7 @@ public class NSArray : NSArray<object>
 
     public NSArray initWithObjects(object[] array, int length)
     {
-        this.items = new List<object>(array);
+        this.items = new List<object>(array.Take(length));
 
         return this;
     }
@@ -353,7 +353,10 @@ public class NSMutableSet : NSSet
 
     public void addObject(object value)
     {
-        this.items.Add(value);
+        if (!this.items.Contains(value))
+        {
+            this.items.Add(value);
+        }
     }
 
     public void removeObject(object value)

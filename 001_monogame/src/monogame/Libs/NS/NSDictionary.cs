@@ -128,7 +128,7 @@ public class NSDictionary : NSDictionary<object>
 
     public NSDictionary initWithObjects(object[] values, string[] keys, int length)
     {
-        for (int i = 0; i < keys.Length; i++)
+        for (int i = 0; i < length; i++)
         {
             items[keys[i]] = values[i];
         }
