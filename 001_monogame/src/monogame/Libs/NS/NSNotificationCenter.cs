@@ -80,7 +80,7 @@ public class NSNotificationCenter : NSObject
         {
             if (observersOfName[i].Observer == observer)
             {
-                if (observersOfName[i].Object == @object || observersOfName[i].Object == null)
+                if (@object == null || observersOfName[i].Object == @object)
                 {
                     observersOfName.RemoveAt(i);
                     i--;
