@@ -23,6 +23,11 @@ namespace DLCFramework
                 {
                     ZipArchiveEntry entry = archive.Entries[i];
                     string entryPath = entry.FullName.Replace('\\', '/');
+                    if (entryPath.StartsWith("/") || Path.IsPathRooted(entryPath) || Array.IndexOf(entryPath.Split('/'), "..") >= 0)
+                    {
+                        throw new InvalidDataException("Invalid entry path in archive: " + entry.FullName);
+                    }
+
                     string targetPath = Path.Combine(targetFolder, entryPath);
 
                     if (entryPath.EndsWith("/"))
