@@ -326,7 +326,15 @@ public class AchievementsScreen : XboxLiveScreen
 			this.earnedAchievements = 0;
 			
 		    // empty list replaced by current achievements
-		    this.achievements = signedInGamer.EndGetAchievements(result);
+		    try
+		    {
+		        this.achievements = signedInGamer.EndGetAchievements(result);
+		    }
+		    catch (Exception)
+		    {
+		        this.gamestate = AchievementsScreen.GameState.Error;
+		        return;
+		    }
 		    
 		    // create list of achievements in achievement screen
 		    for (int i = 0; i < this.achievements.Count; i++)
