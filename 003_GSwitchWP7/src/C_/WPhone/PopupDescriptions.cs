@@ -478,7 +478,7 @@ public class PopupTitleDescription : PopupSectionDescription
 			_height = StdC.fmaxf(_height, _topLeftBorder.y + _front.minSize.height + _bottomRightBorder.y);
 			_height = StdC.fmaxf(_height, _back.minSize.height);
 			_size.height = _height;
-			_size.width = StdC.fmaxf(_front.minSize.width, _topLeftBorder.x + _back.minSize.width + _bottomRightBorder.x);
+			_size.width = StdC.fmaxf(_back.minSize.width, _topLeftBorder.x + _front.minSize.width + _bottomRightBorder.x);
 		}
 		return this;
 	}
