@@ -77,6 +77,10 @@ public class AnimationController : CCNode
     {
         string suffixName = NSString.stringByAppendingString(name, _animationSuffix);
         AnimationDefinition def = (AnimationDefinition)Manager.sharedManager().playerAnimations.objectForKey(suffixName);
+        if(def is null)
+        {
+            return;
+        }
         Animation anim = Animation.animationWithDefinition(def, _target, endCallback);
         anim.respondToSpeedChanges = changeSpeed;
         _animations.setObject(anim, name);
