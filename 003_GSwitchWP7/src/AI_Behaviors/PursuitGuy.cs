@@ -323,7 +323,7 @@ public class PursuitGuy : Player
         float sonicOffsetAngle = 0;
         _recoilPoint = CGPoint.Zero;
 
-        if ((angle < RECOIL_SQRT_DISTANCE) && (angle > -FRONT_SHOOTING_RANGE))
+        if ((angle <= RECOIL_SQRT_DISTANCE) && (angle >= -FRONT_SHOOTING_RANGE))
         {
             animName = "killFront";
             _recoilPoint.x -= RECOIL_DISTANCE;
