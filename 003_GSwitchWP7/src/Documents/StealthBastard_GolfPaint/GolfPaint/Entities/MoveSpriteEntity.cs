@@ -50,7 +50,7 @@ public class MoveSpriteEntity : XTriggeredEntity
 
 		CCSprite sprite = controller.getSpriteByName(_spriteName);
 		CCSprite spriteFlash = null;
-		if (Manager.sharedManager().controller.tileMapTinted)
+		if (sprite != null && Manager.sharedManager().controller.tileMapTinted)
 		{
 			ccColor4B desiredTintColor = Manager.sharedManager().controller.desiredTintColor;
 			sprite.color = new ccColor3B(desiredTintColor.r, desiredTintColor.g, desiredTintColor.b);
