@@ -29,7 +29,7 @@ namespace GSwitchWP7
 		{
 			if (base.init() != null)
 			{
-				this._position = p.position;
+				this._position = pos;
 				this._gravity = p.gravity;
 				this._speed = p.speed.baseSpeed;
 				this._shouldInvert = shouldInvert;
