@@ -26,7 +26,7 @@ public class HighScoresScene : MCScene, GKLeaderboardViewControllerDelegate, GKA
 	public void createList(CGPoint pos, CGSize size)
 	{
 		list = (List) new List().initWithHSScene(this).autorelease();
-		list.position = new CGPoint(pos.x + size.width * 0.5f, pos.x + size.height);
+		list.position = new CGPoint(pos.x + size.width * 0.5f, pos.y + size.height);
 		list.anchorPoint = new CGPoint(.5f, 1f);
 
 		this.addChild(list, 0);
