@@ -717,6 +717,8 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 		
 		_collider.players = _players;
 		_collider.pursuitGuys = _pursuitGuys;
+		_collider.patrolGuys = _patrolGuys;
+		_collider.bullets = _bullets;
 
 		// reset the camera
 		CameraMode mode = _camera.mode;
@@ -2498,7 +2500,8 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 				_didTutorial = true;
 				Savegame.sharedSavegame().didTutorial = true;
 			}
-			_score.notifyCheckpointReached(cp.checkpointId);
+			if (_score != null)
+				_score.notifyCheckpointReached(cp.checkpointId);
 		}
 
 		// mark the checkpoint for a review request
@@ -2564,7 +2567,8 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 		effect.sprite.position = NSObject.ccpAdd(effect.sprite.position, NSObject.ccpMult(CGPoint.Zero, Manager.sharedManager().configuration.iPadToLocal));
 		_effects.addObject(effect);
 
-		_checkPointClearedAnimation.startWithScore(_score != null ? _score.lastTimeBonusAdded : 0);
+		if (_checkPointClearedAnimation != null)
+			_checkPointClearedAnimation.startWithScore(_score != null ? _score.lastTimeBonusAdded : 0);
 	}
 
 	public CCSprite getSpriteByName(string spriteName)
