@@ -114,10 +114,10 @@ using CocosDenshion;
 		{
 			byte opacity = 0;
 			if (speed > 800) {
-				opacity = (byte)(speed * 255 / 6000f * 1.1f);
+				opacity = (byte)System.Math.Min(255f, speed * 255 / 6000f * 1.1f);
 				opacity = (byte)opacity;
 			}
-			opacity = (byte)(opacity * 1.9f);
+			opacity = (byte)System.Math.Min(255f, opacity * 1.9f);
 			this.changeOpacityTo(opacity);
 		}
 		
@@ -125,7 +125,7 @@ using CocosDenshion;
 		{
 			byte opacity = 0;
 			if (speed > 800) {
-				opacity = (byte)(speed * 255 / 6000f);
+				opacity = (byte)System.Math.Min(255f, speed * 255 / 6000f);
 				opacity = (byte)opacity;
 			}
 			LevelState levelState = Manager.sharedManager().controller != null ? Manager.sharedManager().controller.levelState : LevelState.kLevelStateManual;
