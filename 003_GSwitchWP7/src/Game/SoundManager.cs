@@ -160,6 +160,13 @@ public class SoundManager : CCNode
 	/// <param name="musicName">The name of the new music to play.</param>
 	public void fadeInMusic(string musicName)
 	{
+		if (musicName != null && _musicState != MusicState.kMusicStateStopped && !NSString.isEqualToString(musicName, _musicPlaying))
+		{
+			fadeOutCurrentMusic();
+			queueMusicToPlay(musicName);
+			return;
+		}
+
 		_elapsedTime = 0;
 		SimpleAudioEngine.sharedEngine().backgroundMusicVolume = 0;
 
@@ -229,6 +236,12 @@ public class SoundManager : CCNode
 				if (NSString.isEqualToString(musicName, _musicPlaying) && _musicScheduledToPlay == null)
 				{
 					return;
+				}
+
+				if (_musicScheduledToPlay != null)
+				{
+					_musicScheduledToPlay.release();
+					_musicScheduledToPlay = null;
 				}
 
 				// Same music is already queued
