@@ -164,10 +164,9 @@ namespace GSwitchWP7
 
 			// Buttons
 			NSArray ary = (NSArray)data.objectForKey("Buttons");
-			if (ary == null) return this;
 
-			NSMutableArray buttons = NSMutableArray.arrayWithCapacity(ary.count());
-			foreach (NSDictionary d in ary)
+			NSMutableArray buttons = NSMutableArray.arrayWithCapacity(ary != null ? ary.count() : 0);
+			if (ary != null) foreach (NSDictionary d in ary)
 			{
 				buttons.addObject(PopupButtonDescription.factoryAllocWithData((NSDictionary)d));
 			}
