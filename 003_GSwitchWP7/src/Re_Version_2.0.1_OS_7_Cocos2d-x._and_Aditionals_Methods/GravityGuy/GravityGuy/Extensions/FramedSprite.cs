@@ -281,8 +281,8 @@ public class FramedSprite : CCNode, CCRGBAProtocol {
         Single px = _placeSprites[0, 0].contentSize.width;
         Single py = _placeSprites[0, 0].contentSize.height;
 
-        Single requestedWidth = px + calAproximatedSize(repetitionSize.width, preference, 1.0f) * repetitionSize.width;
-        Single requestedHeight = py + calAproximatedSize(repetitionSize.height, preference, 1.0f) * repetitionSize.height;
+        Single requestedWidth = px + calAproximatedSize(repetitionSize.width, preference, 1.0f) * _placeSprites[1, 1].contentSize.width;
+        Single requestedHeight = py + calAproximatedSize(repetitionSize.height, preference, 1.0f) * _placeSprites[1, 1].contentSize.height;
 
         return new CGSize(requestedWidth + _placeSprites[2, 0].contentSize.width,
                                       requestedHeight + _placeSprites[0, 2].contentSize.height);
