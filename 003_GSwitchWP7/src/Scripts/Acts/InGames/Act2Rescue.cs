@@ -97,7 +97,7 @@ public class Act2Rescue : InGameAnimation
         base.dealloc();
 
         CCSprite pursuitGuy = null;
-        for (int i = 0; i < TOTAL_PURSUIT_GUYS; i++)
+        for (int i = 0; _pursuitGuys != null && i < TOTAL_PURSUIT_GUYS; i++)
         {
             pursuitGuy = (CCSprite)_pursuitGuys.objectAtIndex(i);
 
@@ -107,7 +107,7 @@ public class Act2Rescue : InGameAnimation
         _pursuitGuys.release();
         _pgRunAnim.release();
 
-        for (int i = 0; i < TOTAL_PURSUIT_GUYS; i++)
+        for (int i = 0; _pursuitGuysDieAnims != null && i < _pursuitGuysDieAnims.count(); i++)
         {
             Animation pursuitGuyAnim = (Animation)_pursuitGuysDieAnims.objectAtIndex(i);
             pursuitGuyAnim.release();
@@ -115,7 +115,7 @@ public class Act2Rescue : InGameAnimation
 
         _pursuitGuysDieAnims.release();
 
-        for (int i = 0; i < TOTAL_PURSUIT_GUYS; i++)
+        for (int i = 0; _elapsedTimes != null && i < _elapsedTimes.count(); i++)
         {
             MutableFloat mutableFloat = (MutableFloat)_elapsedTimes.objectAtIndex(i);
             mutableFloat.release();
