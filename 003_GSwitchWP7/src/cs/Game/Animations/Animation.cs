@@ -97,6 +97,8 @@ public class Animation : CCNode
     if((this.initWithDefinition(def, target)) != null)
     {
       _speed = speed;
+      _spf = _definition.spf / _speed;
+      _loopTime = _definition.numFrames * _spf;
     }
     return this;
   }
