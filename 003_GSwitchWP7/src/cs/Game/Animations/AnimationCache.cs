@@ -124,5 +124,6 @@ public class AnimationCache : NSObject
           }
           releaseCache.addObject(sprite);
       }
+      _allocations[@object] = NSMutableArray.arrayWithCapacity(10);
     }   
 }
