@@ -462,12 +462,12 @@ public class MultiMenu : MCScene, GKLeaderboardViewControllerDelegate,
 
             checkbox = (MultiMenuCheckboxOption)new MultiMenuCheckboxOption().initWithScreen(screen, 1);
             checkbox.setImage("MultiMenu_soundFX", NSObject.ccpAdd(labelPos[1], _offset("soundFX1")));
-            option.calcRelativePos(_slots[1]);
+            checkbox.calcRelativePos(_slots[1]);
             screen.setOption(1, checkbox);
 
             checkbox = (MultiMenuCheckboxOption)new MultiMenuCheckboxOption().initWithScreen(screen, 0);
             checkbox.setImage("MultiMenu_music", NSObject.ccpAdd(labelPos[0], _offset("music0")));
-            option.calcRelativePos(_slots[0]);
+            checkbox.calcRelativePos(_slots[0]);
             screen.setOption(0, checkbox);
 
             option = (MultiMenuSingleTextOption)new MultiMenuSingleTextOption().initWithScreen(screen, 2);
