@@ -416,8 +416,8 @@ public class Player : CCNode, AnimationTarget {
 			_isVerticallyAdjusted = true;
 			_isVerticallyAdjustedByPlayer = true;
 		} else {
-			_isHorizontallyAdjusted = false;
-			_isHorizontallyAdjustedByPlayer = false;
+			_isHorizontallyAdjusted = true;
+			_isHorizontallyAdjustedByPlayer = true;
 		}
 	}
 
