@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input.Touch;
 using Xunit;
 
-// Achievements and leaderboards (job 10): earned in play in the full version, shown by the Xbox LIVE screens.
+// Achievements and leaderboards: earned in play in the full version, shown by the Xbox LIVE screens.
 public class AchievementTests
 {
 	// Centres of the main menu's ACHIEVEMENTS and LEADERBOARDS slots (landscape, origin bottom left).

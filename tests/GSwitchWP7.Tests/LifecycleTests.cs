@@ -5,7 +5,7 @@ using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
-// The review request, suspend and resume, and the back key on the screens (jobs 12 and 13).
+// The review request, suspend and resume, and the back key on the screens.
 public class LifecycleTests
 {
 	// Sends an application event to the delegate by name, as Cocos2DGame does.

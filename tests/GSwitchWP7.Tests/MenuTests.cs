@@ -6,7 +6,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
-// Job 6: the start to the main menu, the menu's screens, and the options (music, sound, reset scores).
+// The start to the main menu, the menu's screens, and the options (music, sound, reset scores).
 public class MenuTests
 {
 	static readonly FieldInfo screensField = typeof(MultiMenu).GetField("_screens", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -4,7 +4,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
-// Job 8 (issue 11): local multiplayer, 2 to 4 players on one device.
+// Local multiplayer, 2 to 4 players on one device.
 public class MultiplayerTests
 {
 	static readonly FieldInfo winsField = typeof(MultiPlayerLevelLoader).GetField("_playerIdToWins", BindingFlags.NonPublic | BindingFlags.Instance);

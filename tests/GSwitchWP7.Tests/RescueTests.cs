@@ -4,7 +4,7 @@ using System.Reflection;
 using Xunit;
 using Microsoft.Xna.Framework.GamerServices;
 
-// Job 8: story chapter 2 "Rescue": the gate on the story screen, the comic, the night level and the rescue ending.
+// Story chapter 2 "Rescue": the gate on the story screen, the comic, the night level and the rescue ending.
 public class RescueTests
 {
 	const string Chapter2Product = "com.norronor.gravityguywp7.chapter2";

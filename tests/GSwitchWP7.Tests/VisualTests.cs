@@ -4,7 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
-// Job "visual": what the comic and the popups put on screen lines up with what they stand for.
+// What the comic and the popups put on screen lines up with what they stand for.
 public class VisualTests : IDisposable
 {
 	static CGPoint World(CCNode node, float x, float y)
