@@ -106,7 +106,7 @@ public static class NSString
 				{
 					long v = ToLong(arg);
 					next++;
-					ulong u = (arg is int || arg is uint || arg is short || arg is Enum) && v < 0 ? (ulong)(uint)(int)v : (ulong)v;
+					ulong u = (arg is int || arg is uint || arg is short || arg is Enum) && v < 0 ? (uint)(int)v : (ulong)v;
 					if (conv == 'u') body = u.ToString(C);
 					else if (conv == 'o') body = Convert.ToString((long)u, 8);
 					else body = u.ToString(conv == 'x' ? "x" : "X", C);

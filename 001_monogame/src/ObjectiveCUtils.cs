@@ -470,7 +470,7 @@ public partial class NSObject : id
 	public const NSComparisonResult NSOrderedAscending = NSComparisonResult.NSOrderedAscending, NSOrderedSame = NSComparisonResult.NSOrderedSame, NSOrderedDescending = NSComparisonResult.NSOrderedDescending;
 	public virtual string description()
 	{
-		return ((object)this.GetType()).ToString();
+		return this.GetType().ToString();
 	}
 	public override string ToString()
 	{

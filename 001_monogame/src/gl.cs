@@ -208,7 +208,7 @@ public static class gl
 	{
 		return new VertexPositionColorTexture(
 			new Vector3( v.vertices.x, v.vertices.y, v.vertices.z ),
-			new Color( (int)v.colors.r, (int)v.colors.g, (int)v.colors.b, (int)v.colors.a ),
+			new Color(v.colors.r, v.colors.g, v.colors.b, (int)v.colors.a ),
 			new Vector2( v.texCoords.u, v.texCoords.v )
 			);
 	}
@@ -336,7 +336,7 @@ public static class gl
 				if ( enabledClientColorArray )
 				{
 					int j = ( start + i ) * colorStride;
-					pointList[ i ].Color = new Color( (int)colorData[ j ], (int)colorData[ j + 1 ], (int)colorData[ j + 2 ], (int)colorData[ j + 3 ] );
+					pointList[ i ].Color = new Color(colorData[j], colorData[j + 1], colorData[j + 2], (int)colorData[ j + 3 ] );
 				}
 				if ( enabledClientTexCoordArray )
 				{

@@ -100,8 +100,8 @@ public class Achievement : NSObject
     
     public virtual object initWithDictionary(NSDictionary data, string iid) {
         if (base.init() != null) {
-            _id = ((string)iid).retain();
-            _data = ((NSDictionary)data).retain<NSDictionary>();
+            _id = iid.retain();
+            _data = data.retain<NSDictionary>();
             _isSubmited = true;
             _isComplete = false;
             _allowIntermediateProgress = false;

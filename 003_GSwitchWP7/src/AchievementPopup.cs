@@ -21,9 +21,9 @@ public class AchievementPopup : CCNode {
             _label = CCLabel.labelWithString("Debug Launch", "defaultFont.ttf", 30 * iPadToLocal);
             _label.anchorPoint = new CGPoint(0, 0.5f);
             addChild(_label, 1);
-            _action = (CCIntervalAction)(CCSequence.actions(CCMoveBy.actionWithDuration(0.3f, new CGPoint(0, -this.contentSize.height)),
+            _action = (CCSequence.actions(CCMoveBy.actionWithDuration(0.3f, new CGPoint(0, -this.contentSize.height)),
                                               CCDelayTime.actionWithDuration(1.5f),
-                                              CCMoveBy.actionWithDuration(0.3f, new CGPoint(0,this.contentSize.height)),
+                                              CCMoveBy.actionWithDuration(0.3f, new CGPoint(0, this.contentSize.height)),
                                               CCCallFuncN.actionWithTarget(this, new SEL("doneCallback")))).retain();
             position = new CGPoint(winSize.width * 0.5f, winSize.height);
         }

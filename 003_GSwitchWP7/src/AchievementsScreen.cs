@@ -234,7 +234,7 @@ public class AchievementsScreen : XboxLiveScreen
 				pos.X = 120;
 				pos.Y += (titleFont.LineSpacing - 5);
 	            string earnedAchievementsText = this.earnedGamerScore + " / " + this.maxGamerScore + " G";
-				pos.X = 700 - mainFont.MeasureString((string) earnedAchievementsText).X;
+				pos.X = 700 - mainFont.MeasureString(earnedAchievementsText).X;
 	            spriteBatch.DrawString(mainFont, earnedAchievementsText, pos, Color.White);
 	
 	            // 'achievement max / earned'

@@ -141,31 +141,31 @@ public class Act2Rescue : InGameAnimation
         CCSpriteFrame spriteFrame = null;
 
         _doorNode = CCNode.node();
-        ((CCNode)Manager.sharedManager().controller).addChild(_doorNode, 2);
+        Manager.sharedManager().controller.addChild(_doorNode, 2);
 
         spriteFrame = Utils.getSpriteFrame("Door_Middle1.png");
         _fakeDepth = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)_fakeDepth).rotation = 0f;
-        ((CCNode)_fakeDepth).position = new CGPoint(300264.8f * @global.IPADTOLOCAL, 505.5f * @global.IPADTOLOCAL);
-        ((CCNode)_fakeDepth).anchorPoint = new CGPoint(0f, 1f);
+        _fakeDepth.rotation = 0f;
+        _fakeDepth.position = new CGPoint(300264.8f * @global.IPADTOLOCAL, 505.5f * @global.IPADTOLOCAL);
+        _fakeDepth.anchorPoint = new CGPoint(0f, 1f);
 
-        _doorNode.addChild((CCNode)_fakeDepth, 2);
+        _doorNode.addChild(_fakeDepth, 2);
 
         spriteFrame = Utils.getSpriteFrame("Door_Left.png");
         _leftDoor = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)_leftDoor).rotation = 0f;
-        ((CCNode)_leftDoor).position = new CGPoint(300226.8f * @global.IPADTOLOCAL, 505.5f * @global.IPADTOLOCAL);
-        ((CCNode)_leftDoor).anchorPoint = new CGPoint(0f, 1f);
+        _leftDoor.rotation = 0f;
+        _leftDoor.position = new CGPoint(300226.8f * @global.IPADTOLOCAL, 505.5f * @global.IPADTOLOCAL);
+        _leftDoor.anchorPoint = new CGPoint(0f, 1f);
 
-        _doorNode.addChild((CCNode)_leftDoor, 5);
+        _doorNode.addChild(_leftDoor, 5);
 
         spriteFrame = Utils.getSpriteFrame("Door_Right.png");
         _rightDoor = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)_rightDoor).rotation = 0f;
-        ((CCNode)_rightDoor).position = new CGPoint(300196.8f * @global.IPADTOLOCAL, 506.5f * @global.IPADTOLOCAL);
-        ((CCNode)_rightDoor).anchorPoint = new CGPoint(0f, 1f);
+        _rightDoor.rotation = 0f;
+        _rightDoor.position = new CGPoint(300196.8f * @global.IPADTOLOCAL, 506.5f * @global.IPADTOLOCAL);
+        _rightDoor.anchorPoint = new CGPoint(0f, 1f);
 
-        _doorNode.addChild((CCNode)_rightDoor, 5);
+        _doorNode.addChild(_rightDoor, 5);
     }
 
     public void setupHologram()
@@ -181,89 +181,89 @@ public class Act2Rescue : InGameAnimation
         key = "hologram_frame.png";
         spriteFrame = Utils.getSpriteFrame("Hologram_Monitor.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(300541.03f * @global.IPADTOLOCAL, 478.05f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(300541.03f * @global.IPADTOLOCAL, 478.05f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _spriteNode.addChild((CCNode)sprite, 6);
+        _spriteNode.addChild(sprite, 6);
         _nameToSprite.setObject(sprite, key);
 
 
         key = "hologram_gg.png";
         spriteFrame = Utils.getSpriteFrame("Hologram_Graphic1.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(300545.03f * @global.IPADTOLOCAL, 465f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(300545.03f * @global.IPADTOLOCAL, 465f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _spriteNode.addChild((CCNode)sprite, 6);
+        _spriteNode.addChild(sprite, 6);
         _nameToSprite.setObject(sprite, key);
 
         key = "hologram__text.png";
         spriteFrame = Utils.getSpriteFrame("Hologram_Graphic3.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(300551.53f * @global.IPADTOLOCAL, 411.5f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(300551.53f * @global.IPADTOLOCAL, 411.5f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _spriteNode.addChild((CCNode)sprite, 6);
+        _spriteNode.addChild(sprite, 6);
         _nameToSprite.setObject(sprite, key);
 
         key = "hologram_circle.png";
         spriteFrame = Utils.getSpriteFrame("Hologram_Graphic4.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(300545.53f * @global.IPADTOLOCAL, 382.5f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(300545.53f * @global.IPADTOLOCAL, 382.5f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _spriteNode.addChild((CCNode)sprite, 6);
+        _spriteNode.addChild(sprite, 6);
         _nameToSprite.setObject(sprite, key);
 
         key = "hologram_buttons.png";
         spriteFrame = Utils.getSpriteFrame("Hologram_Graphic5.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(300555.53f * @global.IPADTOLOCAL, 348.5f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(300555.53f * @global.IPADTOLOCAL, 348.5f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _spriteNode.addChild((CCNode)sprite, 6);
+        _spriteNode.addChild(sprite, 6);
         _nameToSprite.setObject(sprite, key);
 
         key = "hologram_red1.png";
         spriteFrame = Utils.getSpriteFrame("Hologram_Graphic2.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(300566.03f * @global.IPADTOLOCAL, 414.5f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(300566.03f * @global.IPADTOLOCAL, 414.5f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _spriteNode.addChild((CCNode)sprite, 6);
+        _spriteNode.addChild(sprite, 6);
         _nameToSprite.setObject(sprite, key);
 
         key = "hologram_red2.png";
         spriteFrame = Utils.getSpriteFrame("Hologram_Graphic2.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(300565.53f * @global.IPADTOLOCAL, 402.5f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(300565.53f * @global.IPADTOLOCAL, 402.5f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _spriteNode.addChild((CCNode)sprite, 6);
+        _spriteNode.addChild(sprite, 6);
         _nameToSprite.setObject(sprite, key);
 
         key = "hologram_red3.png";
         spriteFrame = Utils.getSpriteFrame("Hologram_Graphic2.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(300565.03f * @global.IPADTOLOCAL, 390.0f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(300565.03f * @global.IPADTOLOCAL, 390.0f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _spriteNode.addChild((CCNode)sprite, 6);
+        _spriteNode.addChild(sprite, 6);
         _nameToSprite.setObject(sprite, key);
     }
 
     public void setupPod()
     {
         _podNode = CCNode.node();
-        ((CCNode)Manager.sharedManager().controller).addChild(_podNode, 7);
+        Manager.sharedManager().controller.addChild(_podNode, 7);
 
         _podAnimator = (Animator) new Animator().initAnimationsFromFile("pod.plist");
 
@@ -274,12 +274,12 @@ public class Act2Rescue : InGameAnimation
         key = "pod_off.png";
         spriteFrame = Utils.getSpriteFrame("Pod_Off.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(300205.44f * @global.IPADTOLOCAL, 661f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).visible = false;
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(300205.44f * @global.IPADTOLOCAL, 661f * @global.IPADTOLOCAL);
+        sprite.visible = false;
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _podNode.addChild((CCNode)sprite, 0);
+        _podNode.addChild(sprite, 0);
         _nameToSprite.setObject(sprite, key);
     }
            
@@ -305,7 +305,7 @@ public class Act2Rescue : InGameAnimation
 		CCScene controller = Manager.sharedManager().controller;
 
 		_spriteNode = CCNode.node();
-		((CCNode)controller).addChild(_spriteNode, 3);
+        controller.addChild(_spriteNode, 3);
 
 		setupSlidingDoor();
 		setupHologram();
@@ -382,23 +382,23 @@ public class Act2Rescue : InGameAnimation
         _rayHidden = false;
 
         _ray = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("ray", "png"));
-        ((CCNode)_ray).anchorPoint = new CGPoint(1f, 0.5f);
-        ((CCNode)_ray).position = new CGPoint(930f * @global.IPADTOLOCAL, 350f * @global.IPADTOLOCAL);
+        _ray.anchorPoint = new CGPoint(1f, 0.5f);
+        _ray.position = new CGPoint(930f * @global.IPADTOLOCAL, 350f * @global.IPADTOLOCAL);
 
-        ((CCNode)Manager.sharedManager().controller).addChild(_ray, 3);
+        Manager.sharedManager().controller.addChild(_ray, 3);
     }
 
     public void animateRay()
     {
         CCAction rayScaleAction = CCScaleBy.actionWithDuration(1.1f, 10f, 4f);
-        ((CCNode)_ray).runAction(rayScaleAction);
+        _ray.runAction(rayScaleAction);
     }
 
     public void hideRay()
     {
-        ((CCNode)_ray).anchorPoint = new CGPoint(0f, 0.5f);
+        _ray.anchorPoint = new CGPoint(0f, 0.5f);
         CCAction rayFadeOutAction = CCSequence.actions(CCFadeOut.actionWithDuration(0.3f), CCCallFuncN.actionWithTarget(this, new SEL("hideNode")), null);
-        ((CCNode)_ray).runAction(rayFadeOutAction);
+        _ray.runAction(rayFadeOutAction);
     }
 
     public void setupBeam()
@@ -407,9 +407,9 @@ public class Act2Rescue : InGameAnimation
         _beamAnimator = (Animator) new Animator().initAnimationsFromFile("beam.plist");
 
         _beamNode = CCNode.node();
-        ((CCNode)Manager.sharedManager().controller).addChild(_beamNode, 3);
+        Manager.sharedManager().controller.addChild(_beamNode, 3);
 
-        ((CCNode)_beamNode).position = new CGPoint(0f, -85f * @global.IPADTOLOCAL);
+        _beamNode.position = new CGPoint(0f, -85f * @global.IPADTOLOCAL);
 
         string key = "";
 
@@ -417,137 +417,137 @@ public class Act2Rescue : InGameAnimation
 
         key = "beam_small.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_small", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(479.3f * @global.IPADTOLOCAL, 689.55f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(479.3f * @global.IPADTOLOCAL, 689.55f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "beam_small_2.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_small", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(151.3f * @global.IPADTOLOCAL, 660.65f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(151.3f * @global.IPADTOLOCAL, 660.65f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "beam.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(426f * @global.IPADTOLOCAL, 651.05f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(426f * @global.IPADTOLOCAL, 651.05f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "beam_2.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(365.5f * @global.IPADTOLOCAL, 693.05f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(365.5f * @global.IPADTOLOCAL, 693.05f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle1.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(624.6f * @global.IPADTOLOCAL, 282.3f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(624.6f * @global.IPADTOLOCAL, 282.3f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle2.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(387.4f * @global.IPADTOLOCAL, 363.3f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(387.4f * @global.IPADTOLOCAL, 363.3f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle3.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(369.8f * @global.IPADTOLOCAL, 426.5f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(369.8f * @global.IPADTOLOCAL, 426.5f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle4.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(548.35f * @global.IPADTOLOCAL, 567.5f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(548.35f * @global.IPADTOLOCAL, 567.5f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle5.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(450.2f * @global.IPADTOLOCAL, 615.5f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(450.2f * @global.IPADTOLOCAL, 615.5f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle6.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(540.15f * @global.IPADTOLOCAL, 593.5f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(540.15f * @global.IPADTOLOCAL, 593.5f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle7.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(584f * @global.IPADTOLOCAL, 473.6f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(584f * @global.IPADTOLOCAL, 473.6f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle8.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(406.1f * @global.IPADTOLOCAL, 546.5f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(406.1f * @global.IPADTOLOCAL, 546.5f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle9.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(586.4f * @global.IPADTOLOCAL, 345.55f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(586.4f * @global.IPADTOLOCAL, 345.55f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle10.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(329.55f * @global.IPADTOLOCAL, 212.55f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(329.55f * @global.IPADTOLOCAL, 212.55f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
 
         key = "light_circle11.png";
         beamSprite = CCSprite.spriteWithFile(Manager.sharedManager().bundle.pathForResource("Beam_circle", "png"));
-        ((CCNode)beamSprite).rotation = 0f;
-        ((CCNode)beamSprite).position = new CGPoint(353.5f * @global.IPADTOLOCAL, 232.3f * @global.IPADTOLOCAL);
-        ((CCNode)beamSprite).visible = false;
-        ((CCNode)beamSprite).anchorPoint = new CGPoint(0f, 1f);
-        _beamNode.addChild((CCNode)beamSprite, 3);
+        beamSprite.rotation = 0f;
+        beamSprite.position = new CGPoint(353.5f * @global.IPADTOLOCAL, 232.3f * @global.IPADTOLOCAL);
+        beamSprite.visible = false;
+        beamSprite.anchorPoint = new CGPoint(0f, 1f);
+        _beamNode.addChild(beamSprite, 3);
         _nameToSprite.setObject(beamSprite, key);
     }
 
@@ -580,12 +580,12 @@ public class Act2Rescue : InGameAnimation
 
 		action = CCSequence.actions(CCCallFuncN.actionWithTarget(this, new SEL("showNode")),
 			animator.getAnimationByName("yellowguy_ref"), CCCallFuncN.actionWithTarget(this, new SEL("hideNode")), null);
-		sprite = (CCSprite)_yellowSprite;
+		sprite = _yellowSprite;
 		sprite.runAction(action);
 		
 		action = CCSequence.actions(CCCallFuncN.actionWithTarget(this, new SEL("showNode")),
 			animator.getAnimationByName("gravityguy_ref"), CCCallFuncN.actionWithTarget(this, new SEL("hideNode")), null);
-		sprite = (CCSprite)_blueSprite;
+		sprite = _blueSprite;
 		sprite.runAction(action);
 
         key = "light_circle1.png";
@@ -656,44 +656,44 @@ public class Act2Rescue : InGameAnimation
 
         spriteFrame = Utils.getSpriteFrame("night_topFront__01.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(307935.44f * @global.IPADTOLOCAL, 681.05f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(307935.44f * @global.IPADTOLOCAL, 681.05f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
 
-        _doorNode.addChild((CCNode)sprite, 3);
+        _doorNode.addChild(sprite, 3);
 
         spriteFrame = Utils.getSpriteFrame("night_topFront__02.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(308059.44f * @global.IPADTOLOCAL, 682.05f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(308059.44f * @global.IPADTOLOCAL, 682.05f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _doorNode.addChild((CCNode)sprite, 3);
+        _doorNode.addChild(sprite, 3);
 
         spriteFrame = Utils.getSpriteFrame("night_topFront__03.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(308243.44f * @global.IPADTOLOCAL, 682.05f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(308243.44f * @global.IPADTOLOCAL, 682.05f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _doorNode.addChild((CCNode)sprite, 3);
+        _doorNode.addChild(sprite, 3);
 
         spriteFrame = Utils.getSpriteFrame("night_topFront__04.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(308455.44f * @global.IPADTOLOCAL, 682.05f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(308455.44f * @global.IPADTOLOCAL, 682.05f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _doorNode.addChild((CCNode)sprite, 3);
+        _doorNode.addChild(sprite, 3);
 
         spriteFrame = Utils.getSpriteFrame("night_topFront__01.png");
         sprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
-        ((CCNode)sprite).rotation = 0f;
-        ((CCNode)sprite).position = new CGPoint(308652.44f * @global.IPADTOLOCAL, 683.05f * @global.IPADTOLOCAL);
-        ((CCNode)sprite).anchorPoint = new CGPoint(0f, 1f);
+        sprite.rotation = 0f;
+        sprite.position = new CGPoint(308652.44f * @global.IPADTOLOCAL, 683.05f * @global.IPADTOLOCAL);
+        sprite.anchorPoint = new CGPoint(0f, 1f);
 
-        _doorNode.addChild((CCNode)sprite, 3);
+        _doorNode.addChild(sprite, 3);
     }
 
 	private static float TIME_TO_DOOR_OPEN
@@ -1129,10 +1129,10 @@ public class Act2Rescue : InGameAnimation
 				Controller controller = Manager.sharedManager().controller;
 
                 _blueSprite = (CCSprite) new CCSprite().initWithSpriteFrame(trappedBAnimDefinition.getFrame(0));
-				((CCNode)_blueSprite).visible = false;
+                _blueSprite.visible = false;
 				controller.addChild(_blueSprite, 4);
                 _yellowSprite = (CCSprite) new CCSprite().initWithSpriteFrame(trappedYAnimDefinition.getFrame(0));
-				((CCNode)_yellowSprite).visible = false;
+                _yellowSprite.visible = false;
 				controller.addChild(_yellowSprite, 4);
 
                 _trappedBAnim = (Animation)new Animation().initWithDefinition(trappedBAnimDefinition);
@@ -1181,7 +1181,7 @@ public class Act2Rescue : InGameAnimation
 
 			case RescueState.kDisplayEndScreen:
                 EndScreen endScreen = ((EndScreen)new EndScreen().initWithAct(Manager.sharedManager().controller.currentAct)).autorelease();
-                ((CCNode)Manager.sharedManager().controller).addChild(endScreen, 8);
+                Manager.sharedManager().controller.addChild(endScreen, 8);
 
                 _state = RescueState.kEndRescue;
 				break;

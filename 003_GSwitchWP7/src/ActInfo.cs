@@ -102,7 +102,7 @@ public class ActInfo : NSObject
     #region Functions
     public virtual System.Object initWithActNumber(int actNumber)
     {
-        if (((object)(base.init())) != null)
+        if (base.init() != null)
         {
             this._actNumber = actNumber;	
         }
@@ -124,7 +124,7 @@ public class ActInfo : NSObject
     /// </returns>
     public virtual System.Object initFromDictionary(NSDictionary dic, int actNumber)
     {
-        if (((object)(initWithActNumber(actNumber))) != null)
+        if (initWithActNumber(actNumber) != null)
         {
             _currentCheckpoint = dic.objectForKey("currentCheckpoint").intValue();
 

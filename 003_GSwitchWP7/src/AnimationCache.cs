@@ -44,24 +44,24 @@ public class AnimationCache : NSObject
     
     public AnimatedSprite loadAnimatedSprite(string animationName)
     {
-        NSDictionary animationDef = (NSDictionary)((NSDictionary<object>)_animations).objectForKey(animationName);
+        NSDictionary animationDef = (NSDictionary)_animations.objectForKey(animationName);
 
         if(animationDef == null)
         {
           return null;
         }
 
-        NSArray frames = (NSArray)((NSDictionary<object>)animationDef).objectForKey("frames");
+        NSArray frames = (NSArray)animationDef.objectForKey("frames");
 
         if(frames == null || frames.count() == 0)
         {
           return null;
         }
 
-        AnimatedSprite sprite = ((AnimatedSprite)((AnimatedSprite)new AnimatedSprite()).initWithSpriteFrameName((string)((NSArray<object>)frames).objectAtIndex(0)));
+        AnimatedSprite sprite = ((AnimatedSprite)new AnimatedSprite().initWithSpriteFrameName((string)frames.objectAtIndex(0)));
         sprite.name = animationName;
 
-        NSMutableArray spriteFrames = NSMutableArray.arrayWithCapacity(((NSArray<object>)frames).count());
+        NSMutableArray spriteFrames = NSMutableArray.arrayWithCapacity(frames.count());
         
         foreach (string frameName in frames)
         {
@@ -70,7 +70,7 @@ public class AnimationCache : NSObject
         
         CCAnimation animation = CCAnimation.animationWithName("animationName", spriteFrames);
         
-        float spf = 1.0f/((NSDictionary<object>)animationDef).objectForKey("fps").floatValue() * frames.count();
+        float spf = 1.0f/ animationDef.objectForKey("fps").floatValue() * frames.count();
         
         
         sprite.runAction(CCRepeatForever.actionWithAction(CCAnimate.actionWithDuration(spf, animation, false)));
@@ -80,12 +80,12 @@ public class AnimationCache : NSObject
 
     public CCSprite getAnimation(string animationName, int o) 
     {
-        NSMutableArray animation = (NSMutableArray)((NSDictionary<object>)_animationCache).objectForKey(animationName);
+        NSMutableArray animation = (NSMutableArray)_animationCache.objectForKey(animationName);
         int @object = o;
 
         if(animation != null && animation.count() != 0)
         {
-            AnimatedSprite sprite = (AnimatedSprite)((NSArray<object>)animation).lastObject();
+            AnimatedSprite sprite = (AnimatedSprite)animation.lastObject();
             NSMutableArray oldAllocations;
             _allocations.TryGetValue(@object, out oldAllocations);
             if (oldAllocations == null)
@@ -116,7 +116,7 @@ public class AnimationCache : NSObject
       
       foreach (AnimatedSprite sprite in animation)
       {
-          NSMutableArray releaseCache = (NSMutableArray)((NSDictionary<object>)_animationCache).objectForKey(sprite.name);
+          NSMutableArray releaseCache = (NSMutableArray)_animationCache.objectForKey(sprite.name);
           if (releaseCache == null)
           {
               releaseCache = NSMutableArray.arrayWithCapacity(10);

@@ -156,7 +156,7 @@ public class AnimationController : CCNode
             _currentAnimation.performEndCallback();
         }
 
-        Animation anim = (Animation)_animations.objectForKey(name);
+        Animation anim = _animations.objectForKey(name);
 
         _playing = true;
         _currentAnimation = anim;

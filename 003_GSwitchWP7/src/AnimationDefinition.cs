@@ -43,17 +43,17 @@ public class AnimationDefinition : NSObject
   
   public virtual object initWithName(string name, NSDictionary dictionary) 
   {
-    float fps = ((NSDictionary<object>)dictionary).objectForKey("fps").floatValue();
-    NSArray frames = (NSArray)((NSDictionary<object>)dictionary).objectForKey("frames");
+    float fps = dictionary.objectForKey("fps").floatValue();
+    NSArray frames = (NSArray)dictionary.objectForKey("frames");
 
-    object loopNumber = ((NSDictionary<object>)dictionary).objectForKey("loop");
+    object loopNumber = dictionary.objectForKey("loop");
     bool loop = (loopNumber != null) && loopNumber.boolValue();
     return this.initWithName(name, fps, frames, loop);
   }
 
   public string getFirstFrameName()
   {
-    return (string)((NSArray<object>)_frameNames).objectAtIndex(0);
+    return (string)_frameNames.objectAtIndex(0);
   }
 
   public CCSpriteFrame getFirstFrame()
@@ -69,7 +69,7 @@ public class AnimationDefinition : NSObject
   {
     if(currentFrameNumber < _numFrames)
     {
-      return (string)((NSArray<object>)_frameNames).objectAtIndex(currentFrameNumber);
+      return (string)_frameNames.objectAtIndex(currentFrameNumber);
     }
     return null;
   }

@@ -29,76 +29,76 @@ public class Animator : NSObject
         // read all animations from list
         foreach(NSDictionary entry in animationsFile)
         {
-            NSDictionary source = (NSDictionary)((NSDictionary<object>)entry).valueForKey("source");
+            NSDictionary source = (NSDictionary)entry.valueForKey("source");
             
-            CGPoint sourcePos = new CGPoint(((NSDictionary<object>)source).valueForKey("x").floatValue(),((NSDictionary<object>)source).valueForKey("y").floatValue());
+            CGPoint sourcePos = new CGPoint(source.valueForKey("x").floatValue(), source.valueForKey("y").floatValue());
             sourcePos.x *= (iPadToLocal * scaleX);
             sourcePos.y *= (iPadToLocal * scaleY);
 
-            CGPoint sourceTransformationPoint = new CGPoint(((NSDictionary<object>)source).valueForKey("transformationPointX").floatValue(),((NSDictionary<object>)source).valueForKey("transformationPointY").floatValue());
+            CGPoint sourceTransformationPoint = new CGPoint(source.valueForKey("transformationPointX").floatValue(), source.valueForKey("transformationPointY").floatValue());
 
             // first call CCSetProps to set its starting properties
-            CCSetProps propAction = CCSetProps.actionWithPosition(sourcePos, 
-                                    ((NSDictionary<object>)source).valueForKey("rotation").floatValue(), 
-                                    ((NSDictionary<object>)source).valueForKey("scaleX").floatValue(), 
-                                    ((NSDictionary<object>)source).valueForKey("scaleY").floatValue(),
+            CCSetProps propAction = CCSetProps.actionWithPosition(sourcePos,
+                                    source.valueForKey("rotation").floatValue(),
+                                    source.valueForKey("scaleX").floatValue(),
+                                    source.valueForKey("scaleY").floatValue(),
                                     sourceTransformationPoint);
             
             CCFiniteTimeAction animAction = propAction;
             
-            if(((NSDictionary<object>)source).valueForKey("alpha") != null)
+            if(source.valueForKey("alpha") != null)
             {
-              byte alpha = (byte)(((NSDictionary<object>)source).valueForKey("alpha").floatValue()*0xFF);
+              byte alpha = (byte)(source.valueForKey("alpha").floatValue()*0xFF);
               CCFadeTo fadeTo = CCFadeTo.actionWithDuration(0, alpha);
               animAction = CCSequence.actionOne(animAction, fadeTo);
             }
             
             float currX = sourcePos.x;
             float currY = sourcePos.y;
-            float currScaleX = ((NSDictionary<object>)source).valueForKey("scaleX").floatValue()*scaleX;
-            float currScaleY = ((NSDictionary<object>)source).valueForKey("scaleY").floatValue()*scaleY;
+            float currScaleX = source.valueForKey("scaleX").floatValue()*scaleX;
+            float currScaleY = source.valueForKey("scaleY").floatValue()*scaleY;
             
             // read all keyframes from file
-            foreach(NSDictionary keyframe in (NSArray)((NSDictionary<object>)entry).valueForKey("keyframes"))
+            foreach(NSDictionary keyframe in (NSArray)entry.valueForKey("keyframes"))
             {
-                float duration = ((NSDictionary<object>)keyframe).valueForKey("duration").floatValue();
+                float duration = keyframe.valueForKey("duration").floatValue();
                 CCIntervalAction keyFrameAction = CCDelayTime.actionWithDuration(duration);
 
-                if(((NSDictionary<object>)keyframe).valueForKey("x") != null || ((NSDictionary<object>)keyframe).valueForKey("y") != null)
+                if(keyframe.valueForKey("x") != null || keyframe.valueForKey("y") != null)
                 {
-                    float x = (((NSDictionary<object>)keyframe).valueForKey("x") != null ? ((NSDictionary<object>)keyframe).valueForKey("x").floatValue()*iPadToLocal*scaleX : currX);
-                    float y = (((NSDictionary<object>)keyframe).valueForKey("y") != null ? ((NSDictionary<object>)keyframe).valueForKey("y").floatValue()*iPadToLocal*scaleY : currY);
+                    float x = (keyframe.valueForKey("x") != null ? keyframe.valueForKey("x").floatValue()*iPadToLocal*scaleX : currX);
+                    float y = (keyframe.valueForKey("y") != null ? keyframe.valueForKey("y").floatValue()*iPadToLocal*scaleY : currY);
                     currX = x;
                     currY = y;
                     CCMoveTo moveTo = CCMoveTo.actionWithDuration(duration, new CGPoint(x,y));
                     keyFrameAction = CCSpawn.actionOne(keyFrameAction, moveTo);           
                 }
 
-                if(((NSDictionary<object>)keyframe).valueForKey("scaleX") != null || ((NSDictionary<object>)keyframe).valueForKey("scaleY") != null)
+                if(keyframe.valueForKey("scaleX") != null || keyframe.valueForKey("scaleY") != null)
                 {
-                    float newScaleX = (((NSDictionary<object>)keyframe).valueForKey("scaleX") != null ? ((NSDictionary<object>)keyframe).valueForKey("scaleX").floatValue()*scaleX : currScaleX);
-                    float newScaleY = (((NSDictionary<object>)keyframe).valueForKey("scaleY") != null ? ((NSDictionary<object>)keyframe).valueForKey("scaleY").floatValue()*scaleY : currScaleY);
+                    float newScaleX = (keyframe.valueForKey("scaleX") != null ? keyframe.valueForKey("scaleX").floatValue()*scaleX : currScaleX);
+                    float newScaleY = (keyframe.valueForKey("scaleY") != null ? keyframe.valueForKey("scaleY").floatValue()*scaleY : currScaleY);
                     currScaleX = newScaleX;
                     currScaleY = newScaleY;
                     CCScaleTo scaleTo = CCScaleTo.actionWithDuration(duration, newScaleX, newScaleY);
                     keyFrameAction = CCSpawn.actionOne(keyFrameAction, scaleTo);
                 }
 
-                if(((NSDictionary<object>)keyframe).valueForKey("rotation") != null)
+                if(keyframe.valueForKey("rotation") != null)
                 {
-                    float rotation = ((NSDictionary<object>)keyframe).valueForKey("rotation").floatValue();
+                    float rotation = keyframe.valueForKey("rotation").floatValue();
                     CCRotateTo rotateTo = CCRotateTo.actionWithDuration(duration, rotation);
                     keyFrameAction = CCSpawn.actionOne(keyFrameAction, rotateTo);
                 }
                 
-                if(((NSDictionary<object>)keyframe).valueForKey("alpha") != null)
+                if(keyframe.valueForKey("alpha") != null)
                 {
-                    byte alpha = (byte)(((NSDictionary<object>)keyframe).valueForKey("alpha").floatValue()*0xFF);
+                    byte alpha = (byte)(keyframe.valueForKey("alpha").floatValue()*0xFF);
                     CCFadeTo fadeTo = CCFadeTo.actionWithDuration(duration, alpha);
                     keyFrameAction = CCSpawn.actionOne(keyFrameAction, fadeTo);
                 }
                 
-                float easing = ((NSDictionary<object>)keyframe).valueForKey("easing").floatValue();
+                float easing = keyframe.valueForKey("easing").floatValue();
                 
                 if(easing != 0)
                 {
@@ -125,18 +125,18 @@ public class Animator : NSObject
             }
             
 
-            if(((NSDictionary<object>)entry).valueForKey("repeatForever") != null)
+            if(entry.valueForKey("repeatForever") != null)
             {
-                bool repeat = ((NSDictionary<object>)entry).valueForKey("repeatForever").boolValue();
+                bool repeat = entry.valueForKey("repeatForever").boolValue();
                 if(repeat)
                 {
                     CCRepeatForever repeatForever = CCRepeatForever.actionWithAction((CCIntervalAction)(object)animAction);
-                    animations.setValue(repeatForever, (string)((NSDictionary<object>)source).valueForKey("name")); 
+                    animations.setValue(repeatForever, (string)source.valueForKey("name")); 
                     continue;
                 }
             }
 
-            animations.setValue(animAction, (string)((NSDictionary<object>)source).valueForKey("name")); 
+            animations.setValue(animAction, (string)source.valueForKey("name")); 
             
         }
         
@@ -151,7 +151,7 @@ public class Animator : NSObject
   
     public CCIntervalAction getAnimationByName(string name)
     {
-      return (CCIntervalAction)((NSDictionary<object>)animations).valueForKey(name);
+      return (CCIntervalAction)animations.valueForKey(name);
     }
     
     public override void dealloc()

@@ -18,7 +18,7 @@ public class AntiPortalStartEntity : XTriggeredEntity
   {
     if(base.initWithEntityInfo(entity) != null)
     {
-        string endEntityName = (string)((NSDictionary<object>)entity.parameters).objectForKey("end");
+        string endEntityName = (string)entity.parameters.objectForKey("end");
         _endEntityName = this.transformEntityName(endEntityName).retain();
     }
     return this;

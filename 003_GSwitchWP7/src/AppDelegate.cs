@@ -60,7 +60,7 @@ public class GSwitchAppDelegate : NSObject, NorronorUIApplicationDelegate, UIApp
         //need to use this to tell iPad that root view controller is used for orientation
         if (window.respondsToSelector(new SEL("setRootViewController")))
         {
-            _rootController.view = ((UIView) (glView));
+            _rootController.view = glView;
         }
 
         CCDirector.sharedDirector().setOpenGLView(glView);
@@ -171,8 +171,8 @@ public class GSwitchAppDelegate : NSObject, NorronorUIApplicationDelegate, UIApp
         window = new UIWindow().initWithFrame(UIScreen.mainScreen().bounds);
         
         CCDirector director = CCDirector.sharedDirector();
-        AppDelegateViewController tmpController = 
-			((AppDelegateViewController) ((new AppDelegateViewController().init()) as AppDelegateViewController).autorelease());
+        AppDelegateViewController tmpController =
+            ((new AppDelegateViewController().init()) as AppDelegateViewController).autorelease();
         _rootController = tmpController;
         director.setDeviceOrientation(ccDeviceOrientation.CCDeviceOrientationLandscapeLeft);
 
@@ -240,7 +240,7 @@ public class GSwitchAppDelegate : NSObject, NorronorUIApplicationDelegate, UIApp
     public void applicationBackButton(UIApplication application)
     {
         CCScene scene = CCDirector.sharedDirector().runningScene;
-        CCNode focusNode = (scene as CCNode);
+        CCNode focusNode = scene;
         foreach (CCNode node in scene.children)
         {
             if (node is Popup)

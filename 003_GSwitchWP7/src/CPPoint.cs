@@ -9,17 +9,17 @@ return this;
 	}
 	public CGPoint cgpPosition{	get { return new CGPoint(_x.floatValue(), _y.floatValue()); }}
 	public static CPPoint makePoint(NSNumber x, NSNumber y){ 
-CPPoint p =(CPPoint) ObjectExtensions.autorelease((CPPoint)((CPPoint) new CPPoint().init()));
-p.x =(NSNumber) ObjectExtensions.retain((NSNumber)x);
-p.y =(NSNumber) ObjectExtensions.retain((NSNumber)y);
+CPPoint p = ((CPPoint)new CPPoint().init()).autorelease();
+p.x = x.retain();
+p.y = y.retain();
 return p;
 	}
 	public static object makePointWithCGP(CGPoint pos){ 
 return CPPoint.makePoint(NSNumber.numberWithFloat(pos.x), NSNumber.numberWithFloat(pos.y));
 	}
 	public override void dealloc(){ 
-ObjectExtensions.release((NSNumber)_x);
-ObjectExtensions.release((NSNumber)_y);
+ObjectExtensions.release(_x);
+ObjectExtensions.release(_y);
 base.dealloc();
 	}
 }

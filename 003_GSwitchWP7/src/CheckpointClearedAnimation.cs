@@ -44,7 +44,7 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
         {
             this._action = null;
             string text = Manager.sharedManager().bundle.pathForResource("LevelClear-1.3", "png");
-            CCSpriteBatchNode cCSpriteBatchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>((CCSpriteBatchNode)new CCSpriteBatchNode().initWithFile(text, 2u));
+            CCSpriteBatchNode cCSpriteBatchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>(new CCSpriteBatchNode().initWithFile(text, 2u));
             base.addChild(cCSpriteBatchNode, -10);
             float num = 0f;
             CCDirector.sharedDirector().winSize();
@@ -81,13 +81,13 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
                 cCSpriteBatchNode.addChild(this._timeBonusWhite, 1);
                 num = StdC.fmaxf(num, this._timeBonusWhite.contentSize.width);
                 string fileName = Manager.sharedManager().bundle.pathForResource("stageClearedFont", "fnt");
-                this._points = (CCBitmapFontAtlas)new CCBitmapFontAtlas().initWithString("+999999 points", fileName);
+                this._points = new CCBitmapFontAtlas().initWithString("+999999 points", fileName);
                 this._points.anchorPoint = new CGPoint(this._timeBonus.anchorPoint.x, 1f);
                 this._points.position = position;
                 this._points.scale = 0.5f;
                 base.addChild(this._points);
                 fileName = Manager.sharedManager().bundle.pathForResource("stageClearedWhiteFont", "fnt");
-                this._pointsWhite = (CCBitmapFontAtlas)new CCBitmapFontAtlas().initWithString("+999999 points", fileName);
+                this._pointsWhite = new CCBitmapFontAtlas().initWithString("+999999 points", fileName);
                 this._pointsWhite.anchorPoint = new CGPoint(this._timeBonus.anchorPoint.x, 1f);
                 this._pointsWhite.position = position;
                 this._pointsWhite.scale = 0.5f;

@@ -24,7 +24,7 @@ public class CheckpointReachedEffect : Effect
                 .currentParallax.name;
             Manager.sharedManager().controller.changeToParallax("white");
             Manager.sharedManager().controller.backTileMap.tileTintColor =
-                new ccColor4B((byte)128, (byte)128, (byte)128, (byte)255);
+                new ccColor4B(128, 128, 128, 255);
         }
 
         return this;

@@ -50,19 +50,19 @@ return CollisionType.kTriggerBlock;
 	public virtual object initWithBlocks(NSArray<CollisionBlockInfo> blocks){ 
 if(base.init()!=null)
 {
-_playerWallCollisionList =(NSMutableArray<PWInfo>) new NSMutableArray<PWInfo>().init();
+_playerWallCollisionList = new NSMutableArray<PWInfo>().init();
 
-_playerPlayerCollisionList =(NSMutableArray<PPInfo>) new NSMutableArray<PPInfo>().init();
+_playerPlayerCollisionList = new NSMutableArray<PPInfo>().init();
 
-_pursuitWallCollisionList =(NSMutableArray<PWInfo>) new NSMutableArray<PWInfo>().init();
+_pursuitWallCollisionList = new NSMutableArray<PWInfo>().init();
 
-_pursuitPlayerCollisionList =(NSMutableArray<PPInfo>) new NSMutableArray<PPInfo>().init();
+_pursuitPlayerCollisionList = new NSMutableArray<PPInfo>().init();
 
-_checkpoints =(NSMutableArray<Checkpoint>) new NSMutableArray<Checkpoint>().init();
+_checkpoints = new NSMutableArray<Checkpoint>().init();
 
-_checkpointsByX =(NSMutableDictionary<int, Checkpoint>) new NSMutableDictionary<int, Checkpoint>().init();
+_checkpointsByX = new NSMutableDictionary<int, Checkpoint>().init();
 
-_areas =(NSMutableDictionary<int, ColliderArea>) new NSMutableDictionary<int, ColliderArea>().initWithCapacity(AREA_DICTIONARY_CAPACITY);
+_areas = new NSMutableDictionary<int, ColliderArea>().initWithCapacity(AREA_DICTIONARY_CAPACITY);
 
 _levelBlocks = blocks;
 
@@ -70,35 +70,35 @@ restart();
 
 _tempIndex =(MutableInt) new MutableInt().init();
 
-_freeBlocks =(NSMutableArray<ColliderBlock>) new NSMutableArray<ColliderBlock>().initWithCapacity(340);
+_freeBlocks = new NSMutableArray<ColliderBlock>().initWithCapacity(340);
 for(int i=0; i<340; ++i){
-ColliderBlock block =(ColliderBlock) ObjectExtensions.autorelease((ColliderBlock)((ColliderBlock) new ColliderBlock()).init());
-block.polygon =(CollisionPoly) ObjectExtensions.autorelease((CollisionPoly)((CollisionPoly) new CollisionPoly()).init());
+ColliderBlock block = ((ColliderBlock)new ColliderBlock().init()).autorelease();
+block.polygon = ((CollisionPoly)new CollisionPoly().init()).autorelease();
 _freeBlocks.addObject(block);
 }
-_colliderBlocksToRemoveArray =(NSMutableArray) new NSMutableArray().initWithCapacity(13);
-_activeAreas =(NSMutableArray<ColliderArea>) new NSMutableArray<ColliderArea>().initWithCapacity(3);
-_collisionInfoCache =(NSMutableArray<PWInfo>) new NSMutableArray<PWInfo>().initWithCapacity(SIZE_OF_COLLISION_CACHE);
+_colliderBlocksToRemoveArray = new NSMutableArray().initWithCapacity(13);
+_activeAreas = new NSMutableArray<ColliderArea>().initWithCapacity(3);
+_collisionInfoCache = new NSMutableArray<PWInfo>().initWithCapacity(SIZE_OF_COLLISION_CACHE);
 for(int i=0; i<SIZE_OF_COLLISION_CACHE; i++){
-_collisionInfoCache.addObject((PWInfo)ObjectExtensions.autorelease((PWInfo)((PWInfo) new PWInfo().init())));
+_collisionInfoCache.addObject(((PWInfo)new PWInfo().init()).autorelease());
 }
-_collisionAreaCache =(NSMutableArray<ColliderArea>) new NSMutableArray<ColliderArea>().initWithCapacity(SIZE_OF_COLLISION_AREA_CACHE);
+_collisionAreaCache = new NSMutableArray<ColliderArea>().initWithCapacity(SIZE_OF_COLLISION_AREA_CACHE);
 for(int i=0; i<SIZE_OF_COLLISION_AREA_CACHE; i++){
-_collisionAreaCache.addObject((ColliderArea)ObjectExtensions.autorelease((ColliderArea)((ColliderArea) new ColliderArea()).init()));
+_collisionAreaCache.addObject(((ColliderArea)new ColliderArea().init()).autorelease());
 }
 _timeSinceBulletCollisionCheck=0;
 _shouldSubdivideChecks=true;
 }return this;
 	}
 	public PWInfo grabNewPWInfo(){ 
-if(((NSArray<PWInfo>)_collisionInfoCache).count() > 0)
+if(_collisionInfoCache.count() > 0)
 {
-PWInfo info =(PWInfo) ObjectExtensions.autorelease((PWInfo)ObjectExtensions.retain((PWInfo)((NSArray<PWInfo>)_collisionInfoCache).lastObject()));
+PWInfo info = _collisionInfoCache.lastObject().retain().autorelease();
 _collisionInfoCache.removeLastObject();
 return info;
 }
 for(int i=0; i<SIZE_OF_COLLISION_CACHE; ++i){
-_collisionInfoCache.addObject((PWInfo)ObjectExtensions.autorelease((PWInfo)((PWInfo) new PWInfo().init())));
+_collisionInfoCache.addObject(((PWInfo)new PWInfo().init()).autorelease());
 }
 return grabNewPWInfo();
 	}
@@ -106,19 +106,19 @@ return grabNewPWInfo();
 _collisionInfoCache.addObject(info);
 	}
 	public override void dealloc(){ 
-ObjectExtensions.release((NSMutableDictionary<int, ColliderArea>)_areas);
-ObjectExtensions.release((NSMutableArray)_colliderBlocksToRemoveArray);
-ObjectExtensions.release((NSMutableArray<ColliderArea>)_activeAreas);
-ObjectExtensions.release((NSMutableArray<PWInfo>)_collisionInfoCache);
-ObjectExtensions.release((NSMutableArray<ColliderArea>)_collisionAreaCache);
-ObjectExtensions.release((NSMutableArray<Checkpoint>)_checkpoints);
-ObjectExtensions.release((NSMutableDictionary<int, Checkpoint>)_checkpointsByX);
-ObjectExtensions.release((NSMutableArray<PPInfo>)_playerPlayerCollisionList);
-ObjectExtensions.release((NSMutableArray<PWInfo>)_playerWallCollisionList);
-ObjectExtensions.release((NSMutableArray<PPInfo>)_pursuitPlayerCollisionList);
-ObjectExtensions.release((NSMutableArray<PWInfo>)_pursuitWallCollisionList);
-ObjectExtensions.release((MutableInt)_tempIndex);
-ObjectExtensions.release((NSMutableArray<ColliderBlock>)_freeBlocks);
+ObjectExtensions.release(_areas);
+ObjectExtensions.release(_colliderBlocksToRemoveArray);
+ObjectExtensions.release(_activeAreas);
+ObjectExtensions.release(_collisionInfoCache);
+ObjectExtensions.release(_collisionAreaCache);
+ObjectExtensions.release(_checkpoints);
+ObjectExtensions.release(_checkpointsByX);
+ObjectExtensions.release(_playerPlayerCollisionList);
+ObjectExtensions.release(_playerWallCollisionList);
+ObjectExtensions.release(_pursuitPlayerCollisionList);
+ObjectExtensions.release(_pursuitWallCollisionList);
+ObjectExtensions.release(_tempIndex);
+ObjectExtensions.release(_freeBlocks);
 base.dealloc();
 	}
 	private static Func<Player,Player, object, int> ccNodeXValueComparator = new  Func<Player,Player, object, int>(ccNodeXValueComparatorIMP);
@@ -135,15 +135,15 @@ return 1;
 return 0;
 	}
 	public ColliderBlock allocBlock(){ 
-if(((NSArray<ColliderBlock>)_freeBlocks).count() > 0)
+if(_freeBlocks.count() > 0)
 {
-ColliderBlock block =(ColliderBlock) ObjectExtensions.retain((ColliderBlock)((NSArray<ColliderBlock>)_freeBlocks).lastObject());
+ColliderBlock block = _freeBlocks.lastObject().retain();
 _freeBlocks.removeLastObject();
 return block;
 }
 for(int i=0; i<40; ++i){
-ColliderBlock block =(ColliderBlock) ObjectExtensions.autorelease((ColliderBlock)((ColliderBlock) new ColliderBlock()).init());
-block.polygon =(CollisionPoly) ObjectExtensions.autorelease((CollisionPoly)((CollisionPoly) new CollisionPoly()).init());
+ColliderBlock block = ((ColliderBlock)new ColliderBlock().init()).autorelease();
+block.polygon = ((CollisionPoly)new CollisionPoly().init()).autorelease();
 _freeBlocks.addObject(block);
 }
 return allocBlock();
@@ -152,14 +152,14 @@ return allocBlock();
 _freeBlocks.addObject(block);
 	}
 	public ColliderArea allocArea(){ 
-if(((NSArray<ColliderArea>)_collisionAreaCache).count() > 0)
+if(_collisionAreaCache.count() > 0)
 {
-ColliderArea area =(ColliderArea) ObjectExtensions.retain((ColliderArea)((NSArray<ColliderArea>)_collisionAreaCache).lastObject());
+ColliderArea area = _collisionAreaCache.lastObject().retain();
 _collisionAreaCache.removeLastObject();
 return area;
 }
 for(int i=0; i<SIZE_OF_COLLISION_AREA_CACHE; ++i){
-_collisionAreaCache.addObject((ColliderArea)ObjectExtensions.autorelease((ColliderArea)((ColliderArea) new ColliderArea()).init()));
+_collisionAreaCache.addObject(((ColliderArea)new ColliderArea().init()).autorelease());
 }
 return allocArea();
 	}
@@ -172,8 +172,8 @@ area.drop();
 _collisionAreaCache.addObject(area);
 	}
 	public void tick(float tick){ 
-_players.sortUsingFunction(ccNodeXValueComparator, (object)null);
-_pursuitGuys.sortUsingFunction(ccNodeXValueComparator2, (object)null);
+_players.sortUsingFunction(ccNodeXValueComparator, null);
+_pursuitGuys.sortUsingFunction(ccNodeXValueComparator2, null);
 foreach(Player p in _players)
 {
 p.backupPosition();
@@ -364,7 +364,7 @@ if(area != null)
 {
 return area;
 }
-CollisionBlockInfo info = (CollisionBlockInfo)null;
+CollisionBlockInfo info = null;
 int count = _levelBlocks.count();
 while(_lastBlockIndex < count)
 {
@@ -375,7 +375,7 @@ break;
 }
 }
 --_lastBlockIndex;
-ColliderArea newArea =(ColliderArea) ObjectExtensions.autorelease((ColliderArea)allocArea());
+ColliderArea newArea = allocArea().autorelease();
 newArea.collider = this;
 newArea.areaIndex = index;
 ColliderBlock prevBlock = null;
@@ -383,7 +383,7 @@ ColliderArea prevArea = _areas.objectForKey(@global.SET_MUTABLE_NUMBER(_tempInde
 int areaBlockTag = 0;
 Checkpoint currentCheckpoint = null;
 int checkpointNodeIndex = 0;
-info = (CollisionBlockInfo)null;
+info = null;
 CGSize offsetSize = Manager.sharedManager().configuration.tileSize;
 offsetSize.width *= 0.5f;
 offsetSize.height *= 0.5f;
@@ -418,7 +418,7 @@ checkpointNodeIndex++;
 break;
 }
 areaBlockTag ++;
-ColliderBlock newInfo =(ColliderBlock) ObjectExtensions.autorelease(allocBlock().setupWithCollisionInfo(info));
+ColliderBlock newInfo = allocBlock().setupWithCollisionInfo(info).autorelease();
 newInfo.tag = -1;
 newInfo.polygon = (CollisionPoly)newInfo.polygon.initAsRect(screenPos.y + offsetSize.height, screenPos.y - offsetSize.height, screenPos.x - offsetSize.width, screenPos.x  + offsetSize.width);
 newInfo.collisionType = this.objectTypeToCollisionType(info.objectType);
@@ -428,9 +428,9 @@ newInfo.userData = node;
 }
 else
 {
-newInfo.userData =(object) null;
+newInfo.userData = null;
 }
-newInfo.restrictions = (AdjustmentRestrictions)0;
+newInfo.restrictions = 0;
 int newInfoPosY =(int) (newInfo.position.y);
 if(prevArea != null && prevArea.areaIndex == newArea.areaIndex - 1)
 {
@@ -503,7 +503,7 @@ foreach(ColliderBlock b in blockEnumerator)
 {
 if(p.collidesWith(b, orientation))
 {
-PWInfo newInfo =(PWInfo) grabNewPWInfo();
+PWInfo newInfo = grabNewPWInfo();
 newInfo.block = b;
 newInfo.player = p;
 if(isPlayer)
@@ -528,8 +528,8 @@ return;
 	public void pursuitPlayerCollisionRoutineWithOrientation(CollisionOrientation orientation){ 
 for(int i=0; i<_pursuitGuys.count(); ++i){
 for(int j=0; j<_players.count(); ++j){
-Player pursuit =(Player) _pursuitGuys.objectAtIndex(i);
-Player player =(Player) _players.objectAtIndex(j);
+Player pursuit = _pursuitGuys.objectAtIndex(i);
+Player player = _players.objectAtIndex(j);
 if(!pursuit.isDead && !player.isDead)
 {
 if(pursuit.collidesWithPlayer(player, orientation))
@@ -556,7 +556,7 @@ Player p1 = _players.objectAtIndex(i);
 Player p2 = _players.objectAtIndex(j);
 if(!p1.isDead && !p2.isDead && !_solvedPPCollisions[(int) p1.playerId, (int) p2.playerId] && p1.collidesWithPlayer(p2, orientation))
 {
-PPInfo info =(PPInfo) ObjectExtensions.autorelease((PPInfo)((PPInfo) new PPInfo().init()));
+PPInfo info = ((PPInfo)new PPInfo().init()).autorelease();
 info.player1 = p1;
 info.player2 = p2;
 _playerPlayerCollisionList.addObject(info);
@@ -571,8 +571,8 @@ return;
 }
 for(int i=0; i<_patrolGuys.count(); ++i){
 for(int j=0; j<_players.count(); ++j){
-PatrolGuy pursuit =(PatrolGuy) _patrolGuys.objectAtIndex(i);
-Player player =(Player) _players.objectAtIndex(j);
+PatrolGuy pursuit = _patrolGuys.objectAtIndex(i);
+Player player = _players.objectAtIndex(j);
 if(!pursuit.isDead && !player.isDead)
 {
 if(pursuit.collidesWithPlayer(player, orientation))
@@ -594,8 +594,8 @@ case EObjectType.kObjectCheckpointMarker:
 if(block.position.x != _lastCheckPointXValue)
 {
 ++_checkpointNumber;
-_lastCheckPointXValue =(float) (block.position.x);
-Checkpoint cp =(Checkpoint) ObjectExtensions.autorelease((Checkpoint)((Checkpoint) new Checkpoint().initWithId(_checkpointNumber, block.speed)));
+_lastCheckPointXValue = block.position.x;
+Checkpoint cp = ((Checkpoint)new Checkpoint().initWithId(_checkpointNumber, block.speed)).autorelease();
 _checkpointsByX.setObject(cp, @global.SET_MUTABLE_NUMBER(_tempIndex, (int) (_lastCheckPointXValue)));
 _checkpoints.addObject(cp);
 _lastActiveCheckpoint = cp;
@@ -603,7 +603,7 @@ _lastActiveCheckpoint = cp;
 break;
 case EObjectType.kObjectCheckpointTrigger:
 
-CheckpointNode node =(CheckpointNode) ObjectExtensions.autorelease((CheckpointNode)((CheckpointNode) new CheckpointNode().initWithPos(block.screenPosition)));
+CheckpointNode node = ((CheckpointNode)new CheckpointNode().initWithPos(block.screenPosition)).autorelease();
 _lastActiveCheckpoint.addNode(node);
 break;
 }
@@ -612,7 +612,7 @@ break;
 	public void clearCollidersBeforeScreenX(float x){ 
 _desiredLowerX =(int) (x/Manager.sharedManager().configuration.tileWidth);
 _desiredLowerX -= 12;
-NSMutableDictionary<int, ColliderArea> newAreas =(NSMutableDictionary<int, ColliderArea>) new NSMutableDictionary<int, ColliderArea>().initWithCapacity(AREA_DICTIONARY_CAPACITY);
+NSMutableDictionary<int, ColliderArea> newAreas = new NSMutableDictionary<int, ColliderArea>().initWithCapacity(AREA_DICTIONARY_CAPACITY);
 foreach(ColliderArea area in _areas.allValues())
 {
 if(area.areaIndex < _desiredLowerX)
@@ -624,8 +624,8 @@ else
 newAreas.setObject(area, @global.SET_MUTABLE_NUMBER(_tempIndex, area.areaIndex));
 }
 }
-ObjectExtensions.release((NSMutableDictionary<int, ColliderArea>)_areas);
-_areas =(NSMutableDictionary<int, ColliderArea>) newAreas;
+ObjectExtensions.release(_areas);
+_areas = newAreas;
 	}
 	public void storeCheckpointData(Checkpoint cp){ 
 this.clearCollidersBeforeScreenX(cp.getXValue());
@@ -633,7 +633,7 @@ this.clearCollidersBeforeScreenX(cp.getXValue());
 	public Checkpoint getCheckpointByNumber(int number){ 
 if(number < _checkpoints.count())
 {
-return (Checkpoint)_checkpoints.objectAtIndex(number);
+return _checkpoints.objectAtIndex(number);
 }
 return null;
 	}
@@ -645,8 +645,8 @@ foreach(ColliderArea area in _areas.allValues())
 {
 this.releaseArea(area);
 }
-ObjectExtensions.release((NSMutableDictionary<int, ColliderArea>)_areas);
-_areas =(NSMutableDictionary<int, ColliderArea>) new NSMutableDictionary<int, ColliderArea>().initWithCapacity(AREA_DICTIONARY_CAPACITY);
+ObjectExtensions.release(_areas);
+_areas = new NSMutableDictionary<int, ColliderArea>().initWithCapacity(AREA_DICTIONARY_CAPACITY);
 _lastBlockIndex = 0;
 _lastCheckPointXValue = -1;
 _checkpointNumber = -1;

@@ -64,7 +64,7 @@ private float  _bottom, _top, _left, _right;
 	// Should only be called for convex polys - so far this is true for all polys in the game. Points should be in CW order or everything will break.
 	public virtual object initWithPoints(int numPoints, CPPoint firstPoint, params object[]args)
 	{
-		if ((object)base.init() != null)
+		if (base.init() != null)
 		{
 			_numberSides = numPoints;
 			_bottom = 1000000000.0f;
@@ -130,7 +130,7 @@ private float  _bottom, _top, _left, _right;
 	
 	public virtual object initAsRect(float top, float bottom, float left, float right)
 	{
-		if ((object)base.init() != null)
+		if (base.init() != null)
 		{
 			_numberSides = 4;
 			_top = top;

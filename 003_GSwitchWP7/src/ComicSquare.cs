@@ -13,7 +13,7 @@ private CGRect _rect;
 
 public virtual object initWithPath(string path, CGRect rect)
 {
-	if ((object)base.init() != null)
+	if (base.init() != null)
 	{
 		_rect = rect;
         NSObject.NSAssert(_rect.size.width >= 0.5f && _rect.size.height >= 0.5f, "Comic square with invalid size rect!");

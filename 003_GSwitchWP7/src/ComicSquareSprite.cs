@@ -30,7 +30,7 @@ private float _realScaleY;
 
 public override object init()
 {
-	if ((object)base.init() != null)
+	if (base.init() != null)
 	{
 		_realScaleX = 1.0f;
 		_realScaleY = 1.0f;

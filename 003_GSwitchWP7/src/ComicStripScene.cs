@@ -57,7 +57,7 @@ protected int _actId;
           {
         get
             {
-            return (byte) 204;
+            return 204;
             }
     }
 
@@ -98,7 +98,7 @@ protected int _actId;
             _nameToSprite.addObject(nd);
             }
         setupBlackCovers();
-	    _inputLayer = ((NSObject) new InputLayer()).init() as InputLayer;
+	    _inputLayer = new InputLayer().init() as InputLayer;
 	    _inputLayer.@delegate = this;
 	    base.addChild(_inputLayer, 20);
 	    }

@@ -215,7 +215,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 	{
 		string frontEffect = Manager.sharedManager().bundle.pathForResource("frontEffects", "png");
 		
-		_frontFx = new CCSpriteBatchNode().initWithFile(frontEffect, 4).autorelease() as CCSpriteBatchNode;
+		_frontFx = new CCSpriteBatchNode().initWithFile(frontEffect, 4).autorelease();
 		addChild(_frontFx, 8);
 		
 		CCSpriteFrame frame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("flash.png");
@@ -404,7 +404,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			CCSprite spriteOn = CCSprite.spriteWithFile(pauseBtnOn);
 			
 			_pauseButton = new CCMenuItemSprite().initFromNormalSprite(spriteOff, spriteOn, null, this, new SEL("pauseAndShowScreen")) as CCMenuItemSprite;
-			((CCNode)_pauseButton).position = new CGPoint(-winSize.width * 0.5f + spriteOff.contentSize.width * 0.5f, 0);
+            _pauseButton.position = new CGPoint(-winSize.width * 0.5f + spriteOff.contentSize.width * 0.5f, 0);
 
 		}
 		else
@@ -416,7 +416,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			CCSprite spriteOn = CCSprite.spriteWithFile(pauseBtnOn);
 			
 			_pauseButton = new CCMenuItemSprite().initFromNormalSprite(spriteOff, spriteOn, null, this, new SEL("pauseAndShowScreen")) as CCMenuItemSprite;
-			((CCNode)_pauseButton).position = new CGPoint(0, winSize.height * 0.5f - spriteOff.contentSize.height * 0.5f);
+            _pauseButton.position = new CGPoint(0, winSize.height * 0.5f - spriteOff.contentSize.height * 0.5f);
 		}
 		
 		_menu.addChild(_pauseButton);
@@ -553,7 +553,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 		_effects = new NSMutableArray().init();
 		string playerEffect = Manager.sharedManager().bundle.pathForResource("playerEffects1.4", "png");
 		
-		_fxNode = (new CCSpriteBatchNode().initWithFile(playerEffect, 10) as CCSpriteBatchNode).autorelease();
+		_fxNode = new CCSpriteBatchNode().initWithFile(playerEffect, 10).autorelease();
 		addChild(_fxNode, 5);
 		
 		createFrontSprites();
@@ -567,7 +567,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 		_pendingInvert = false;
 		_prevInvertRequests = new NSMutableArray().init();
 		
-		_menu = CCMenu.menuWithItems(null).retain() as CCMenu;
+		_menu = CCMenu.menuWithItems(null).retain();
 		addChild(_menu, 50);
 		
 		createPauseButton();
@@ -741,7 +741,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 		
 		string frontEffect = Manager.sharedManager().bundle.pathForResource("frontEffects", "png");
 		
-		_frontFx = new CCSpriteBatchNode().initWithFile(frontEffect, 4).autorelease() as CCSpriteBatchNode;
+		_frontFx = new CCSpriteBatchNode().initWithFile(frontEffect, 4).autorelease();
 		addChild(_frontFx, 8);
 		
 		_frontFx.addChild(flash, 7);
@@ -759,7 +759,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 		_freePuffEffects.removeAllObjects();
 
 		string playerEffect = Manager.sharedManager().bundle.pathForResource("playerEffects1.4", "png");
-		_fxNode = (new CCSpriteBatchNode().initWithFile(playerEffect, 10) as CCSpriteBatchNode).autorelease();
+		_fxNode = new CCSpriteBatchNode().initWithFile(playerEffect, 10).autorelease();
 		addChild(_fxNode, 5);
 		
 		_triggerSystem = new XTriggerSystem().initWithEntities(_loader.entities) as XTriggerSystem;
@@ -790,12 +790,12 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 	{
 		// get values from entity
 		
-		float speed = ((NSDictionary<object>)spawnPoint.parameters).objectForKey("StartSpeedX").floatValue();
+		float speed = spawnPoint.parameters.objectForKey("StartSpeedX").floatValue();
 		bool gravityDown = true;
 		// in multiplayer always invert the player
 		if (isMultiplayer || _mode == GameMode.kEndlessMode)
 		{
-			gravityDown = ((NSDictionary<object>)spawnPoint.parameters).objectForKey("GravityDown").boolValue();
+			gravityDown = spawnPoint.parameters.objectForKey("GravityDown").boolValue();
 		}
 		
 		CGPoint p = spawnPoint.screenPosition;
@@ -951,7 +951,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			_currentAct = (int)actId;
 
 			string key = NSString.stringWithFormat("%d", actId);
-			_loader = (PreprocessedLevelLoader)Manager.sharedManager().getLevelLoaderWithKey(key).retain();
+			_loader = Manager.sharedManager().getLevelLoaderWithKey(key).retain();
 			
 			initCommonWithAct(actId);
 			if (actId == ActLevelLoaderId.kAct2)
@@ -1027,7 +1027,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			spawnPoints = _loader.getEntitiesOfType("CamSetupEntity");
 			if (spawnPoints.count() > 0)
 			{
-				_camSetupEntity = (EntityInfo)spawnPoints.objectAtIndex(0).retain();
+				_camSetupEntity = spawnPoints.objectAtIndex(0).retain();
 				hideCharacter = spawnPoint.screenPosition.x < _camSetupEntity.screenPosition.x;
 			}
 			createPlayer(Players.kPlayerBlue, spawnPoint, false, hideCharacter);
@@ -1120,13 +1120,13 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			{
 				actId = "0";
 				
-				_loader = (PreprocessedLevelLoader)Manager.sharedManager().getLevelLoaderWithKey(actId).retain();
+				_loader = Manager.sharedManager().getLevelLoaderWithKey(actId).retain();
 			}
 			else if (filename.isEqualToString("act2"))
 			{
 				actId = "1";
 				
-				_loader = (PreprocessedLevelLoader)Manager.sharedManager().getLevelLoaderWithKey(actId).retain();
+				_loader = Manager.sharedManager().getLevelLoaderWithKey(actId).retain();
 			}
 			else
 			{
@@ -1138,7 +1138,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			initCommonWithAct((ActLevelLoaderId)_currentAct);
 			
 			_didTutorial = true;
-			_invertControlsForRevengeMode = ((NSDictionary<object>)info.parameters).objectForKey("invertControls").boolValue();
+			_invertControlsForRevengeMode = info.parameters.objectForKey("invertControls").boolValue();
 			preprocessData();
 			
 			// get the spawnpoint
@@ -1149,7 +1149,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			_spawnPointEntityInfo = spawnPoints.objectAtIndex(0);
 
 			// we must test if it has a checkpoint
-			object chkValue = ((NSDictionary<object>)info.parameters).objectForKey("CheckpointNumber");
+			object chkValue = info.parameters.objectForKey("CheckpointNumber");
 			int cpInd = chkValue.intValue();
 			EntityInfo spawnPoint = null;
 			if (cpInd >= 0)
@@ -1208,7 +1208,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			_mode = GameMode.kPracticeMode;
 			
 			string key = NSString.stringWithFormat("%d", 0);
-			_loader = (PreprocessedLevelLoader)Manager.sharedManager().getLevelLoaderWithKey(key).retain();
+			_loader = Manager.sharedManager().getLevelLoaderWithKey(key).retain();
 			
 			initCommonWithAct(ActLevelLoaderId.kAct1);
 			
@@ -1222,7 +1222,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 			_spawnPointEntityInfo = spawnPoints.objectAtIndex(0);
 			
 			// we must test if it has a checkpoint
-			object chkValue = ((NSDictionary<object>)info.parameters).objectForKey("CheckpointNumber");
+			object chkValue = info.parameters.objectForKey("CheckpointNumber");
 			int cpInd = chkValue.intValue();
 			EntityInfo spawnPoint = null;
 			if (cpInd >= 0)
@@ -1460,7 +1460,7 @@ public class Controller : MCScene, ColliderEvents, EffectTarget
 
 			_mode = GameMode.kNormalMode;
 			
-			_loader = (PreprocessedLevelLoader)loader.retain();
+			_loader = loader.retain();
 			
 			initCommonWithAct(ActLevelLoaderId.kAct1);
 			

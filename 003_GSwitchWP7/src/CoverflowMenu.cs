@@ -86,7 +86,7 @@ public class DeformedImageStrip : CCNode
 			{
 				if (!frame.rotated)
 				{
-					var yCoord = left + (float)j / (float)(verticesPerLine - 1) * w;
+					var yCoord = left + j / (float)(verticesPerLine - 1) * w;
 					var x = top;
 					var y = bottom;
 					tempFramesX.addObject(@global.NSN_F(yCoord));
@@ -96,7 +96,7 @@ public class DeformedImageStrip : CCNode
 				}
 				else
 				{
-					var yCoord = bottom + (float)j / (float)(verticesPerLine - 1) * h;
+					var yCoord = bottom + j / (float)(verticesPerLine - 1) * h;
 					var x = right;
 					var y = left;
 					tempFramesY.addObject(@global.NSN_F(yCoord));
@@ -389,7 +389,7 @@ public class CoverflowSwipe : NSObject
 		var that = base.init();
 		if (that != null)
 		{
-			_points = (NSMutableArray) new NSMutableArray().init();
+			_points = new NSMutableArray().init();
 			_isClick = true;
 		}
 		return this;
@@ -402,7 +402,7 @@ public class CoverflowSwipe : NSObject
 	public void removeLongNodes()
 	{
 		float totalTimeInHistory = 0f;
-		int index = (int) _points.count() - 1;
+		int index = _points.count() - 1;
 		for (; index >= 0; index--)
 		{
 			var p = (CoverflowSwipePos)_points.objectAtIndex(index);
@@ -423,7 +423,7 @@ public class CoverflowSwipe : NSObject
 			else
 			{
 				float firstX = ((CoverflowSwipePos)_points.objectAtIndex(0)).position.x;
-				float lastX = ((CoverflowSwipePos)_points.objectAtIndex((int)_points.count() - 1)).position.x;
+				float lastX = ((CoverflowSwipePos)_points.objectAtIndex(_points.count() - 1)).position.x;
 				_isClick = StdC.fabsf(lastX - firstX) < 10;
 			}
 		}
@@ -463,7 +463,7 @@ public class CoverflowSwipe : NSObject
 			{
 				removeLongNodes();
 				var a = ((CoverflowSwipePos)_points.objectAtIndex(0)).position.x;
-				var ab = ((CoverflowSwipePos)_points.objectAtIndex((int)_points.count() - 1)).position.x - a;
+				var ab = ((CoverflowSwipePos)_points.objectAtIndex(_points.count() - 1)).position.x - a;
 				if (ab > 0)
 				{
 					return MovementDirection.kMovementRight;
@@ -552,7 +552,7 @@ public class CoverflowMenu : MCScene, CCTargetedTouchDelegate
 			CCDirector.sharedDirector().setProjection(ccDirectorProjection.CCDirectorProjection3D);
 			var size = CCDirector.sharedDirector().winSize();
 			var background = ((CCSprite)new CCSprite().initWithSpriteFrameName("BG.png")).autorelease<CCSprite>();
-			background.setPosition(new CGPoint(((float)size.width) * 0.5f, background.contentSize.height * 0.5f));
+			background.setPosition(new CGPoint(size.width * 0.5f, background.contentSize.height * 0.5f));
 			var backgroundText = ((CCSprite) new CCSprite().initWithSpriteFrameName("BGText.png")).autorelease<CCSprite>();
 			backgroundText.setPosition(new CGPoint(size.width * 0.5f, background.contentSize.height * 0.5f + 212));
 			var backButtonOn = CCSprite.spriteWithSpriteFrameName("backBut_On.png");
@@ -811,7 +811,7 @@ public class CoverflowMenu : MCScene, CCTargetedTouchDelegate
 		{
 			_moveDirection = _swipe.movementDirection;
 			Section nearestSection = null;
-			int multiplier = (int) _moveDirection == 0? -1 : 1;
+			int multiplier = _moveDirection == 0? -1 : 1;
 			var factor = Manager.sharedManager().configuration.iPadToLocal;
 			int increaceSectionCounter = 2;
 			nearestSection = getNearestSectionwithDirection(_moveDirection);

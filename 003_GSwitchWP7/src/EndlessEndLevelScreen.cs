@@ -25,7 +25,7 @@ public class EndlessEndLevelScreen : CCScene
         FramedSprite frame = null;
         frame = FramedSpriteCache.framedSpriteWithName(
             "FramedSprite1Desc");
-        this.addChild((CCNode)frame, 0);
+        this.addChild(frame, 0);
         frame.anchorPoint = new CGPoint(0.5f, 1f);
         CGSize realSize = frame.requestSize(size,
             kFramedSpriteRoundPreference.kFramedSpriteRoundClosest);
@@ -58,7 +58,7 @@ public class EndlessEndLevelScreen : CCScene
             buttonSelector);
         sprite.position = buttonPos;
         sprite.contentSize = size;
-        this.addChild((CCNode)sprite, 1);
+        this.addChild(sprite, 1);
 
         CCLabel label = CCLabel.labelWithString(text,
             new CGSize(sprite.contentSize.width, fontSize), 0,
@@ -67,7 +67,7 @@ public class EndlessEndLevelScreen : CCScene
         sprite.setText(label, new CGPoint(-sprite.contentSize.width * 0.08f,
             -sprite.contentSize.height * 0.35f));
 
-        this._menu.addChild((CCNode)sprite.menuItem);
+        this._menu.addChild(sprite.menuItem);
     }
 
     public void createLabel(CGPoint pos, CGSize size, int type)
@@ -90,16 +90,16 @@ public class EndlessEndLevelScreen : CCScene
             {
                 fontSize *= 0.85f;
             }
-            color = new ccColor3B((byte)153, (byte)251, (byte)255);
+            color = new ccColor3B(153, 251, 255);
         }
 
         CCLabel numLabel = CCLabel.labelWithString(text, size, 1,
             "defaultFont", fontSize);
-        ((CCNode)numLabel).tag = type + 1;
-        ((CCNode)numLabel).position = labelPos;
-        ((CCNode)numLabel).anchorPoint = new CGPoint(1, 0.5f);
-        ((CCSprite)numLabel).color = color;
-        this.addChild((CCNode)numLabel, 1);
+        numLabel.tag = type + 1;
+        numLabel.position = labelPos;
+        numLabel.anchorPoint = new CGPoint(1, 0.5f);
+        numLabel.color = color;
+        this.addChild(numLabel, 1);
     }
 
     public void createValue(CGPoint pos, CGSize size, int type)
@@ -119,16 +119,16 @@ public class EndlessEndLevelScreen : CCScene
                 Manager.sharedManager().controller.endlessScore
                 .currentScore)).stringValue();
             fontSize = 45 * EndlessEndLevelScreen.IPADTOLOCAL;
-            color = new ccColor3B((byte)153, (byte)251, (byte)255);
+            color = new ccColor3B(153, 251, 255);
         }
 
         CCLabel numLabel = CCLabel.labelWithString(text, size, -1,
             "defaultFont", fontSize);
-        ((CCNode)numLabel).tag = type;
-        ((CCNode)numLabel).position = labelPos;
-        ((CCNode)numLabel).anchorPoint = new CGPoint(0, 0.5f);
-        ((CCSprite)numLabel).color = color;
-        this.addChild((CCNode)numLabel, 1);
+        numLabel.tag = type;
+        numLabel.position = labelPos;
+        numLabel.anchorPoint = new CGPoint(0, 0.5f);
+        numLabel.color = color;
+        this.addChild(numLabel, 1);
     }
 
     public void createTitle(CGPoint pos, CGSize size)
@@ -139,7 +139,7 @@ public class EndlessEndLevelScreen : CCScene
         FramedSprite title = null;
         title = FramedSpriteCache.framedSpriteWithName(
             "FramedSprite_titleDesc");
-        this.addChild((CCNode)title, 1);
+        this.addChild(title, 1);
         title.anchorPoint = new CGPoint(0.5f, 0.5f);
         title.position = titlePos;
 
@@ -149,10 +149,10 @@ public class EndlessEndLevelScreen : CCScene
         CCLabel titleLabel = CCLabel.labelWithString(NSObject.NSLocalizedString(
             "Your Score", "Endless end level screen"), "defaultFont",
             30f * EndlessEndLevelScreen.IPADTOLOCAL);
-        ((CCNode)titleLabel).position = CGPoint.Zero;
-        ((CCNode)titleLabel).anchorPoint = new CGPoint(0.5f, 0.5f);
+        titleLabel.position = CGPoint.Zero;
+        titleLabel.anchorPoint = new CGPoint(0.5f, 0.5f);
 
-        title.addChild((CCNode)titleLabel, 2);
+        title.addChild(titleLabel, 2);
     }
 
     private static float _MENU_FONT_SIZE
@@ -170,12 +170,12 @@ public class EndlessEndLevelScreen : CCScene
         {
             CGSize s = CCDirector.sharedDirector().winSize();
 
-            this._menu = CCMenu.menuWithItems((CCMenuItem)null, new object[0]);
-            this.addChild((CCNode)this._menu, 10);
+            this._menu = CCMenu.menuWithItems(null, new object[0]);
+            this.addChild(_menu, 10);
 
-            AbsorbMenuItem absorbMenuItem = ((AbsorbMenuItem)((NSObject)
-                new AbsorbMenuItem()).init());
-            this._menu.addChild((CCNode)absorbMenuItem, 1000);
+            AbsorbMenuItem absorbMenuItem = ((AbsorbMenuItem)
+                new AbsorbMenuItem().init());
+            this._menu.addChild(absorbMenuItem, 1000);
             absorbMenuItem.setRect(CGPoint.Zero, s);
             absorbMenuItem.drawArea = false;
             float positionScale = EndlessEndLevelScreen.IPADTOLOCAL;
@@ -222,7 +222,7 @@ public class EndlessEndLevelScreen : CCScene
                 43f * positionScale));
 
             Utils.addPopupInAnimation(this, CCCallFunc.actionWithTarget(
-                (object)this, new SEL("fadeInComplete")));
+                this, new SEL("fadeInComplete")));
             this.scale = 0;
             this._acceptInput = false;
             NSNotificationCenter.defaultCenter().postNotificationName(
@@ -242,16 +242,16 @@ public class EndlessEndLevelScreen : CCScene
     {
         this._acceptInput = true;
         SoundManager.sharedManager().playSound("gs_win.mp3");
-        CCNode highestScore = (CCNode)this.getChildByTag(3);
-        CCNode yourScore = (CCNode)this.getChildByTag(4);
-        highestScore.runAction((CCAction)CCSequence.actions(
-            (CCFiniteTimeAction)CCDelayTime.actionWithDuration(0.5f),
-            CCCallFunc.actionWithTarget((object)this, new SEL(
+        CCNode highestScore = this.getChildByTag(3);
+        CCNode yourScore = this.getChildByTag(4);
+        highestScore.runAction(CCSequence.actions(
+            CCDelayTime.actionWithDuration(0.5f),
+            CCCallFunc.actionWithTarget(this, new SEL(
             "playLevelClearedSound")), CCScaleTo.actionWithDuration(
             EndlessEndLevelScreen.SCALE_IN, 1.1f), CCScaleTo.actionWithDuration(
             EndlessEndLevelScreen.SCALE_OUT, 1), null));
-        yourScore.runAction((CCAction)CCSequence.actions(
-            (CCFiniteTimeAction)CCDelayTime.actionWithDuration(0.5f),
+        yourScore.runAction(CCSequence.actions(
+            CCDelayTime.actionWithDuration(0.5f),
             CCScaleTo.actionWithDuration(EndlessEndLevelScreen.SCALE_IN, 1.1f),
             CCScaleTo.actionWithDuration(EndlessEndLevelScreen.SCALE_OUT, 1),
             null));
@@ -259,17 +259,17 @@ public class EndlessEndLevelScreen : CCScene
         if (Savegame.sharedSavegame().highestEndlessScore
             == Manager.sharedManager().controller.endlessScore.currentScore)
         {
-            CCNode highestScoreValue = (CCNode)this.getChildByTag(1);
-            CCNode yourScoreValue = (CCNode)this.getChildByTag(2);
+            CCNode highestScoreValue = this.getChildByTag(1);
+            CCNode yourScoreValue = this.getChildByTag(2);
 
-            highestScoreValue.runAction((CCAction)CCSequence.actions(
-                (CCFiniteTimeAction)CCDelayTime.actionWithDuration(1.1f),
-                CCCallFunc.actionWithTarget((object)this, new SEL(
+            highestScoreValue.runAction(CCSequence.actions(
+                CCDelayTime.actionWithDuration(1.1f),
+                CCCallFunc.actionWithTarget(this, new SEL(
                 "playLevelClearedSound")), CCScaleTo.actionWithDuration(
                 EndlessEndLevelScreen.SCALE_IN, 1.15f), CCScaleTo
                 .actionWithDuration(EndlessEndLevelScreen.SCALE_OUT, 1), null));
-            yourScoreValue.runAction((CCAction)CCSequence.actions(
-                (CCFiniteTimeAction)CCDelayTime.actionWithDuration(1.1f),
+            yourScoreValue.runAction(CCSequence.actions(
+                CCDelayTime.actionWithDuration(1.1f),
                 CCScaleTo.actionWithDuration(EndlessEndLevelScreen.SCALE_IN,
                 1.15f), CCScaleTo.actionWithDuration(EndlessEndLevelScreen
                 .SCALE_OUT, 1), null));
@@ -296,7 +296,7 @@ public class EndlessEndLevelScreen : CCScene
         {
             SoundManager.sharedManager().playSound("gs_click.mp3");
             Utils.addPopupOutAnimation(this, CCCallFunc.actionWithTarget(
-                (object)this, new SEL("restart")));
+                this, new SEL("restart")));
             Manager.sharedManager().controller.restartGame();
             this._acceptInput = false;
         }
@@ -304,7 +304,7 @@ public class EndlessEndLevelScreen : CCScene
 
     public void selfDestroy()
     {
-        ((CCNode)this).parent.removeChild((CCNode)this, true);
+        this.parent.removeChild(this, true);
     }
 
     public void restart()

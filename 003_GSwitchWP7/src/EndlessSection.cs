@@ -199,7 +199,7 @@ public class ActiveSection: LevelLoader
 				infoCopy.speed = info.speed;
 				
 				infoCopy.screenPosition = new CGPoint(infoCopy.screenPosition.x + offset, infoCopy.screenPosition.y);
-				infoCopy.position = new CGPoint((float)((int)(infoCopy.screenPosition.x / Manager.sharedManager().configuration.tileWidth)), infoCopy.position.y);
+				infoCopy.position = new CGPoint((int)(infoCopy.screenPosition.x / Manager.sharedManager().configuration.tileWidth), infoCopy.position.y);
 				
 				this.collisionInfoBlocks.addObject(infoCopy);
 			}

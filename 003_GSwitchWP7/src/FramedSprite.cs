@@ -113,7 +113,7 @@ public class FramedSprite : CCNode, CCRGBAProtocol {
 
             ///////////////// CARREGA A TEXTURA /////////////////
 
-            String textureName = (String)((NSDictionary<object>)dictionary).objectForKey("texture");
+            String textureName = (String)dictionary.objectForKey("texture");
 
             NSObject.NSAssert(textureName, "FramedSprite::initWithDictionary - dictionary not in the correct format");
 
@@ -137,21 +137,21 @@ public class FramedSprite : CCNode, CCRGBAProtocol {
 
                     String placeStr = placeToString(place_x, place_y);
 
-                    NSObject foo = (NSObject)((NSDictionary<object>)dictionary).objectForKey(placeStr);
+                    NSObject foo = (NSObject)dictionary.objectForKey(placeStr);
                     NSObject.NSAssert(foo, "FramedSprite::initWithDictionary - dictionary not in the correct format");
                     NSDictionary item = (NSDictionary)(object)foo;
 
-                    String spriteFrameName = (String) ((NSDictionary<object>)item).objectForKey("spriteFrame");
+                    String spriteFrameName = (String)item.objectForKey("spriteFrame");
                     NSObject.NSAssert(spriteFrameName, "FramedSprite::initWithDictionary - dictionary not in the correct format");
 
                     CCSpriteFrame spriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName(spriteFrameName);
                     NSObject.NSAssert(spriteFrame, "FramedSprite::initWithDictionary - sprite frame not found");
 
-                    object foobar = ((NSDictionary<object>)item).objectForKey("flipX");
+                    object foobar = item.objectForKey("flipX");
                     NSObject.NSAssert(foobar, "FramedSprite::initWithDictionary - dictionary not in the correct format");
                     Boolean flipX = foobar.boolValue();
 
-                    object foobaz = ((NSDictionary<object>)item).objectForKey("flipY");
+                    object foobaz = item.objectForKey("flipY");
                     NSObject.NSAssert(foobaz, "FramedSprite::initWithDictionary - dictionary not in the correct format");
                     Boolean flipY = foobaz.boolValue();
 

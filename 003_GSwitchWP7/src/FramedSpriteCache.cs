@@ -43,7 +43,7 @@ public class FramedSpriteCache : NSObject
 	
 	public FramedSprite framedSpriteWithNameImp(String name) {
 		
-		NSDictionary dictionary = (NSDictionary)((NSDictionary<object>)_framedSpritesDescriptions).objectForKey(name);
+		NSDictionary dictionary = (NSDictionary)_framedSpritesDescriptions.objectForKey(name);
 		
 		if(dictionary == null) {
 			String filepath = NSBundle.mainBundle().pathForResource(name, "plist", null);

@@ -249,7 +249,7 @@ public class GKAchievementSubmitter : CCNode, AchievementDataSource
 		{
 			if (ach.gkAchievement == null)
 			{
-                ach.gkAchievement = new GKAchievement().initWithIdentifier(ach.gkId).autorelease() as GKAchievement;
+                ach.gkAchievement = new GKAchievement().initWithIdentifier(ach.gkId).autorelease();
 			}
 		}
 	}

@@ -388,18 +388,18 @@ public class GSwitchTileMap : CCNode
     VisualBlock b1;
     VisualBlock b2;
 
-    int numBlocks1 = (int)((NSArray)areaBlocks).count();
-    int numBlocks2 = (int)((NSArray)visibleBlocks).count();
+    int numBlocks1 = areaBlocks.count();
+    int numBlocks2 = visibleBlocks.count();
 
     while(true)
     {
       if(i<numBlocks1)
-        b1 = (VisualBlock)((NSArray)areaBlocks).objectAtIndex(i);
+        b1 = (VisualBlock)areaBlocks.objectAtIndex(i);
       else
         b1 = null;
 
       if(j<numBlocks2)
-        b2 = (VisualBlock)((NSArray)visibleBlocks).objectAtIndex(j);
+        b2 = (VisualBlock)visibleBlocks.objectAtIndex(j);
       else
         b2 = null;
 
@@ -452,8 +452,8 @@ public class GSwitchTileMap : CCNode
   {
     float width = CCDirector.sharedDirector().winSize().width;
 
-    int leftBoundaryArea  = (int)(x/(float)_areaSize);
-    int rightBoundaryArea = (int)((x+width)/(float)_areaSize +1);
+    int leftBoundaryArea  = (int)(x/ _areaSize);
+    int rightBoundaryArea = (int)((x+width)/ _areaSize + 1);
     if(_prevLeftBound != leftBoundaryArea || _prevRightBound != rightBoundaryArea)
     {
       _prevLeftBound      = leftBoundaryArea;

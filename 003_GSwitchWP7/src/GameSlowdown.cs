@@ -134,7 +134,7 @@ public class GameSlowdown : CCNode
 
         // Count
         String pS = Manager.sharedManager().bundle.processResourceName("scoreFont", "fnt");
-        _countLabel = (new CCBitmapFontAtlas()).initWithString("0", (String)pS) as CCBitmapFontAtlas;
+        _countLabel = (new CCBitmapFontAtlas()).initWithString("0", pS);
 
         _countLabel.anchorPoint = new CGPoint(0.0f, 0.0f);
         _countLabel.position = new CGPoint(_snail.position.x + normalButton.contentSize.width * 0.55f, 14.0f*@global.IPADTOLOCAL + elevation);
@@ -258,7 +258,7 @@ public class GameSlowdown : CCNode
             case SlowdownState.kSlowdown:
             {
                 CGRect fullRect = _fullBarRect;
-                fullRect.size.height = (Int32)(fullRect.size.height - ((fullRect.size.height * (Single)_elapsedTime) / 80));
+                fullRect.size.height = (Int32)(fullRect.size.height - ((fullRect.size.height * _elapsedTime) / 80));
                 _neonLight.setTextureRect(fullRect);
 
                 if(_elapsedTime > 75) {
@@ -277,7 +277,7 @@ public class GameSlowdown : CCNode
             case SlowdownState.k5slowSecondsLeft:
             {
                 CGRect fullRect = _fullBarRect;
-                fullRect.size.height = (Int32)(fullRect.size.height - ((fullRect.size.height * (Single)_elapsedTime) / 80));
+                fullRect.size.height = (Int32)(fullRect.size.height - ((fullRect.size.height * _elapsedTime) / 80));
                 _neonLight.setTextureRect(fullRect);
 
                 if(_elapsedTime > 80) {
@@ -289,7 +289,7 @@ public class GameSlowdown : CCNode
 
             case SlowdownState.kStoppingSlowdown:
             {
-                _slowdownRate = Utils.containedLerp(0.3f, 1, (Single)_elapsedTime / 7.5f);
+                _slowdownRate = Utils.containedLerp(0.3f, 1, _elapsedTime / 7.5f);
                 if (_slowdownRate >= 1)
                 {
                     _slowdownRate = 1;
@@ -358,7 +358,7 @@ public class GameSlowdown : CCNode
 
     public void purchaseSucceeded(NSNotification not)
     {
-        if(NSString.isEqualToString ((String)((NSDictionary<object>)not.userInfo()).objectForKey("productId"), "com.norronor.gravityguywp7.slowdown")) {
+        if(NSString.isEqualToString ((String)not.userInfo().objectForKey("productId"), "com.norronor.gravityguywp7.slowdown")) {
             updateSlowdownCount();
             Manager.sharedManager().controller.addChild(PopupDescriptionCache.popupWithDescriptionName("useSlowdown", this), 1000);
         }
@@ -535,7 +535,7 @@ public class GKPersistentScore : NSObject {
     public static GKPersistentScore gkPersistentScoreWithLeaderboard ( String lbId, GKAchievementSubmitter submitter ) {
         return ((GKPersistentScore)(new GKPersistentScore())
             .initWithLeaderboard ( lbId, submitter ))
-            .autorelease() as GKPersistentScore;
+            .autorelease();
     }
 
     public virtual object initWithLeaderboard ( String lbId, GKAchievementSubmitter submitter ) {
@@ -557,13 +557,13 @@ public class GKPersistentScore : NSObject {
      */
     public void readState(NSDictionary state) {
 
-        this._lastSubmitedScore = ((NSDictionary<object>)state).objectForKey("lastSubmittedScore").longValue();
-        this._currentScore = ((NSDictionary<object>)state).objectForKey("currentScore").longValue();
-        this._act1Score = ((NSDictionary<object>)state).objectForKey("act1Score").longValue();
-        this._act2Score = ((NSDictionary<object>)state).objectForKey("act2Score").longValue();
-        this._leaderboardId = (String)((NSDictionary<object>)state).objectForKey("leaderboard");
-        String failSafe = (String)((NSDictionary<object>)state).objectForKey("failsafe");
-        String encoded = Utils.obfuscateScore((Single)this._currentScore);
+        this._lastSubmitedScore = state.objectForKey("lastSubmittedScore").longValue();
+        this._currentScore = state.objectForKey("currentScore").longValue();
+        this._act1Score = state.objectForKey("act1Score").longValue();
+        this._act2Score = state.objectForKey("act2Score").longValue();
+        this._leaderboardId = (String)state.objectForKey("leaderboard");
+        String failSafe = (String)state.objectForKey("failsafe");
+        String encoded = Utils.obfuscateScore(_currentScore);
 
         if(failSafe == null || NSString.isEqualToString(failSafe, encoded) == false) {
             this._isValid = false;
@@ -583,7 +583,7 @@ public class GKPersistentScore : NSObject {
         state.setObject(NSNumber.numberWithLong(this._act2Score), "act2Score");
         state.setObject(this._leaderboardId, "leaderboard");
 
-        String encoded = Utils.obfuscateScore((Single)this._currentScore);
+        String encoded = Utils.obfuscateScore(_currentScore);
 
         state.setObject(encoded, "failsafe");
     }
@@ -591,7 +591,7 @@ public class GKPersistentScore : NSObject {
     public void submitScore() {
         if(isSubmitted == false) {
 
-            GKScore scoreObject = ((GKScore)new GKScore().initWithCategory(_leaderboardId)).autorelease() as GKScore;
+            GKScore scoreObject = new GKScore().initWithCategory(_leaderboardId).autorelease();
             scoreObject.value = _currentScore;
             
             scoreObject.reportScoreWithCompletionHandler((NSError error) => {

@@ -65,14 +65,14 @@ public class HighScoresScene : MCScene, GKLeaderboardViewControllerDelegate, GKA
 			CCSprite sprite = null;
 
 			string hsSheet = Manager.sharedManager().bundle.pathForResource("HighScoresScreen", "png");
-			_batchNode = (CCSpriteBatchNode) ((CCSpriteBatchNode) new CCSpriteBatchNode()).initWithFile(hsSheet, 18).autorelease();
+			_batchNode = new CCSpriteBatchNode().initWithFile(hsSheet, 18).autorelease();
 			this.addChild(_batchNode, 1);
 
 			float scale = Manager.sharedManager().configuration.iPadToLocal;
 
 			for (int i = 0; i < 7; i++)
 			{
-				_buttons[i] = (HideSpriteOnClickMenuItem) ((HideSpriteOnClickMenuItem) new HideSpriteOnClickMenuItem()).initWithTarget(this, "buttonClick").autorelease();
+				_buttons[i] = (HideSpriteOnClickMenuItem)new HideSpriteOnClickMenuItem().initWithTarget(this, "buttonClick").autorelease();
 				_buttons[i].tag = i;
 				_menu.addChild(_buttons[i]);
 			}

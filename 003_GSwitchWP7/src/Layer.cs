@@ -23,6 +23,6 @@ public class Layer : CCLayer
 
     public override void registerWithTouchDispatcher()
     {
-        ((CCTouchDispatcher)(CCTouchDispatcher.sharedDispatcher())).addTargetedDelegate(this, 1, true);
+        CCTouchDispatcher.sharedDispatcher().addTargetedDelegate(this, 1, true);
     }
 }

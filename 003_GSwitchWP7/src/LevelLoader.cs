@@ -95,19 +95,19 @@ public class LevelLoader: CCNode
 		float iPadToLocal = Manager.sharedManager().configuration.iPadToLocal;
 		foreach(NSDictionary visualInfo in src)
 		{
-			float pX = ((NSDictionary<object>)visualInfo).objectForKey("posX").floatValue();
-			float pY = ((NSDictionary<object>)visualInfo).objectForKey("posY").floatValue();
+			float pX = visualInfo.objectForKey("posX").floatValue();
+			float pY = visualInfo.objectForKey("posY").floatValue();
 			CGPoint pos = new CGPoint(pX, pY);
 			VisualBlock vBlockInfo = new VisualBlock().init().autorelease<VisualBlock>();
-			vBlockInfo.depth = ((NSDictionary<object>)visualInfo).objectForKey("depth").intValue();
+			vBlockInfo.depth = visualInfo.objectForKey("depth").intValue();
 			
 			CGPoint screenPos = pos;
 			screenPos = new CGPoint(screenPos.x * iPadToLocal, screenPos.y * iPadToLocal);
 			
 			screenPos = NSObject.ccpAdd(screenPos, new CGPoint(0.5f, 0.5f));
-			screenPos = new CGPoint((float)((int)screenPos.x), (float)((int)screenPos.y));
+			screenPos = new CGPoint((int)screenPos.x, (int)screenPos.y);
 			
-			object scaleX = ((NSDictionary<object>)visualInfo).objectForKey("scaleX");
+			object scaleX = visualInfo.objectForKey("scaleX");
 			if (scaleX == null)
 			{
 				vBlockInfo.scaleX = 1.0f;
@@ -117,7 +117,7 @@ public class LevelLoader: CCNode
 				vBlockInfo.scaleX = scaleX.floatValue();
 			}
 			
-			object scaleY = ((NSDictionary<object>)visualInfo).objectForKey("scaleY");
+			object scaleY = visualInfo.objectForKey("scaleY");
 			if (scaleY == null)
 			{
 				vBlockInfo.scaleY = 1.0f;
@@ -127,8 +127,8 @@ public class LevelLoader: CCNode
 				vBlockInfo.scaleY = scaleY.floatValue();
 			}
 			
-			string imageId = (string)((NSDictionary<object>)visualInfo).objectForKey("imageId");
-			vBlockInfo.animId = (string)((NSDictionary<object>)visualInfo).objectForKey("animId");
+			string imageId = (string)visualInfo.objectForKey("imageId");
+			vBlockInfo.animId = (string)visualInfo.objectForKey("animId");
 			
 			CCSpriteFrame spriteFrame = null;
 			
@@ -183,25 +183,25 @@ public class LevelLoader: CCNode
 
 		NSMutableDictionary levelFile = new NSMutableDictionary().initWithContentsOfFile(bundlePossibleLevelPath).autorelease<NSMutableDictionary>();
 		
-		NSArray collisionInfo = (NSArray)((NSDictionary<object>)levelFile).objectForKey("collisionInfo");
-		NSMutableArray<CollisionBlockInfo> collisionBlocksInfo = new NSMutableArray<CollisionBlockInfo>().initWithCapacity(((NSArray<object>)collisionInfo).count()).autorelease<NSMutableArray<CollisionBlockInfo>>();
+		NSArray collisionInfo = (NSArray)levelFile.objectForKey("collisionInfo");
+		NSMutableArray<CollisionBlockInfo> collisionBlocksInfo = new NSMutableArray<CollisionBlockInfo>().initWithCapacity(collisionInfo.count()).autorelease<NSMutableArray<CollisionBlockInfo>>();
 		
-		NSArray visualInfo = (NSArray)((NSDictionary<object>)levelFile).objectForKey("visualInfo");
-		NSMutableArray<VisualBlock> visualBlocksInfo = new NSMutableArray<VisualBlock>().initWithCapacity(((NSArray<object>)visualInfo).count()).autorelease<NSMutableArray<VisualBlock>>();
+		NSArray visualInfo = (NSArray)levelFile.objectForKey("visualInfo");
+		NSMutableArray<VisualBlock> visualBlocksInfo = new NSMutableArray<VisualBlock>().initWithCapacity(visualInfo.count()).autorelease<NSMutableArray<VisualBlock>>();
 		
-		NSArray frontVisualInfo = (NSArray)((NSDictionary<object>)levelFile).objectForKey("frontVisualInfo");
-		NSMutableArray<VisualBlock> frontVisualBlocksInfo = new NSMutableArray<VisualBlock>().initWithCapacity(((NSArray<object>)frontVisualInfo).count()).autorelease<NSMutableArray<VisualBlock>>();
+		NSArray frontVisualInfo = (NSArray)levelFile.objectForKey("frontVisualInfo");
+		NSMutableArray<VisualBlock> frontVisualBlocksInfo = new NSMutableArray<VisualBlock>().initWithCapacity(frontVisualInfo.count()).autorelease<NSMutableArray<VisualBlock>>();
 		
-		NSArray entityInfo = (NSArray)((NSDictionary<object>)levelFile).objectForKey("entityInfo");
-		NSMutableArray<EntityInfo> entityBlocksInfo = new NSMutableArray<EntityInfo>().initWithCapacity(((NSArray<object>)entityInfo).count()).autorelease<NSMutableArray<EntityInfo>>();
+		NSArray entityInfo = (NSArray)levelFile.objectForKey("entityInfo");
+		NSMutableArray<EntityInfo> entityBlocksInfo = new NSMutableArray<EntityInfo>().initWithCapacity(entityInfo.count()).autorelease<NSMutableArray<EntityInfo>>();
 		
 		foreach(NSDictionary pinCollisionInfo in collisionInfo)
 		{
-			int posX = ((NSDictionary<object>)pinCollisionInfo).objectForKey("posX").intValue();
-			int posY = ((NSDictionary<object>)pinCollisionInfo).objectForKey("posY").intValue();
-			CGPoint pos = new CGPoint((float)posX, (float)posY);
+			int posX = pinCollisionInfo.objectForKey("posX").intValue();
+			int posY = pinCollisionInfo.objectForKey("posY").intValue();
+			CGPoint pos = new CGPoint(posX, posY);
 			
-			var type = (EObjectType)((NSDictionary<object>)pinCollisionInfo).objectForKey("type").intValue();
+			var type = (EObjectType)pinCollisionInfo.objectForKey("type").intValue();
 			float speed = 0.0f;
 
 			switch (type)
@@ -209,7 +209,7 @@ public class LevelLoader: CCNode
 				case EObjectType.kObjectInvalid:
 					continue;
 				case EObjectType.kObjectCheckpointMarker:
-					speed = ((NSDictionary<object>)pinCollisionInfo).objectForKey("speed").floatValue();
+					speed = pinCollisionInfo.objectForKey("speed").floatValue();
 					break;
 				default:
 					break;
@@ -257,13 +257,13 @@ public class LevelLoader: CCNode
 		
 			foreach(NSDictionary pinEntityInfo in entityInfo)
 			{
-				float pX = ((NSDictionary<object>)pinEntityInfo).objectForKey("posX").floatValue() * iPadToLocal;
-				float pY = ((NSDictionary<object>)pinEntityInfo).objectForKey("posY").floatValue() * iPadToLocal;
+				float pX = pinEntityInfo.objectForKey("posX").floatValue() * iPadToLocal;
+				float pY = pinEntityInfo.objectForKey("posY").floatValue() * iPadToLocal;
 				CGPoint pos = new CGPoint(pX, pY);
-				string name = (string)((NSDictionary<object>)pinEntityInfo).objectForKey("name");
-				string iName = (string)((NSDictionary<object>)pinEntityInfo).objectForKey("iName");
+				string name = (string)pinEntityInfo.objectForKey("name");
+				string iName = (string)pinEntityInfo.objectForKey("iName");
 				
-				EntityInfo entityBlockInfo = new EntityInfo().initWithPosition(pos, name, iName, (NSDictionary)((NSDictionary<object>)pinEntityInfo).objectForKey("params")).autorelease<EntityInfo>();
+				EntityInfo entityBlockInfo = new EntityInfo().initWithPosition(pos, name, iName, (NSDictionary)pinEntityInfo.objectForKey("params")).autorelease<EntityInfo>();
 				
 				entityBlocksInfo.addObject(entityBlockInfo);
 			}

@@ -12,7 +12,7 @@ public class List : CCLayer
             _hsScene = scene;
 			
 			string file=Manager.sharedManager().bundle.pathForResource("HighScoresScreen","png");
-			_bNode=(CCSpriteBatchNode)(new CCSpriteBatchNode()).initWithFile(file,10);
+			_bNode= (new CCSpriteBatchNode()).initWithFile(file, 10);
 			_bNode.tag=-1;
 			addChild(_bNode);
 		}

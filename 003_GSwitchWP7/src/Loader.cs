@@ -20,7 +20,7 @@ public class Loader : CCScene
 	{
 		if(_totalWork == 0) return;
 		CGRect newRect = _fullBarRect;
-		newRect.size.width = (int)((float)newRect.size.width * _workDone / _totalWork);
+		newRect.size.width = (int)(newRect.size.width * _workDone / _totalWork);
 		_loadingBar.setTextureRect(newRect);
 	}
 	

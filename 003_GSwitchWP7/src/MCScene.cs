@@ -17,7 +17,7 @@ private bool _preDealloced;
     }
 public override object init()
 {
-	if ((object)base.init() != null)
+	if (base.init() != null)
 	{
 		_preDealloced = false;
 	}

@@ -537,7 +537,7 @@ public class Manager : NSObject
         var plistName = Manager.sharedManager().bundle.pathForResource("TransitionTile", "plist");
         CCSpriteFrameCache.sharedSpriteFrameCache().addSpriteFramesWithFile(plistName);
 
-        _screenTransition = (ScreenTransition)((NSObject)new ScreenTransition()).init();
+        _screenTransition = (ScreenTransition)new ScreenTransition().init();
     }
 
     public void loadPopupRelatedStuf ()
@@ -824,7 +824,7 @@ public class Manager : NSObject
         this._isCustomLaunch = false;
         string sceneName = NSString.stringWithFormat("Chapter%dCutscene", actId + 1);
 
-        System.Type sceneClass = (System.Type)NSObject.NSClassFromString(sceneName);
+        System.Type sceneClass = NSObject.NSClassFromString(sceneName);
         this._comicScene = (ComicStripScene)((NSObject)ObjectRTTID.alloc(sceneClass)).init();
         this.setScene(this._comicScene);
         return this._comicScene;
@@ -1089,7 +1089,7 @@ public class Manager : NSObject
     public CCScene realInitMenuScene ()
     {
         this.clearObjects();
-        this._menuScene = (MultiMenu)((NSObject)new MultiMenu()).init();
+        this._menuScene = (MultiMenu)new MultiMenu().init();
         this.setScene(_menuScene);
 
         if (_shouldAskForReviewAtMenu) {
@@ -1174,7 +1174,7 @@ public class Manager : NSObject
     public CCScene realInitMultiPlayerMenu ()
     {
         this.clearObjects();
-        this._multiplayerSelect = (MultiplayerSelect)((NSObject)new MultiplayerSelect()).init();
+        this._multiplayerSelect = (MultiplayerSelect)new MultiplayerSelect().init();
         this.setScene(_multiplayerSelect);
 
         return this._multiplayerSelect;
@@ -1208,7 +1208,7 @@ public class Manager : NSObject
     public CCScene realInitCoverflowMenu ()
     {
         this.clearObjects();
-        this._coverflow = (CoverflowMenu)((NSObject)new CoverflowMenu()).init();
+        this._coverflow = (CoverflowMenu)new CoverflowMenu().init();
         this.setScene(_coverflow);
 
         return this._coverflow;
@@ -1229,7 +1229,7 @@ public class Manager : NSObject
     public CCScene realinitMCScoresMenu ()
     {
         this.clearObjects();
-        this._highScores = (HighScoresScene)((NSObject)new HighScoresScene()).init();
+        this._highScores = (HighScoresScene)new HighScoresScene().init();
         this.setScene(_highScores);
 
         return this._highScores;

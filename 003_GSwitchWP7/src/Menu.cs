@@ -148,7 +148,7 @@ public class MultiLayer : CCLayer
     
     public void setPlayerId(CCMenuItem item, int index)
     {
-        ((CCNode)item).tag = index;
+        item.tag = index;
         _playerChoices[index] = item;
     }
     
@@ -197,7 +197,7 @@ public class MultiLayer : CCLayer
             CCMenu menu = CCMenu.menuWithItems(item1, item2, item3, item4, _startGame, null);
             addChild(menu);
 
-            _chosenPlayerIndexes = ((NSMutableArray)new NSMutableArray().init());
+            _chosenPlayerIndexes = new NSMutableArray().init();
 
             setButtonsToStartState();
 

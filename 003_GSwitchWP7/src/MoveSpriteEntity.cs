@@ -97,7 +97,7 @@ public class MoveSpriteEntity : XTriggeredEntity
 				endPos.x = winSize.width + spriteFlash.contentSize.width;
 			}
 			CCFiniteTimeAction movAction = CCMoveTo.actionWithDuration(_duration, endPos);
-			CCFiniteTimeAction flashAction = CCBlink.actionWithDuration(_duration, (uint)NUMBER_BLINKS);
+			CCFiniteTimeAction flashAction = CCBlink.actionWithDuration(_duration, NUMBER_BLINKS);
 			
 			CCFiniteTimeAction actionWithCallback = CCSpawn.actionOne(movAction, flashAction);
 			CCFiniteTimeAction callback = CCCallFuncN.actionWithTarget(this, new SEL("callback"));

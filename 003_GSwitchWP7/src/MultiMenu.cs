@@ -102,11 +102,11 @@ public class MultiMenu : MCScene, GKLeaderboardViewControllerDelegate,
             _state = 1;
 
             String fileName = Manager.sharedManager().bundle.pathForResource("MultiLevelPart1", "png");
-            _batchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>((CCSpriteBatchNode)new CCSpriteBatchNode().initWithFile(fileName, 40));
+            _batchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>(new CCSpriteBatchNode().initWithFile(fileName, 40));
             addChild(_batchNode, -10);
 
             fileName = Manager.sharedManager().bundle.pathForResource("MultiLevelPart2-1.3", "png");
-            _batchNode2 = ObjectExtensions.autorelease<CCSpriteBatchNode>((CCSpriteBatchNode)new CCSpriteBatchNode().initWithFile(fileName, 40));
+            _batchNode2 = ObjectExtensions.autorelease<CCSpriteBatchNode>(new CCSpriteBatchNode().initWithFile(fileName, 40));
             addChild(_batchNode2, -9);
 
             _menu = CCMenu.menuWithItems(null, new object[0]);
@@ -130,7 +130,7 @@ public class MultiMenu : MCScene, GKLeaderboardViewControllerDelegate,
                 CCSpriteFrameCache frameCache = CCSpriteFrameCache.sharedSpriteFrameCache();
                 frameCache.addSpriteFramesWithFile(fileName);
             }
-            AnimationDefinition runningGuyAD = (AnimationDefinition)((NSDictionary<object>)Manager.sharedManager().multiMenuAnimations).objectForKey("MultiMenuRun");
+            AnimationDefinition runningGuyAD = (AnimationDefinition)Manager.sharedManager().multiMenuAnimations.objectForKey("MultiMenuRun");
             _runningAnimation = (Animation)new Animation().initWithDefinition(runningGuyAD);
             frame = runningGuyAD.getFrame(0);
             _runningGuy = (CCSprite)new CCSprite().initWithSpriteFrame(frame);
@@ -717,7 +717,7 @@ public class MultiMenu : MCScene, GKLeaderboardViewControllerDelegate,
     {
         unschedule(new SEL("cleanup"));
 
-        NSArray<object> subviews = (NSArray<object>)CCDirector.sharedDirector().openGLView.subviews;
+        NSArray<object> subviews = CCDirector.sharedDirector().openGLView.subviews;
 
         foreach (UIView view in subviews)
         {
@@ -1143,7 +1143,7 @@ public class MultiMenu : MCScene, GKLeaderboardViewControllerDelegate,
     
     public void storePurchaseSucceeded(NSNotification notification)
     {
-        if (NSString.isEqualToString((string)((NSDictionary<object>)notification.userInfo()).objectForKey("productId"), "com.norronor.gravityguywp7.chapter2"))
+        if (NSString.isEqualToString((string)notification.userInfo().objectForKey("productId"), "com.norronor.gravityguywp7.chapter2"))
         {
             updateRescueButtonState();
             callBackTransitionToSinglePlayerMenuWithAct(ActLevelLoaderId.kAct2);

@@ -76,7 +76,7 @@ public class MultiMenuOption : CCNode
     {
         position = NSObject.ccpAdd(_absolutePos, pos);
 
-        position = new CGPoint((float)((int)position.x), (float)((int)position.y));
+        position = new CGPoint((int)position.x, (int)position.y);
     }
 }
 
@@ -99,7 +99,7 @@ public class MultiMenuSingleTextOption : MultiMenuOption
         _leftSprite.anchorPoint = new CGPoint(1.0f, 0.0f);
         _rightSprite.anchorPoint = new CGPoint(1.0f, 0.0f);
 
-        _absolutePos = new CGPoint((float)((int)absolutePos.x), (float)((int)absolutePos.y));
+        _absolutePos = new CGPoint((int)absolutePos.x, (int)absolutePos.y);
 
         _leftSprite.position = _absolutePos;
         _rightSprite.position = _absolutePos;
@@ -372,8 +372,8 @@ public class MultiMenuSlot : CCNode
             _multiMenu = level;
             _slotId = slotId;
 
-            _posOutsideScreen = new CGPoint((float)((int)outPos.x ), (float)((int)outPos.y));
-            _posInsideScreen = new CGPoint((float)((int)inPos.x ), (float)((int)inPos.y));
+            _posOutsideScreen = new CGPoint((int)outPos.x, (int)outPos.y);
+            _posInsideScreen = new CGPoint((int)inPos.x, (int)inPos.y);
 
             this.position = _posOutsideScreen;
             
@@ -458,7 +458,7 @@ public class MultiMenuSlot : CCNode
                 this.position = _absTopLeftPosition;
             }
 
-            this.position = new CGPoint((float)((int)this.position.x), (float)((int)this.position.y));
+            this.position = new CGPoint((int)this.position.x, (int)this.position.y);
 
             _leftSprite.position = this.position;
             _rightSprite.position = this.position;
@@ -545,7 +545,7 @@ public class MultiMenuParallax : CCNode
     {
         if (base.init() != null)
         {
-            _sprites = (NSMutableArray ) new NSMutableArray().initWithCapacity(3);
+            _sprites = new NSMutableArray().initWithCapacity(3);
             _spriteInitialPositions = new NSMutableArray().initWithCapacity(3);
 
             _startSprite = null;
@@ -594,10 +594,10 @@ public class MultiMenuParallax : CCNode
         CGPoint delta2 = NSObject.ccpMult(_targetOffset, _timer);
        
         // Update children
-        for (int i = 0; i < ((NSMutableArray)_sprites).count(); ++i)
+        for (int i = 0; i < _sprites.count(); ++i)
         {
-            CCSprite sprite = (CCSprite)((NSMutableArray)_sprites).objectAtIndex(i);
-            CPPoint p = (CPPoint)((NSMutableArray)_spriteInitialPositions).objectAtIndex(i);
+            CCSprite sprite = (CCSprite)_sprites.objectAtIndex(i);
+            CPPoint p = (CPPoint)_spriteInitialPositions.objectAtIndex(i);
             
             sprite.position = NSObject.ccpAdd(p.cgpPosition, delta2);
 

@@ -300,7 +300,7 @@ public class MultiPlayerLevelLoader : LevelLoader
 		NSMutableArray<EntityInfo> mixedSpawnPointArray = NSMutableArray<EntityInfo>.arrayWithArray(spawnPoints);
 		int count = mixedSpawnPointArray.count();
 		for(int i = 0; i < 5; ++i)
-			mixedSpawnPointArray.exchangeObjectAtIndex((int)((long)StdC.arc4random() % count), (int)((long)StdC.arc4random() % count));
+			mixedSpawnPointArray.exchangeObjectAtIndex((int)(StdC.arc4random() % count), (int)(StdC.arc4random() % count));
 		
 		Player leaderPlayer = null;
 		int spawnPointNr = 0;

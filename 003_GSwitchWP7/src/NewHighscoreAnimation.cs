@@ -28,7 +28,7 @@ public class NewHighscoreAnimation : CCNode, CCRGBAProtocol
         {
             this._action = null;
             string text = Manager.sharedManager().bundle.pathForResource("endless", "png");
-            CCSpriteBatchNode cCSpriteBatchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>((CCSpriteBatchNode)new CCSpriteBatchNode().initWithFile(text, 2u));
+            CCSpriteBatchNode cCSpriteBatchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>(new CCSpriteBatchNode().initWithFile(text, 2u));
             base.addChild(cCSpriteBatchNode, -10);
             CCSpriteFrame cCSpriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("newEndlessHighscore.png");
             this._levelCleared = CCSprite.spriteWithBatchNode(cCSpriteBatchNode, cCSpriteFrame.rect);

@@ -325,7 +325,7 @@ public class NewsFeedPopup : CCNode
 			case 7:
 			{
 				// Upsel
-				NewsProcessor.sharedNewsProcessor().performSelector(new SEL("newsClicked"), (((CCUIViewWrapper)_viewNode)).uiItem);
+				NewsProcessor.sharedNewsProcessor().performSelector(new SEL("newsClicked"), _viewNode.uiItem);
 
 				UIApplication.sharedApplication().openURL(NSURL.URLWithString(_upselLink));
 				break;

@@ -233,7 +233,7 @@ public class Player : CCNode, AnimationTarget {
 
 	public virtual void createSonicBoom() {
 		_sonicBoom =
-			(SonicBoom)((SonicBoom)new SonicBoom()).init();
+			(SonicBoom)new SonicBoom().init();
 		addChild(_sonicBoom);
 	}
 
@@ -241,8 +241,8 @@ public class Player : CCNode, AnimationTarget {
 		if ((base.init()) != null) {
 			this._isDead = false;
 			this._allowPlaySounds = true;
-			_animation = (AnimationController)((AnimationController)new AnimationController())
-				.initWithAnimationTarget(this);
+			_animation = (AnimationController)new AnimationController()
+                .initWithAnimationTarget(this);
 			if (isMultiplayer) {
 				if (Manager.sharedManager().isOnlineMultiplayer) {
 					int id = (int)playerId + 2;
@@ -263,7 +263,7 @@ public class Player : CCNode, AnimationTarget {
 			CollisionPoly poly = new CollisionPoly();
 			_polygon = (CollisionPoly)poly
 				.initWithPoints(
-					((int)(4)),
+                    4,
 					global.CPP((global.NSN_F((-halfSize))), global.NSN_F(halfSize)),
 					global.CPP(global.NSN_F(halfSize), global.NSN_F(halfSize)),
 					global.CPP((global.NSN_F((-halfSize))), global.NSN_F((-halfSize))),
@@ -505,39 +505,39 @@ public class Player : CCNode, AnimationTarget {
 		CGPoint otherScreenPosition = ccpSub(p.position, position_);
 		if (orientation == CollisionOrientation.kVerticalCollision) {
 			if (otherScreenPosition.y > 0) {
-				result = _polygon.convexIsPointInside(new CGPoint((float)((int)(otherPoly.left
-					+ otherScreenPosition.x)),
-					(float)((int)(otherPoly.bottom + otherScreenPosition.y + 1f))));
+				result = _polygon.convexIsPointInside(new CGPoint((int)(otherPoly.left
+                    + otherScreenPosition.x),
+                    (int)(otherPoly.bottom + otherScreenPosition.y + 1f)));
 				result |= _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)((otherPoly.left + otherPoly.right) / 2 + otherScreenPosition.x)),
-					(float)((int)(otherPoly.bottom + otherScreenPosition.y + 1f))));
+                    (int)((otherPoly.left + otherPoly.right) / 2 + otherScreenPosition.x),
+                    (int)(otherPoly.bottom + otherScreenPosition.y + 1f)));
 				result |= _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)(otherPoly.right + otherScreenPosition.x)),
-					(float)((int)(otherPoly.bottom + otherScreenPosition.y + 1f))));
+                    (int)(otherPoly.right + otherScreenPosition.x),
+                    (int)(otherPoly.bottom + otherScreenPosition.y + 1f)));
 			} else {
 				result = _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)(otherPoly.left + otherScreenPosition.x)),
-					(float)((int)(otherPoly.top + otherScreenPosition.y - 1f))));
+                    (int)(otherPoly.left + otherScreenPosition.x),
+                    (int)(otherPoly.top + otherScreenPosition.y - 1f)));
 				result |= _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)((otherPoly.left + otherPoly.right) / 2 + otherScreenPosition.x)),
-					(float)((int)(otherPoly.top + otherScreenPosition.y - 1f))));
+                    (int)((otherPoly.left + otherPoly.right) / 2 + otherScreenPosition.x),
+                    (int)(otherPoly.top + otherScreenPosition.y - 1f)));
 				result |= _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)(otherPoly.right + otherScreenPosition.x)),
-					(float)((int)(otherPoly.top + otherScreenPosition.y - 1f))));
+                    (int)(otherPoly.right + otherScreenPosition.x),
+                    (int)(otherPoly.top + otherScreenPosition.y - 1f)));
 			}
 			_verticalCollisionState |= result ? CollisionState.kColliding : CollisionState.kNotColliding;
 			p.vCollisionState |= result ? CollisionState.kColliding : CollisionState.kNotColliding;
 			return result;
 		} else if (orientation == CollisionOrientation.kHorizontalCollision) {
 			result = _polygon.convexIsPointInside(new CGPoint(
-				(float)((int)(otherPoly.right + otherScreenPosition.x)),
-				(float)((int)(otherPoly.bottom + otherScreenPosition.y))));
+                (int)(otherPoly.right + otherScreenPosition.x),
+                (int)(otherPoly.bottom + otherScreenPosition.y)));
 			result |= _polygon.convexIsPointInside(new CGPoint(
-				(float)((int)(otherPoly.right + otherScreenPosition.x)),
-				(float)((int)((otherPoly.bottom + otherPoly.top) / 2 + otherScreenPosition.y))));
+                (int)(otherPoly.right + otherScreenPosition.x),
+                (int)((otherPoly.bottom + otherPoly.top) / 2 + otherScreenPosition.y)));
 			result |= _polygon.convexIsPointInside(new CGPoint(
-				(float)((int)(otherPoly.right + otherScreenPosition.x)),
-				(float)((int)(otherPoly.top + otherScreenPosition.y))));
+                (int)(otherPoly.right + otherScreenPosition.x),
+                (int)(otherPoly.top + otherScreenPosition.y)));
 			p.hCollisionState |= result ? CollisionState.kColliding : CollisionState.kNotColliding;
 			return result;
 		}
@@ -604,19 +604,19 @@ public class Player : CCNode, AnimationTarget {
 		if (orientation == CollisionOrientation.kVerticalCollision) {
 			if (_gravity == Gravity.kGravityUp && (block.restrictions & AdjustmentRestrictions.kAllowVerticalDownwardAdjustment) == AdjustmentRestrictions.kAllowVerticalDownwardAdjustment) {
 				result = _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)(otherPoly.left - position_.x)),
-					(float)((int)(otherPoly.bottom - position_.y))));
+                    (int)(otherPoly.left - position_.x),
+                    (int)(otherPoly.bottom - position_.y)));
 				result |= _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)(otherPoly.right - position_.x)),
-					(float)((int)(otherPoly.bottom - position_.y))));
+                    (int)(otherPoly.right - position_.x),
+                    (int)(otherPoly.bottom - position_.y)));
 			} else if (_gravity == Gravity.kGravityDown
 					&& (block.restrictions & AdjustmentRestrictions.kAllowVerticalUpwardAdjustment) == AdjustmentRestrictions.kAllowVerticalUpwardAdjustment) {
 				result = _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)(otherPoly.left - position_.x)),
-					(float)((int)(otherPoly.top - position_.y))));
+                    (int)(otherPoly.left - position_.x),
+                    (int)(otherPoly.top - position_.y)));
 				result |= _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)(otherPoly.right - position_.x)),
-					(float)((int)(otherPoly.top - position_.y))));
+                    (int)(otherPoly.right - position_.x),
+                    (int)(otherPoly.top - position_.y)));
 			} else {
 				result = false;
 			}
@@ -626,11 +626,11 @@ public class Player : CCNode, AnimationTarget {
 		} else if (orientation == CollisionOrientation.kHorizontalCollision) {
 			if ((block.restrictions & AdjustmentRestrictions.kAllowHorizontalAdjustment) == AdjustmentRestrictions.kAllowHorizontalAdjustment) {
 				result = _polygon.convexIsPointInside(new CGPoint(
-					(float)((int)(otherPoly.left - position_.x)),
-					(float)((int)(otherPoly.bottom - position_.y))))
+                    (int)(otherPoly.left - position_.x),
+                    (int)(otherPoly.bottom - position_.y)))
 					|| _polygon.convexIsPointInside(new CGPoint(
-						(float)((int)(otherPoly.left - position_.x)),
-						(float)((int)(otherPoly.top - position_.y))));
+                        (int)(otherPoly.left - position_.x),
+                        (int)(otherPoly.top - position_.y)));
 			} else {
 				result = false;
 			}
@@ -932,7 +932,7 @@ public class Player : CCNode, AnimationTarget {
 		_animation.sprite.rotation = 0f;
 		_animation.sprite.flipX = false;
 		if (_wasTintedInCheckpoint) {
-			_animation.sprite.color = new ccColor3B((byte)50, (byte)50, (byte)50);
+			_animation.sprite.color = new ccColor3B(50, 50, 50);
 		}
 		else {
 			_animation.sprite.color = ccColor3B.ccWHITE;
@@ -973,9 +973,9 @@ public class Player : CCNode, AnimationTarget {
 	public  void tintWithDuration(float duration, bool fadeToBlack) {
 		CCFiniteTimeAction blackAction;
 		if (fadeToBlack) {
-			blackAction = CCTintTo.actionWithDuration(duration, (byte)50, (byte)50, (byte)50);
+			blackAction = CCTintTo.actionWithDuration(duration, 50, 50, 50);
 		} else {
-			blackAction = CCTintTo.actionWithDuration(duration, (byte)255, (byte)255, (byte)255);
+			blackAction = CCTintTo.actionWithDuration(duration, 255, 255, 255);
 		}
 		_isTinted = !_isTinted;
 		_animation.sprite.runAction(blackAction);

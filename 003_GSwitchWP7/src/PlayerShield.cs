@@ -101,7 +101,7 @@ public class PlayerShield : CCNode
 		_shield.visible = false;
 		c.addChild(_shield, 51);
 		string path = Manager.sharedManager().bundle.processResourceName("scoreFont", "fnt");
-		_countLabel = (CCBitmapFontAtlas)new CCBitmapFontAtlas().initWithString("0", path);
+		_countLabel = new CCBitmapFontAtlas().initWithString("0", path);
 		_countLabel.anchorPoint = new CGPoint(0f, 0f);
 		_countLabel.position = new CGPoint(_shield.position.x + cCSprite.contentSize.width * 0.5f, cGSize.height - _countLabel.contentSize.height - 14f * global.IPADTOLOCAL);
 		c.addChild(_countLabel, 50);
@@ -191,7 +191,7 @@ public class PlayerShield : CCNode
 		_fxAnim.tick(dt);
 		_sprite.setDisplayFrame(_fxAnim.getCurrentFrame());
 		Player frontPlayer = Manager.sharedManager().controller.frontPlayer;
-		if ((int)frontPlayer.gravity == 0)
+		if (frontPlayer.gravity == 0)
 		{
 			_sprite.position = new CGPoint(0f, -16f * global.IPADTOLOCAL);
 		}

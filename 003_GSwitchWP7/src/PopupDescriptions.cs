@@ -51,7 +51,7 @@ public class ContentDescription : NSObject
 
 	public static ContentDescription factoryAllocFullName(string fullName, NSDictionary data)
 	{
-		Type type = (Type)NSObject.NSClassFromString(fullName);
+		Type type = NSObject.NSClassFromString(fullName);
 		if (type == null)
 		{
 			return null;
@@ -547,7 +547,7 @@ public class PopupButtonDescription : PopupSectionDescription
 
 	public static PopupButtonDescription factoryAllocFullName(string fullName, NSDictionary data)
 	{
-		Type type = (Type)NSObject.NSClassFromString(fullName);
+		Type type = NSObject.NSClassFromString(fullName);
 		if (type == null)
 		{
 			return null;

@@ -131,7 +131,7 @@ public class PursuitGuy : Player
         _isFreeFalling = false;
         resetVerticalSpeed();                
         setPosition(_startingPosition, _startSpeed.baseSpeed.x);
-        ((CCNode)_animation.sprite).rotation = 0;
+        _animation.sprite.rotation = 0;
         _animation.sprite.flipX = false;
 		if (_wasTintedInCheckpoint)
 		{
@@ -375,7 +375,7 @@ public class PursuitGuy : Player
         _recoilPoint.y *= flipY;
 
         _animation.sprite.flipX = false;
-        ((CCNode)_animation.sprite).rotation = 0;
+        _animation.sprite.rotation = 0;
         changeAnimation(animName, false);
         CCMoveBy move = CCMoveBy.actionWithDuration(0.2f, _recoilPoint);
         CCEaseOut ease = CCEaseOut.actionWithAction(move, 2);

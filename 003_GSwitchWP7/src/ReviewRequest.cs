@@ -203,7 +203,7 @@ public class ReviewRequest : NSObject
 
     public virtual System.Object initWithTarget(CCNode target, SEL verifyFunc)
     {
-        if (((object)(base.init())) != null)
+        if (base.init() != null)
         {
             _verifyFunc = verifyFunc;
             _target = target;

@@ -473,7 +473,7 @@ public class Savegame : NSObject
 
     public override System.Object init()
     {
-        if (((object)(base.init())) != null)
+        if (base.init() != null)
         {
             _playerName = "";
             _gameTime = 0f;

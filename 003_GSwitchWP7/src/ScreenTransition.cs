@@ -68,7 +68,7 @@ using CocosDenshion;
 			if (base.init() != null) {
 				this._tiles = new NSMutableArray().init();
 				string name = Manager.sharedManager().bundle.pathForResource("TransitionTile", "png");
-				CCSpriteBatchNode node = ((CCSpriteBatchNode)new CCSpriteBatchNode().initWithFile(name, (uint)34)).autorelease();
+				CCSpriteBatchNode node = new CCSpriteBatchNode().initWithFile(name, (uint)34).autorelease();
 				this.addChild(node);
 				this._node = node;
 				var scale = Manager.sharedManager().configuration.yiPadToLocal;
@@ -125,7 +125,7 @@ using CocosDenshion;
 				this._bar.retain();
 				this._barFrame.retain();
 				this._fullBarRect = this._bar.textureRect;
-				this._inputLayer = (InputLayer)((NSObject)new InputLayer()).init();
+				this._inputLayer = (InputLayer)new InputLayer().init();
 				this._inputLayer.@delegate = this;
 				this.addChild(this._inputLayer, 20);
 				this._shouldGoBackToTheMenu = false;
@@ -283,7 +283,7 @@ using CocosDenshion;
 			this._state = SceneTransitionState.kFirstStageStarted;
 			CCTouchDispatcher.sharedDispatcher().setDispatchEvents(false);
 			this._node.removeAllChildrenWithCleanup(false);
-			int direction = (int)StdC.abs((int)StdC.arc4random()) % 3;
+			int direction = StdC.abs((int)StdC.arc4random()) % 3;
 			SoundManager.sharedManager().playSound("gs_tiles_in.mp3", false);
 			foreach (ScreenTransitionTile tile in this._tiles) {
 				tile.moveInDiection(direction);

@@ -16,7 +16,7 @@ public class SimpleCountAchievement : Achievement
 		if (!_isComplete)
 		{
 			_currentCount++;			
-			progress = (float)_currentCount / (float)_targetCount;
+			progress = _currentCount / (float)_targetCount;
 		}
 	}
 	
@@ -72,12 +72,12 @@ public class SimpleCountAchievement : Achievement
 		if (!_isComplete)
 		{
 	        _currentCount = ((NSNumber)state.objectForKey("currentCount")).intValue();
-			_progress = (float)_currentCount / (float)_targetCount;
+			_progress = _currentCount / (float)_targetCount;
 			
 			NSNumber custVal = (NSNumber)state.objectForKey("customValue");
 			if (custVal != null)
 			{
-				_customValue = ((NSNumber)custVal).intValue();
+				_customValue = custVal.intValue();
 			}
 		}
 		else

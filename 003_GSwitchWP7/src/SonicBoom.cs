@@ -78,12 +78,12 @@ using CocosDenshion;
 			LevelState levelState = Manager.sharedManager().controller.levelState;
 			if (this._sprite.opacity < this._desiredOpacity) {
 				byte diffOpacity = (byte)(0.1f * (this._desiredOpacity - this._sprite.opacity));
-				byte tmpOpacity = diffOpacity <= 0 ? (byte)1 : (byte)diffOpacity;
+				byte tmpOpacity = diffOpacity <= 0 ? (byte)1 : diffOpacity;
 				this._sprite.opacity = (byte)(this._sprite.opacity + tmpOpacity);
 			} else {
 				if (this._sprite.opacity > this._desiredOpacity) {
 					byte diffOpacity = (byte)(0.1f * (this._sprite.opacity - this._desiredOpacity));
-					byte tmpOpacity = diffOpacity <= 0 ? (byte)1 : (byte)diffOpacity;
+					byte tmpOpacity = diffOpacity <= 0 ? (byte)1 : diffOpacity;
 					this._sprite.opacity = (byte)((levelState == LevelState.kLevelStateRunning) ? (this._sprite.opacity - tmpOpacity) : 0);
 				}
 			}
@@ -115,7 +115,7 @@ using CocosDenshion;
 			byte opacity = 0;
 			if (speed > 800) {
 				opacity = (byte)System.Math.Min(255f, speed * 255 / 6000f * 1.1f);
-				opacity = (byte)opacity;
+				opacity = opacity;
 			}
 			opacity = (byte)System.Math.Min(255f, opacity * 1.9f);
 			this.changeOpacityTo(opacity);
@@ -126,7 +126,7 @@ using CocosDenshion;
 			byte opacity = 0;
 			if (speed > 800) {
 				opacity = (byte)System.Math.Min(255f, speed * 255 / 6000f);
-				opacity = (byte)opacity;
+				opacity = opacity;
 			}
 			LevelState levelState = Manager.sharedManager().controller != null ? Manager.sharedManager().controller.levelState : LevelState.kLevelStateManual;
 			this._sprite.opacity = (levelState == LevelState.kLevelStateRunning) ? opacity : (byte)0;

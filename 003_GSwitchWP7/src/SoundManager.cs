@@ -142,7 +142,7 @@ public class SoundManager : CCNode
 		SoundObject obj = _sounds.objectForKey(soundName);
 		if (obj != null)
 		{
-			SoundSource s = obj.play() as SoundSource;
+			SoundSource s = obj.play();
 			if (s != null && canChangePitch)
 			{
 				s.pitch = _pitchChanger;

@@ -66,9 +66,9 @@ using Microsoft.Xna.Framework.Graphics;
             ccColor4B currentColor;
 
             float t = StdC.clampf(_currentTime / _duration, 0f, 1f);
-            currentColor.r = (byte)Utils.lerp((float)_startColor.r, (float)_color.r, t);
-            currentColor.g = (byte)Utils.lerp((float)_startColor.g, (float)_color.g, t);
-            currentColor.b = (byte)Utils.lerp((float)_startColor.b, (float)_color.b, t);
+            currentColor.r = (byte)Utils.lerp(_startColor.r, _color.r, t);
+            currentColor.g = (byte)Utils.lerp(_startColor.g, _color.g, t);
+            currentColor.b = (byte)Utils.lerp(_startColor.b, _color.b, t);
             currentColor.a = 255;
 			
             Manager.sharedManager().controller.backTileMap.tileTintColor = currentColor;

@@ -193,7 +193,7 @@ public partial class Utils : NSObject
 	public static CGPoint transformToPixelPosition (CGPoint pos, CGSize size)
 	{
 		var transformDelta = new CGPoint (((pos.x < 0f) ? (-0.5f) : (0.5f)), ((pos.y < 0f) ? (-0.5f) : (0.5f)));
-		var outPos = new CGPoint ((float)((int)((pos.x + transformDelta.x))), (float)((int)((pos.y + transformDelta.y))));
+		var outPos = new CGPoint ((int)((pos.x + transformDelta.x)), (int)((pos.y + transformDelta.y)));
 		var sizeDelta = new CGPoint (((((int)size.width % 2) == 1) ? (0.5f) : (0f)), ((((int)size.height % 2) == 1) ? (0.5f) : (0f)));
 		return new CGPoint ((outPos.x + sizeDelta.x), (outPos.y + sizeDelta.y));
 	}
@@ -212,14 +212,14 @@ public partial class Utils : NSObject
 	{
 		SoundManager.sharedManager ().playSound ("gs_popupAppear.mp3", false);
 		var scaleUp = CCEaseBackOut.actionWithAction (CCScaleTo.actionWithDuration (0.3f, 1f));
-		node.runAction ((CCAction)CCSequence.actions (scaleUp, action, null));
+		node.runAction (CCSequence.actions(scaleUp, action, null));
 	}
 	
 	public static void addPopupOutAnimation (CCNode node, CCAction action)
 	{
 		SoundManager.sharedManager ().playSound ("gs_popupDisappear.mp3", false);
 		var scaleDown = CCEaseBackIn.actionWithAction (CCScaleTo.actionWithDuration (0.3f, 0f));
-		node.runAction ((CCAction)CCSequence.actions (scaleDown, action, null));
+		node.runAction (CCSequence.actions(scaleDown, action, null));
 	}
 	
 	public static string machineModel ()
@@ -273,8 +273,8 @@ public partial class Utils : NSObject
 		#region region_193
 			if (((GSwitchAppDelegate)((UIApplication.sharedApplication ().@delegate ())))
 				    .isRetinaMode) {
-				var size = new CGSize ((float)((int)((cocosRect.size.width * 0.5f))), (float)((int)((cocosRect.size.height * 0.5f))));
-				var rect = new CGRect ((float)((int)((-size.width * 0.5f))), (float)((int)((-size.height * 0.5f))), (size.width), (size.height));
+				var size = new CGSize ((int)((cocosRect.size.width * 0.5f)), (int)((cocosRect.size.height * 0.5f)));
+				var rect = new CGRect ((int)((-size.width * 0.5f)), (int)((-size.height * 0.5f)), (size.width), (size.height));
 				return rect;
 			}
 		#endregion

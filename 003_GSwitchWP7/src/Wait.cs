@@ -16,7 +16,7 @@ public class Wait : CCNode, CCRGBAProtocol
 	
 	public static new Wait node()
 	{
-		return (Wait)((CCNode)new Wait()).init();
+		return (Wait)new Wait().init();
 	}
 	
 	public override object init ()

@@ -22,7 +22,7 @@ public class XTriggeredEntity : Entity, XTriggered
    */
   public XTriggerType readXTriggerType(NSDictionary parameters)
   {
-    bool isCameraRightTrigger = ((NSDictionary<object>)parameters).objectForKey("isCameraRightTrigger").boolValue();
+    bool isCameraRightTrigger = parameters.objectForKey("isCameraRightTrigger").boolValue();
 
     if ( !isCameraRightTrigger )
     {

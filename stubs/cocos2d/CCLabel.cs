@@ -83,7 +83,7 @@ namespace cocos2d
 				return;
 			float a = opacity_ / 255f;
 			ccColor3B c = color;
-			Color color4 = new Color((int)(c.r * a), (int)(c.g * a), (int)(c.b * a), (int)opacity_);
+			Color color4 = new Color((int)(c.r * a), (int)(c.g * a), (int)(c.b * a), opacity_);
 			XNAGlue.DrawFont(font_._SpriteFont, string_, color4, alignment_, contentSize_);
 		}
 

@@ -286,7 +286,7 @@ namespace GSwitchWP7
 		{
 			int i = 3;
 			CCPropertyAction fadeOut = CCPropertyAction.actionWithDuration(FADE_DURATION, "opacity", 0, OPACITY_VALUE);
-			CCIntervalAction actions = (CCIntervalAction)CCSequence.actions(fadeOut, CCCallFunc.actionWithTarget(this, new SEL("endCutscene")), null);
+			CCIntervalAction actions = CCSequence.actions(fadeOut, CCCallFunc.actionWithTarget(this, new SEL("endCutscene")), null);
 			CCSprite black = (CCSprite)this._sceneBlacks.objectAtIndex(i - 1);
 			black.runAction(actions);
 		}
@@ -413,11 +413,11 @@ namespace GSwitchWP7
 
 		public override void setupBlackCovers()
 		{
-			ccColor3B rgb = new ccColor3B((byte)0, (byte)0, (byte)0);
+			ccColor3B rgb = new ccColor3B(0, 0, 0);
 			byte gap = OPACITY_VALUE;
 			CGSize size = CCDirector.sharedDirector().winSize();
 			CCSpriteFrame frame = Utils.getSpriteFrame("scene1BGpixel.png");
-			CCSprite s = (CCSprite)CCSprite.spriteWithSpriteFrame(frame);
+			CCSprite s = CCSprite.spriteWithSpriteFrame(frame);
 			this._sceneBlacks.addObject(s);
 			s.color = rgb;
 			s.scaleX = 489 * IPADTOLOCAL;
@@ -427,7 +427,7 @@ namespace GSwitchWP7
 			s.opacity = gap;
 			this.addChild(s, 5);
 
-			s = (CCSprite)CCSprite.spriteWithSpriteFrame(frame);
+			s = CCSprite.spriteWithSpriteFrame(frame);
 			this._sceneBlacks.addObject(s);
 			s.color = rgb;
 			s.scaleX = 489 * IPADTOLOCAL;
@@ -437,7 +437,7 @@ namespace GSwitchWP7
 			s.opacity = gap;
 			this.addChild(s, 5);
 
-			s = (CCSprite)CCSprite.spriteWithSpriteFrame(frame);
+			s = CCSprite.spriteWithSpriteFrame(frame);
 			this._sceneBlacks.addObject(s);
 			s.color = rgb;
 			s.scaleX = 995 * IPADTOLOCAL;
@@ -454,10 +454,10 @@ namespace GSwitchWP7
 			CGSize size = CCDirector.sharedDirector().winSize();
 			this.position = new CGPoint(40f, 0);
 			size.width = size.width - 80f;
-			ccColor3B rgb = new ccColor3B((byte)0, (byte)0, (byte)0);
+			ccColor3B rgb = new ccColor3B(0, 0, 0);
 
 			CCSpriteFrame frame = Utils.getSpriteFrame("scene1BGpixel.png");
-			CCSprite s = (CCSprite)CCSprite.spriteWithSpriteFrame(frame);
+			CCSprite s = CCSprite.spriteWithSpriteFrame(frame);
 			s.color = rgb;
 			s.scaleY = GRID_WIDTH;
 			s.scaleX = size.width;
@@ -465,7 +465,7 @@ namespace GSwitchWP7
 			s.position = new CGPoint(0, size.height);
 			gridNode.addChild(s);
 
-			CCSprite s1 = (CCSprite)CCSprite.spriteWithSpriteFrame(frame);
+			CCSprite s1 = CCSprite.spriteWithSpriteFrame(frame);
 			s1.color = rgb;
 			s1.scaleY = GRID_WIDTH;
 			s1.scaleX = size.width;
@@ -473,7 +473,7 @@ namespace GSwitchWP7
 			s1.position = new CGPoint(0, size.height - MID_GRID_BAR_HEIGHT);
 			gridNode.addChild(s1);
 
-			CCSprite s2 = (CCSprite)CCSprite.spriteWithSpriteFrame(frame);
+			CCSprite s2 = CCSprite.spriteWithSpriteFrame(frame);
 			s2.color = rgb;
 			s2.scaleY = GRID_WIDTH;
 			s2.scaleX = size.width;
@@ -481,7 +481,7 @@ namespace GSwitchWP7
 			s2.position = new CGPoint(0, 0 * IPADTOLOCAL);
 			gridNode.addChild(s2);
 
-			CCSprite s3 = (CCSprite)CCSprite.spriteWithSpriteFrame(frame);
+			CCSprite s3 = CCSprite.spriteWithSpriteFrame(frame);
 			s3.color = rgb;
 			s3.scaleY = size.height;
 			s3.scaleX = GRID_WIDTH;
@@ -489,7 +489,7 @@ namespace GSwitchWP7
 			s3.position = new CGPoint(0, size.height);
 			gridNode.addChild(s3);
 
-			var s4 = (CCSprite)CCSprite.spriteWithSpriteFrame(frame);
+			var s4 = CCSprite.spriteWithSpriteFrame(frame);
 			s4.color = rgb;
 			s4.scaleY = 333 * IPADTOLOCAL;
 			s4.scaleX = GRID_WIDTH;
@@ -497,7 +497,7 @@ namespace GSwitchWP7
 			s4.position = new CGPoint(503 * IPADTOLOCAL, size.height);
 			gridNode.addChild(s4);
 
-			var s5 = (CCSprite)CCSprite.spriteWithSpriteFrame(frame);
+			var s5 = CCSprite.spriteWithSpriteFrame(frame);
 			s5.color = rgb;
 			s5.scaleY = size.height;
 			s5.scaleX = GRID_WIDTH;

@@ -182,12 +182,12 @@ namespace GSwitchWP7
 				_menu = CCMenu.menuWithItems(null);
 				this.addChild(_menu, 10);
 				
-				CallbackButtonMenuItem button = (AbsorbMenuItem)((NSObject)new AbsorbMenuItem()).init();
+				CallbackButtonMenuItem button = (AbsorbMenuItem)new AbsorbMenuItem().init();
 				_menu.addChild(button,1000);
 				button.setRect(CGPoint.Zero,winSize);
 				button.drawArea = false;
 				string pngPath = Manager.sharedManager().bundle.pathForResource("MultiplayerRound-1.2","png");
-				_batchNode = ((CCSpriteBatchNode)new CCSpriteBatchNode().initWithFile(pngPath,(uint)18/*capacity*/)).autorelease();
+				_batchNode = new CCSpriteBatchNode().initWithFile(pngPath, (uint)18/*capacity*/).autorelease();
 				this.addChild(_batchNode, OBJECTS_DEPTH);
 				
 				float localScale = IPADTOLOCAL;

@@ -52,7 +52,7 @@ namespace GSwitchWP7
 		
 		public void setPlayerSprite(CCSprite sprite, Players playerId, int spriteType)
 		{
-			_playerButtonSprites[(int)playerId, (int)spriteType] = sprite;
+			_playerButtonSprites[(int)playerId, spriteType] = sprite;
 		}
 		
 		public void setButtonSprite(CCSprite sprite, int button, int state)
@@ -90,11 +90,11 @@ namespace GSwitchWP7
 				
 				CCSprite sprite = null;
 				string pngPath = Manager.sharedManager().bundle.pathForResource("MultiplayerSelect","png");
-				_batchNode = ((CCSpriteBatchNode)new CCSpriteBatchNode().initWithFile(pngPath,(uint)18/*capacity:*/)).autorelease();
+				_batchNode = new CCSpriteBatchNode().initWithFile(pngPath, (uint)18/*capacity:*/).autorelease();
 				this.addChild(_batchNode, -10);
 				
 				pngPath = Manager.sharedManager().bundle.pathForResource("MultiplayerSelect2","png");
-				_batchNode2 = ((CCSpriteBatchNode)new CCSpriteBatchNode().initWithFile(pngPath,(uint)18/*capacity:*/)).autorelease();
+				_batchNode2 = new CCSpriteBatchNode().initWithFile(pngPath, (uint)18/*capacity:*/).autorelease();
 				this.addChild(_batchNode2, -11);
 				
 				float localScale = Manager.sharedManager().configuration.iPadToLocal;
@@ -238,8 +238,8 @@ namespace GSwitchWP7
 			{
 				SoundManager.sharedManager().playSound("gs_click.mp3");
 	
-				_playerButtonSprites[(int)item.tag, 1].visible = !_playerButtonSprites[(int)item.tag, 1].visible;
-				_playerButtonSprites[(int)item.tag, 2].visible = _playerButtonSprites[(int)item.tag, 1].visible;
+				_playerButtonSprites[item.tag, 1].visible = !_playerButtonSprites[item.tag, 1].visible;
+				_playerButtonSprites[item.tag, 2].visible = _playerButtonSprites[item.tag, 1].visible;
 				
 				int amm = 0;
 				for (int i = 0; i < 4; i++)

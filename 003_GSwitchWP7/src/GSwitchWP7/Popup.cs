@@ -75,24 +75,24 @@ namespace GSwitchWP7
 			if (base.init() != null)
 			{
 				_target = target;
-				_description = ((PopupDescription)desc.retain());
+				_description = desc.retain();
 
 				safePerformSelector(_description.startSelector, _target);
 
-				_menu = CCMenu.menuWithItems((CCMenuItem)null, new object[0]);
+				_menu = CCMenu.menuWithItems(null, new object[0]);
 				base.addChild(_menu, 10);
 
 				if (_description.absorbAllInput)
 				{
-					CallbackButtonMenuItem absorb = (CallbackButtonMenuItem)((AbsorbMenuItem)new AbsorbMenuItem().init());
-					((CCNode)_menu).addChild((CCNode)absorb, 1000);
+					CallbackButtonMenuItem absorb = (AbsorbMenuItem)new AbsorbMenuItem().init();
+                    _menu.addChild(absorb, 1000);
 					absorb.drawArea = false;
 				}
 
 				FramedSprite desiredSprite = null;
 				desiredSprite = FramedSpriteCache.framedSpriteWithName(_description.framedSprite);
 
-				_bg = (CCNode)desiredSprite;
+				_bg = desiredSprite;
 				base.addChild(_bg, (int)BG_Z);
 				desiredSprite.anchorPoint = new CGPoint(0.5f, 0.5f);
 				desiredSprite.position = CGPoint.Zero;
@@ -146,7 +146,7 @@ namespace GSwitchWP7
 				_ignoreClicks = true;
 				_bg.scale = 0.0f;
 
-                Utils.addPopupInAnimation(_bg, CCCallFunc.actionWithTarget((object)this, new SEL("scaleUpFinished")));
+                Utils.addPopupInAnimation(_bg, CCCallFunc.actionWithTarget(this, new SEL("scaleUpFinished")));
 			}
 			return this;
 		}
@@ -190,7 +190,7 @@ namespace GSwitchWP7
 				_ignoreClicks = true;
 				_clickedButton = item;
 
-                Utils.addPopupOutAnimation(_bg, CCCallFunc.actionWithTarget((object)this, new SEL("scaleDownFinished")));
+                Utils.addPopupOutAnimation(_bg, CCCallFunc.actionWithTarget(this, new SEL("scaleDownFinished")));
 			}
 		}
         #endregion

@@ -46,7 +46,7 @@ namespace GSwitchWP7
 			if (base.init() != null)
 			{
 				_popup = popup;
-				_desc = ((PopupButtonDescription)desc.retain());
+				_desc = desc.retain();
 				_rect = rect;
 
 				_highlightNode = _desc.renderTo(rect, popup.bg);
@@ -54,7 +54,7 @@ namespace GSwitchWP7
 				CallbackButtonMenuItem button = CallbackButtonMenuItem.CallbackButtonMenuItemWithTarget(this, new SEL("buttonClicked"), new SEL("buttonSelected"));
 				button.setRect(new CGPoint(rect.origin.x, (rect.origin.y - rect.size.height)), new CGSize(rect.size.width, rect.size.height));
 
-				(((CCNode)popup.menu) as CCNode).addChild(button);
+				((CCNode)popup.menu).addChild(button);
 			}
 
 			return this;

@@ -168,7 +168,7 @@ namespace GSwitchWP7
 			NSMutableArray buttons = NSMutableArray.arrayWithCapacity(ary != null ? ary.count() : 0);
 			if (ary != null) foreach (NSDictionary d in ary)
 			{
-				buttons.addObject(PopupButtonDescription.factoryAllocWithData((NSDictionary)d));
+				buttons.addObject(PopupButtonDescription.factoryAllocWithData(d));
 			}
 			
 			this.buttonDescriptions = NSArray.arrayWithArray(buttons);

@@ -97,7 +97,7 @@ namespace GSwitchWP7
 			if ((PreprocessedLevelLoader)initWithNoLevel() != null)
 			{
 				NSArray pathsToLevel = NSBundle.mainBundle().pathsForResourcesOfType("plist", "");
-				NSMutableArray<string> levelsToLoad = ((NSMutableArray<string>)new NSMutableArray<string>().init());
+				NSMutableArray<string> levelsToLoad = new NSMutableArray<string>().init();
 
 				foreach (string path in pathsToLevel)
 				{
@@ -150,7 +150,7 @@ namespace GSwitchWP7
 			// Add the animation here already so it can stay on top of the score header
 			if (_newHighscoreAnimation.parent == null)
 			{
-				((CCNode)Manager.sharedManager().controller).addChild(_newHighscoreAnimation, 19);
+                Manager.sharedManager().controller.addChild(_newHighscoreAnimation, 19);
 			}
 			_newHighscoreAnimation.start();
 		}

@@ -54,7 +54,7 @@ namespace GSwitchWP7
 		public void createFrame(CGPoint pos, CGSize size)
 		{
 			//Round position to an integral value
-			CGPoint rpos = new CGPoint((float)(int)pos.x, (float)(int)pos.y);
+			CGPoint rpos = new CGPoint((int)pos.x, (int)pos.y);
 
 			FramedSprite desiredSprite = null;
 			desiredSprite = FramedSpriteCache.framedSpriteWithName("FramedSprite1Desc");
@@ -117,13 +117,13 @@ namespace GSwitchWP7
 				var f = Utils.getSpriteFrame("redOff");
 				var btn = CCSprite.spriteWithSpriteFrame(f);
 				btn.position = pos;
-				((CCNode)this).addChild(btn, 1, RED_NORMAL_TAG);
+                this.addChild(btn, 1, RED_NORMAL_TAG);
 
 				f = Utils.getSpriteFrame("redOn");
 				btn = CCSprite.spriteWithSpriteFrame(f);
 				btn.position = pos;
 				btn.visible = false;
-				((CCNode)this).addChild(btn, 1, RED_HL_TAG);
+                this.addChild(btn, 1, RED_HL_TAG);
 			} else if (type == 1)
 			{
 				holder = CallbackButtonMenuItem.callbackButtonMenuItemWithTarget(this, new SEL("clickBuyNow"), new SEL("selectSelector"));
@@ -132,13 +132,13 @@ namespace GSwitchWP7
 				var f = Utils.getSpriteFrame("greenOff");
 				var btn = CCSprite.spriteWithSpriteFrame(f);
 				btn.position = pos;
-				((CCNode)this).addChild(btn, 1, GREEN_NORMAL_TAG);
+                this.addChild(btn, 1, GREEN_NORMAL_TAG);
 
 				f = Utils.getSpriteFrame("greenOn");
 				btn = CCSprite.spriteWithSpriteFrame(f);
 				btn.position = pos;
 				btn.visible = false;
-				((CCNode)this).addChild(btn, 1, GREEN_HL_TAG);
+                this.addChild(btn, 1, GREEN_HL_TAG);
 
 			} else {
 
@@ -153,11 +153,11 @@ namespace GSwitchWP7
 			if (base.init() != null)
 			{
 				var p = CCDirector.sharedDirector().winSize();
-				_menu = CCMenu.menuWithItems((CCMenuItem)null, new object[0]);
+				_menu = CCMenu.menuWithItems(null, new object[0]);
 				base.addChild(_menu, 10);
 
 				var absorb = (CallbackButtonMenuItem)((AbsorbMenuItem)new AbsorbMenuItem().init());
-				((CCNode)_menu).addChild(absorb, 1000);
+                _menu.addChild(absorb, 1000);
 				absorb.setRect(new CGPoint(-10000, -10000), new CGSize(20000, 20000));
 				absorb.drawArea = false;
 
@@ -202,7 +202,7 @@ namespace GSwitchWP7
 				_buyNowText = createText(buyNowStr, greenButton, size);
 				base.addChild(_buyNowText);
 
-				Utils.addPopupInAnimation(this, CCCallFunc.actionWithTarget((object)this, new SEL("fadeInComplete")));
+				Utils.addPopupInAnimation(this, CCCallFunc.actionWithTarget(this, new SEL("fadeInComplete")));
 				base.scale = 0.0f;
 
 				//Initialize the controlling variables
@@ -217,7 +217,7 @@ namespace GSwitchWP7
 		public virtual object initWithLaterSelector(SEL buyLaterSelector, object target)
 		{
 
-			((NSObject)this).init();
+            this.init();
 			_buyLaterSelector = buyLaterSelector;
 			_target = target;
 
@@ -257,7 +257,7 @@ namespace GSwitchWP7
 			{
 				CCFiniteTimeAction action = CCEaseInOut.actionWithAction(CCScaleTo.actionWithDuration(0.5f, 1.1f), 3.0f);
 				CCFiniteTimeAction action2 = CCEaseInOut.actionWithAction(CCScaleTo.actionWithDuration(0.5f, 0.9f), 3.0f);
-				_buyNowText.runAction(CCRepeatForever.actionWithAction((CCIntervalAction)CCSequence.actions((CCFiniteTimeAction)action, action2, null)));
+				_buyNowText.runAction(CCRepeatForever.actionWithAction(CCSequence.actions(action, action2, null)));
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace Performance_Tests.Nodes
 
                 for (int i = 0; i < objectCount; ++i)
                 {
-                    ParallaxMovingObject obj = (ParallaxMovingObject)((ParallaxMovingObject)(new ParallaxMovingObject().initParallaxMovingObjectWithNode(this, sheet))).autorelease();
+                    ParallaxMovingObject obj = ((ParallaxMovingObject)(new ParallaxMovingObject().initParallaxMovingObjectWithNode(this, sheet))).autorelease();
                     temporalArray.addObject(obj);
                     _freeObjects.addObject(obj);
                 }

@@ -66,7 +66,7 @@ namespace Performance_Tests.Nodes
             _leftSprite.anchorPoint = new CGPoint(0, _leftSprite.anchorPoint.y);
             _sheet.addChild(_leftSprite);
 
-            _leftSprite.position = new CGPoint((float)(int)startPos.x, (float)(int)startPos.y);
+            _leftSprite.position = new CGPoint((int)startPos.x, (int)startPos.y);
             _startPos = _leftSprite.position;
 
             _isAnimated = false;
@@ -174,13 +174,13 @@ namespace Performance_Tests.Nodes
             /* Recalculate the left sprite. */
 
             float resta = StdC.fmodf(_realPos.x, _width);
-            _leftSprite.position = new CGPoint((float)(int)(_startPos.x - resta), _startPos.y + _realPos.y);
+            _leftSprite.position = new CGPoint((int)(_startPos.x - resta), _startPos.y + _realPos.y);
 
             /* Reset sprite if it has been visibly passed */
 
             if (_leftSprite.position.x < -_leftSprite.contentSize.width)
             {
-                _leftSprite.position = new CGPoint((float)(int)(_leftSprite.position.x + _width), _leftSprite.position.y);
+                _leftSprite.position = new CGPoint((int)(_leftSprite.position.x + _width), _leftSprite.position.y);
             }
 
             this.updateRightSpritePos();
