@@ -390,7 +390,7 @@ public class Act2Rescue : InGameAnimation
 
     public void animateRay()
     {
-        CCAction rayScaleAction = CCScaleBy.actionWithDuration(1.1f, 10f, 4f);
+        CCAction rayScaleAction = CCScaleBy.actionWithDuration(SCALE_DURATION, 10f, 4f);
         _ray.runAction(rayScaleAction);
     }
 
@@ -989,7 +989,7 @@ public class Act2Rescue : InGameAnimation
 			case RescueState.kEscapingPGs:
 				updatePursuitGuys(dt * _speedMultiplier);
 
-				if (_elapsedTime > 7.8f)
+				if (_elapsedTime > TIME_TO_CAM_KILL_STOP)
 				{
                     CGPoint killPos = new CGPoint(KILL_POS * @global.IPADTOLOCAL, 490.31f * @global.IPADTOLOCAL);
 					Manager.sharedManager().controller.changeCameraPosTo(killPos.x, TIME_TO_CAM_MOVEMENT_END, new SEL("changeCameraPosDone"), this);

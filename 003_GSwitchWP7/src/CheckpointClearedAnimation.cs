@@ -109,13 +109,13 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
             this._timeBonusWhiteAction = null;
             this._pointsAction = null;
             this._pointsWhiteAction = null;
-            CCScaleTo action = CCScaleTo.actionWithDuration(0.1f, 1.3f);
+            CCScaleTo action = CCScaleTo.actionWithDuration(SCALE_TIME, MAX_SCALE);
             CCIntervalAction scaleSequence = CCSequence.actions(action, new object[]
 			{
-				CCScaleTo.actionWithDuration(0.1f, 1f),
-				CCDelayTime.actionWithDuration(0.8f),
-				CCScaleTo.actionWithDuration(0.1f, 1.3f),
-				CCScaleTo.actionWithDuration(0.1f, 0.7f),
+				CCScaleTo.actionWithDuration(SCALE_TIME, 1f),
+				CCDelayTime.actionWithDuration(WAIT_TIME),
+				CCScaleTo.actionWithDuration(SCALE_TIME, MAX_SCALE),
+				CCScaleTo.actionWithDuration(SCALE_TIME, MIN_SCALE),
 				CCCallFuncN.actionWithTarget(this, new SEL("hideCallback")),
 				null
 			});
@@ -125,7 +125,7 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
 				CCFadeOut.actionWithDuration(0.3f),
 				null
 			});
-            this._levelClearedWhiteAction = ObjectExtensions.retain<CCSequence>(CCSequence.actions(CCDelayTime.actionWithDuration(0.3f), new object[]
+            this._levelClearedWhiteAction = ObjectExtensions.retain<CCSequence>(CCSequence.actions(CCDelayTime.actionWithDuration(INITIAL_WAIT_TIME), new object[]
 			{
 				CCSpawn.actions(ObjectExtensions.autorelease<CCIntervalAction>(ObjectExtensions.copyWithZone<CCIntervalAction>(scaleSequence, base.zone())), new object[]
 				{
@@ -134,7 +134,7 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
 				}),
 				null
 			}));
-            this._levelClearedAction = ObjectExtensions.retain<CCSequence>(CCSequence.actions(CCDelayTime.actionWithDuration(0.3f), new object[]
+            this._levelClearedAction = ObjectExtensions.retain<CCSequence>(CCSequence.actions(CCDelayTime.actionWithDuration(INITIAL_WAIT_TIME), new object[]
 			{
 				CCCallFunc.actionWithTarget(this, new SEL("playLevelClearedSound")),
 				ObjectExtensions.autorelease<CCIntervalAction>(ObjectExtensions.copyWithZone<CCIntervalAction>(scaleSequence, base.zone())),
@@ -229,9 +229,9 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
             this._pointsWhite.visible = false;
             this._pointsWhite.opacity = 0;
             this._points.visible = false;
-            num += 0.7f;
+            num += POINTS_WAIT_TIME;
         }
-        node.runAction(CCSequence.actions(CCDelayTime.actionWithDuration(0.3f), new object[]
+        node.runAction(CCSequence.actions(CCDelayTime.actionWithDuration(INITIAL_WAIT_TIME), new object[]
 		{
 			CCCallFunc.actionWithTarget(this, new SEL("startCallback")),
 			CCDelayTime.actionWithDuration(num),

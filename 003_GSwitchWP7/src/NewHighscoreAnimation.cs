@@ -48,13 +48,13 @@ public class NewHighscoreAnimation : CCNode, CCRGBAProtocol
             base.position = new CGPoint(30f + this._levelCleared.contentSize.width * 0.6f, winSize.height * 0.25f);
             this._levelClearedWhiteAction = null;
             this._levelClearedAction = null;
-            CCScaleTo action = CCScaleTo.actionWithDuration(0.1f, 1.3f);
+            CCScaleTo action = CCScaleTo.actionWithDuration(SCALE_TIME, MAX_SCALE);
             CCIntervalAction scaleSequence = CCSequence.actions(action, new object[]
 			{
-				CCScaleTo.actionWithDuration(0.1f, 1f),
-				CCDelayTime.actionWithDuration(0.8f),
-				CCScaleTo.actionWithDuration(0.1f, 1.3f),
-				CCScaleTo.actionWithDuration(0.1f, 0.7f),
+				CCScaleTo.actionWithDuration(SCALE_TIME, 1f),
+				CCDelayTime.actionWithDuration(WAIT_TIME),
+				CCScaleTo.actionWithDuration(SCALE_TIME, MAX_SCALE),
+				CCScaleTo.actionWithDuration(SCALE_TIME, MIN_SCALE),
 				CCCallFuncN.actionWithTarget(this, new SEL("hideCallback")),
 				null
 			});
@@ -64,7 +64,7 @@ public class NewHighscoreAnimation : CCNode, CCRGBAProtocol
 				CCFadeOut.actionWithDuration(0.3f),
 				null
 			});
-            this._levelClearedWhiteAction = ObjectExtensions.retain<CCSequence>(CCSequence.actions(CCDelayTime.actionWithDuration(0.3f), new object[]
+            this._levelClearedWhiteAction = ObjectExtensions.retain<CCSequence>(CCSequence.actions(CCDelayTime.actionWithDuration(INITIAL_WAIT_TIME), new object[]
 			{
 				CCSpawn.actions(ObjectExtensions.autorelease<CCIntervalAction>(ObjectExtensions.copyWithZone<CCIntervalAction>(scaleSequence, base.zone())), new object[]
 				{
@@ -73,7 +73,7 @@ public class NewHighscoreAnimation : CCNode, CCRGBAProtocol
 				}),
 				null
 			}));
-            this._levelClearedAction = ObjectExtensions.retain<CCSequence>(CCSequence.actions(CCDelayTime.actionWithDuration(0.3f), new object[]
+            this._levelClearedAction = ObjectExtensions.retain<CCSequence>(CCSequence.actions(CCDelayTime.actionWithDuration(INITIAL_WAIT_TIME), new object[]
 			{
 				CCCallFunc.actionWithTarget(this, new SEL("playLevelClearedSound")),
 				ObjectExtensions.autorelease<CCIntervalAction>(ObjectExtensions.copyWithZone<CCIntervalAction>(scaleSequence, base.zone())),
@@ -108,7 +108,7 @@ public class NewHighscoreAnimation : CCNode, CCRGBAProtocol
         this._levelClearedWhite.runAction(this._levelClearedWhiteAction);
         this._levelCleared.runAction(this._levelClearedAction);
         float time = 1.2f;
-        node.runAction(CCSequence.actions(CCDelayTime.actionWithDuration(0.3f), new object[]
+        node.runAction(CCSequence.actions(CCDelayTime.actionWithDuration(INITIAL_WAIT_TIME), new object[]
 		{
 			CCCallFunc.actionWithTarget(this, new SEL("startCallback")),
 			CCDelayTime.actionWithDuration(time),
