@@ -115,7 +115,6 @@ using CocosDenshion;
 			byte opacity = 0;
 			if (speed > 800) {
 				opacity = (byte)System.Math.Min(255f, speed * 255 / 6000f * 1.1f);
-				opacity = opacity;
 			}
 			opacity = (byte)System.Math.Min(255f, opacity * 1.9f);
 			this.changeOpacityTo(opacity);
@@ -126,7 +125,6 @@ using CocosDenshion;
 			byte opacity = 0;
 			if (speed > 800) {
 				opacity = (byte)System.Math.Min(255f, speed * 255 / 6000f);
-				opacity = opacity;
 			}
 			LevelState levelState = Manager.sharedManager().controller != null ? Manager.sharedManager().controller.levelState : LevelState.kLevelStateManual;
 			this._sprite.opacity = (levelState == LevelState.kLevelStateRunning) ? opacity : (byte)0;
