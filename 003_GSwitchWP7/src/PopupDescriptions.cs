@@ -33,15 +33,15 @@ public class ContentDescription : NSObject
 		if (init() != null)
 		{
 			_offset = CGPoint.Zero;
-			object obj = data.objectForKey("offsetX");
-			if (obj != null)
+			object offset = data.objectForKey("offsetX");
+			if (offset != null)
 			{
-				_offset.x = ((NSNumber)obj).floatValue() * global.CONVERSION_FACTOR;
+				_offset.x = ((NSNumber)offset).floatValue() * global.CONVERSION_FACTOR;
 			}
-			obj = data.objectForKey("offsetY");
-			if (obj != null)
+			offset = data.objectForKey("offsetY");
+			if (offset != null)
 			{
-				_offset.y = ((NSNumber)obj).floatValue() * global.CONVERSION_FACTOR;
+				_offset.y = ((NSNumber)offset).floatValue() * global.CONVERSION_FACTOR;
 			}
 			_normalColor = global.NORMAL_COLOR;
 			_highlightColor = global.HIGHLIGHT_COLOR;
@@ -61,10 +61,10 @@ public class ContentDescription : NSObject
 
 	public static ContentDescription factoryAllocWithData(NSDictionary data)
 	{
-		string text = (string)data.objectForKey("content");
-		if (text != null)
+		string content = (string)data.objectForKey("content");
+		if (content != null)
 		{
-			return factoryAllocFullName(NSString.stringWithFormat("Content%@Description", text), data);
+			return factoryAllocFullName(NSString.stringWithFormat("Content%@Description", content), data);
 		}
 		return null;
 	}
@@ -77,10 +77,10 @@ public class ContentDescription : NSObject
 
 	public virtual CCNode renderTo(CGRect rect, CCNode node, CGSize size)
 	{
-		CCNode cCNode = renderTo(rect, node);
-		cCNode.scaleX = size.width / cCNode.contentSize.width;
-		cCNode.scaleY = size.height / cCNode.contentSize.height;
-		return cCNode;
+		CCNode rendered = renderTo(rect, node);
+		rendered.scaleX = size.width / rendered.contentSize.width;
+		rendered.scaleY = size.height / rendered.contentSize.height;
+		return rendered;
 	}
 
 	public void add(CCNode node, CCNode parent, CGRect rect)
@@ -118,17 +118,17 @@ public class ContentTextDescription : ContentDescription
 
 	public bool readText(NSDictionary data)
 	{
-		object obj = data.objectForKey("text");
-		if (obj != null)
+		object value = data.objectForKey("text");
+		if (value != null)
 		{
-			_text = ((string)obj).retain();
+			_text = ((string)value).retain();
 			_text = NSObject.NSLocalizedString(_text, "Popup data");
 			return true;
 		}
-		obj = data.objectForKey("multiline");
-		NSArray nSArray = (NSArray)obj;
+		value = data.objectForKey("multiline");
+		NSArray lines = (NSArray)value;
 		_text = null;
-		foreach (string item in nSArray)
+		foreach (string item in lines)
 		{
 			if (_text == null)
 			{
@@ -174,14 +174,14 @@ public class ContentTTTextDescription : ContentTextDescription
 			{
 				return null;
 			}
-			string text = (string)data.objectForKey("font");
-			object obj = data.objectForKey("fontSize");
-			if (text == null || obj == null)
+			string font = (string)data.objectForKey("font");
+			object fontSize = data.objectForKey("fontSize");
+			if (font == null || fontSize == null)
 			{
 				return null;
 			}
-			_font = text.retain();
-			_fontSize = ((NSNumber)obj).floatValue() * global.CONVERSION_FACTOR;
+			_font = font.retain();
+			_fontSize = ((NSNumber)fontSize).floatValue() * global.CONVERSION_FACTOR;
 			_minSize = _text.sizeWithFont(UIFont.fontWithName(_font, _fontSize));
 			_originalMinSize = _minSize;
 			mergeMinSizeAndOffset();
@@ -197,16 +197,16 @@ public class ContentTTTextDescription : ContentTextDescription
 
 	public override CCNode renderTo(CGRect rect, CCNode node)
 	{
-		CCLabel cCLabel = CCLabel.labelWithString(_text, _originalMinSize, 0, _font, _fontSize);
-		add(cCLabel, node, rect);
-		cCLabel.color = _normalColor;
-		return cCLabel;
+		CCLabel label = CCLabel.labelWithString(_text, _originalMinSize, 0, _font, _fontSize);
+		add(label, node, rect);
+		label.color = _normalColor;
+		return label;
 	}
 
 	public override void setColor(CCNode toChange, ccColor3B color)
 	{
-		CCLabel cCLabel = (CCLabel)toChange;
-		cCLabel.color = color;
+		CCLabel label = (CCLabel)toChange;
+		label.color = color;
 	}
 }
 public class ContentBitmapFontTextDescription : ContentTextDescription
@@ -221,14 +221,14 @@ public class ContentBitmapFontTextDescription : ContentTextDescription
 			{
 				return null;
 			}
-			object obj = data.objectForKey("font");
-			if (obj == null)
+			object font = data.objectForKey("font");
+			if (font == null)
 			{
 				return null;
 			}
-			_font = Manager.sharedManager().bundle.pathForResource((string)obj, "fnt").retain();
-			CCBitmapFontAtlas cCBitmapFontAtlas = CCBitmapFontAtlas.bitmapFontAtlasWithString(_text, _font);
-			_minSize = cCBitmapFontAtlas.contentSize;
+			_font = Manager.sharedManager().bundle.pathForResource((string)font, "fnt").retain();
+			CCBitmapFontAtlas label = CCBitmapFontAtlas.bitmapFontAtlasWithString(_text, _font);
+			_minSize = label.contentSize;
 			mergeMinSizeAndOffset();
 		}
 		return this;
@@ -242,16 +242,16 @@ public class ContentBitmapFontTextDescription : ContentTextDescription
 
 	public override CCNode renderTo(CGRect rect, CCNode node)
 	{
-		CCBitmapFontAtlas cCBitmapFontAtlas = CCBitmapFontAtlas.bitmapFontAtlasWithString(_text, _font);
-		add(cCBitmapFontAtlas, node, rect);
-		cCBitmapFontAtlas.color = _normalColor;
-		return cCBitmapFontAtlas;
+		CCBitmapFontAtlas label = CCBitmapFontAtlas.bitmapFontAtlasWithString(_text, _font);
+		add(label, node, rect);
+		label.color = _normalColor;
+		return label;
 	}
 
 	public override void setColor(CCNode toChange, ccColor3B color)
 	{
-		CCBitmapFontAtlas cCBitmapFontAtlas = (CCBitmapFontAtlas)toChange;
-		cCBitmapFontAtlas.color = color;
+		CCBitmapFontAtlas label = (CCBitmapFontAtlas)toChange;
+		label.color = color;
 	}
 }
 public class ContentSpriteDescription : ContentDescription
@@ -262,15 +262,15 @@ public class ContentSpriteDescription : ContentDescription
 	{
 		if (base.initFromData(data) != null)
 		{
-			string text = (string)data.objectForKey("image");
-			if (text == null)
+			string imageName = (string)data.objectForKey("image");
+			if (imageName == null)
 			{
 				return null;
 			}
-			string text2 = Manager.sharedManager().bundle.pathForResource(text, "png");
-			_image = text2.retain();
-			CCTexture2D cCTexture2D = CCTextureCache.sharedTextureCache().addImage(text2);
-			_minSize = cCTexture2D.contentSize;
+			string path = Manager.sharedManager().bundle.pathForResource(imageName, "png");
+			_image = path.retain();
+			CCTexture2D texture = CCTextureCache.sharedTextureCache().addImage(path);
+			_minSize = texture.contentSize;
 			mergeMinSizeAndOffset();
 			_normalColor = new ccColor3B(byte.MaxValue, byte.MaxValue, byte.MaxValue);
 		}
@@ -285,16 +285,16 @@ public class ContentSpriteDescription : ContentDescription
 
 	public override CCNode renderTo(CGRect rect, CCNode node)
 	{
-		CCSprite cCSprite = CCSprite.spriteWithFile(_image);
-		add(cCSprite, node, rect);
-		cCSprite.color = _normalColor;
-		return cCSprite;
+		CCSprite sprite = CCSprite.spriteWithFile(_image);
+		add(sprite, node, rect);
+		sprite.color = _normalColor;
+		return sprite;
 	}
 
 	public override void setColor(CCNode toChange, ccColor3B color)
 	{
-		CCSprite cCSprite = (CCSprite)toChange;
-		cCSprite.color = color;
+		CCSprite sprite = (CCSprite)toChange;
+		sprite.color = color;
 	}
 }
 public class ContentSpriteFrameDescription : ContentDescription
@@ -307,12 +307,12 @@ public class ContentSpriteFrameDescription : ContentDescription
 	{
 		if (base.initFromData(data) != null)
 		{
-			string text = (string)data.objectForKey("frame");
-			if (text == null)
+			string frameName = (string)data.objectForKey("frame");
+			if (frameName == null)
 			{
 				return null;
 			}
-			_frameName = text.retain();
+			_frameName = frameName.retain();
 			_frame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName(_frameName).retain();
 			NSObject.NSAssert(_frame, "Could not find sprite frame");
 			_minSize = _frame.rect.size;
@@ -330,16 +330,16 @@ public class ContentSpriteFrameDescription : ContentDescription
 
 	public override CCNode renderTo(CGRect rect, CCNode node)
 	{
-		CCSprite cCSprite = CCSprite.spriteWithSpriteFrame(_frame);
-		add(cCSprite, node, rect);
-		cCSprite.color = _normalColor;
-		return cCSprite;
+		CCSprite sprite = CCSprite.spriteWithSpriteFrame(_frame);
+		add(sprite, node, rect);
+		sprite.color = _normalColor;
+		return sprite;
 	}
 
 	public override void setColor(CCNode toChange, ccColor3B color)
 	{
-		CCSprite cCSprite = (CCSprite)toChange;
-		cCSprite.color = color;
+		CCSprite sprite = (CCSprite)toChange;
+		sprite.color = color;
 	}
 }
 public class ContentFramedSpriteDescription : ContentDescription
@@ -352,16 +352,16 @@ public class ContentFramedSpriteDescription : ContentDescription
 	{
 		if (base.initFromData(data) != null)
 		{
-			string text = (string)data.objectForKey("framedSprite");
-			if (text == null)
+			string framedSpriteName = (string)data.objectForKey("framedSprite");
+			if (framedSpriteName == null)
 			{
 				return null;
 			}
-			_framedSprite = text.retain();
-			object obj = data.objectForKey("height");
-			object obj2 = data.objectForKey("width");
-			_size.height = ((NSNumber)obj).floatValue() * global.CONVERSION_FACTOR;
-			_size.width = ((NSNumber)obj2).floatValue() * global.CONVERSION_FACTOR;
+			_framedSprite = framedSpriteName.retain();
+			object height = data.objectForKey("height");
+			object width = data.objectForKey("width");
+			_size.height = ((NSNumber)height).floatValue() * global.CONVERSION_FACTOR;
+			_size.width = ((NSNumber)width).floatValue() * global.CONVERSION_FACTOR;
 			FramedSprite framedSprite = FramedSpriteCache.framedSpriteWithName(_framedSprite);
 			_minSize = framedSprite.requestSize(_size, kFramedSpriteRoundPreference.kFramedSpriteRoundUpward);
 			mergeMinSizeAndOffset();
@@ -424,10 +424,10 @@ public class PopupSectionDescription : NSObject
 	{
 		if ((PopupSectionDescription)init() != null)
 		{
-			object obj = data.objectForKey("minHeight");
-			if (obj != null)
+			object minHeight = data.objectForKey("minHeight");
+			if (minHeight != null)
 			{
-				_minHeight = ((NSNumber)obj).floatValue() * global.CONVERSION_FACTOR;
+				_minHeight = ((NSNumber)minHeight).floatValue() * global.CONVERSION_FACTOR;
 			}
 			else
 			{
@@ -493,14 +493,14 @@ public class PopupTitleDescription : PopupSectionDescription
 	public override CCNode renderTo(CGRect rect, CCNode node)
 	{
 		CGSize minSize = _back.minSize;
-		CGSize cGSize = new CGSize(_topLeftBorder.x + _front.minSize.width + _bottomRightBorder.x, _topLeftBorder.y + _front.minSize.height + _bottomRightBorder.y);
-		if (minSize.width < cGSize.width)
+		CGSize frontSize = new CGSize(_topLeftBorder.x + _front.minSize.width + _bottomRightBorder.x, _topLeftBorder.y + _front.minSize.height + _bottomRightBorder.y);
+		if (minSize.width < frontSize.width)
 		{
-			minSize.width = cGSize.width;
+			minSize.width = frontSize.width;
 		}
-		if (minSize.height < cGSize.height)
+		if (minSize.height < frontSize.height)
 		{
-			minSize.height = cGSize.height;
+			minSize.height = frontSize.height;
 		}
 		renderContent(_back, rect, node, minSize);
 		CCNode result = renderContent(_front, rect, node);
@@ -557,10 +557,10 @@ public class PopupButtonDescription : PopupSectionDescription
 
 	public static PopupButtonDescription factoryAllocWithData(NSDictionary data)
 	{
-		string text = (string)data.objectForKey("content");
-		if (text != null)
+		string content = (string)data.objectForKey("content");
+		if (content != null)
 		{
-			return factoryAllocFullName(NSString.stringWithFormat("Popup%@Description", text), data);
+			return factoryAllocFullName(NSString.stringWithFormat("Popup%@Description", content), data);
 		}
 		return null;
 	}
@@ -597,29 +597,29 @@ public class PopupDualButtonDescription : PopupButtonDescription
 	{
 		if (base.initFromData(data) != null)
 		{
-			NSDictionary nSDictionary = (NSDictionary)data.objectForKey("back");
-			NSObject.NSAssert(nSDictionary, "Dual button must have a representation for the back");
-			NSDictionary nSDictionary2 = (NSDictionary)nSDictionary.objectForKey("normal");
-			NSObject.NSAssert(nSDictionary2, "Dual button must have at leat a normal representation");
-			_back = ContentDescription.factoryAllocWithData(nSDictionary2);
-			NSDictionary nSDictionary3 = (NSDictionary)nSDictionary.objectForKey("on");
-			if (nSDictionary3 != null)
+			NSDictionary back = (NSDictionary)data.objectForKey("back");
+			NSObject.NSAssert(back, "Dual button must have a representation for the back");
+			NSDictionary backNormal = (NSDictionary)back.objectForKey("normal");
+			NSObject.NSAssert(backNormal, "Dual button must have at leat a normal representation");
+			_back = ContentDescription.factoryAllocWithData(backNormal);
+			NSDictionary backOn = (NSDictionary)back.objectForKey("on");
+			if (backOn != null)
 			{
-				_back_on = ContentDescription.factoryAllocWithData(nSDictionary3);
+				_back_on = ContentDescription.factoryAllocWithData(backOn);
 			}
 			else
 			{
-				_back_on = ContentDescription.factoryAllocWithData(nSDictionary2);
+				_back_on = ContentDescription.factoryAllocWithData(backNormal);
 			}
 			_front = ContentDescription.factoryAllocWithData((NSDictionary)data.objectForKey("front"));
 			_highlightContent = _front;
 			ContentFramedSpriteDescription contentFramedSpriteDescription = _back as ContentFramedSpriteDescription;
 			if (contentFramedSpriteDescription != null)
 			{
-				float num = _front.minSize.width + 50f;
-				if (contentFramedSpriteDescription._minSize.width < num)
+				float minWidth = _front.minSize.width + 50f;
+				if (contentFramedSpriteDescription._minSize.width < minWidth)
 				{
-					contentFramedSpriteDescription._minSize = new CGSize(num, contentFramedSpriteDescription._minSize.height);
+					contentFramedSpriteDescription._minSize = new CGSize(minWidth, contentFramedSpriteDescription._minSize.height);
 					contentFramedSpriteDescription.mergeMinSizeAndOffset();
 				}
 			}
@@ -641,28 +641,28 @@ public class PopupDualButtonDescription : PopupButtonDescription
 
 	public override CCNode renderTo(CGRect rect, CCNode node)
 	{
-		CCNode cCNode = CCNode.node();
-		node.addChild(cCNode);
-		CGPoint cGPoint = Utils.transformToPixelPosition(rect.origin, _back.minSize);
-		cCNode.position = cGPoint;
+		CCNode container = CCNode.node();
+		node.addChild(container);
+		CGPoint position = Utils.transformToPixelPosition(rect.origin, _back.minSize);
+		container.position = position;
 		rect.origin = CGPoint.Zero;
-		CCNode cCNode2 = renderContent(_back_on, rect, cCNode, _back.minSize);
-		cCNode2.visible = false;
-		cCNode2.tag = 0;
-		CCNode cCNode3 = renderContent(_back, rect, cCNode, _back.minSize);
-		cCNode3.visible = true;
-		cCNode3.tag = 1;
-		CCNode cCNode4 = renderContent(_front, rect, cCNode);
-		cCNode4.tag = 2;
-		return cCNode;
+		CCNode backOn = renderContent(_back_on, rect, container, _back.minSize);
+		backOn.visible = false;
+		backOn.tag = 0;
+		CCNode back = renderContent(_back, rect, container, _back.minSize);
+		back.visible = true;
+		back.tag = 1;
+		CCNode front = renderContent(_front, rect, container);
+		front.tag = 2;
+		return container;
 	}
 
 	public override void setSelected(CCNode toChange, bool isSelected)
 	{
 		base.setSelected(toChange.getChildByTag(2), isSelected);
-		CCNode childByTag = toChange.getChildByTag(0);
-		CCNode childByTag2 = toChange.getChildByTag(1);
-		childByTag.visible = isSelected;
-		childByTag2.visible = !isSelected;
+		CCNode backOn = toChange.getChildByTag(0);
+		CCNode back = toChange.getChildByTag(1);
+		backOn.visible = isSelected;
+		back.visible = !isSelected;
 	}
 }
