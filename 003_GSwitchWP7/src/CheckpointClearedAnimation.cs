@@ -43,43 +43,43 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
         if (base.init() != null)
         {
             this._action = null;
-            string text = Manager.sharedManager().bundle.pathForResource("LevelClear-1.3", "png");
-            CCSpriteBatchNode cCSpriteBatchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>(new CCSpriteBatchNode().initWithFile(text, 2u));
-            base.addChild(cCSpriteBatchNode, -10);
-            float num = 0f;
+            string path = Manager.sharedManager().bundle.pathForResource("LevelClear-1.3", "png");
+            CCSpriteBatchNode batchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>(new CCSpriteBatchNode().initWithFile(path, 2u));
+            base.addChild(batchNode, -10);
+            float maxWidth = 0f;
             CCDirector.sharedDirector().winSize();
-            CCSpriteFrame cCSpriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("levelclear.png");
-            this._levelCleared = CCSprite.spriteWithBatchNode(cCSpriteBatchNode, cCSpriteFrame.rect);
-            this._levelCleared.setDisplayFrame(cCSpriteFrame);
+            CCSpriteFrame frame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("levelclear.png");
+            this._levelCleared = CCSprite.spriteWithBatchNode(batchNode, frame.rect);
+            this._levelCleared.setDisplayFrame(frame);
             this._levelCleared.anchorPoint = new CGPoint(0.5f, 0f);
             CGPoint position = new CGPoint(0f, 0f);
             this._levelCleared.position = position;
-            cCSpriteBatchNode.addChild(this._levelCleared);
-            num = StdC.fmaxf(num, this._levelCleared.contentSize.width);
-            cCSpriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("levelclearWhite.png");
-            this._levelClearedWhite = CCSprite.spriteWithBatchNode(cCSpriteBatchNode, cCSpriteFrame.rect);
-            this._levelClearedWhite.setDisplayFrame(cCSpriteFrame);
+            batchNode.addChild(this._levelCleared);
+            maxWidth = StdC.fmaxf(maxWidth, this._levelCleared.contentSize.width);
+            frame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("levelclearWhite.png");
+            this._levelClearedWhite = CCSprite.spriteWithBatchNode(batchNode, frame.rect);
+            this._levelClearedWhite.setDisplayFrame(frame);
             this._levelClearedWhite.anchorPoint = new CGPoint(this._levelCleared.anchorPoint.x, 0f);
             this._levelClearedWhite.position = position;
-            cCSpriteBatchNode.addChild(this._levelClearedWhite, 1);
-            num = StdC.fmaxf(num, this._levelClearedWhite.contentSize.width);
+            batchNode.addChild(this._levelClearedWhite, 1);
+            maxWidth = StdC.fmaxf(maxWidth, this._levelClearedWhite.contentSize.width);
             if (supportScore)
             {
-                cCSpriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("timeBonus.png");
-                this._timeBonus = CCSprite.spriteWithBatchNode(cCSpriteBatchNode, cCSpriteFrame.rect);
-                this._timeBonus.setDisplayFrame(cCSpriteFrame);
+                frame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("timeBonus.png");
+                this._timeBonus = CCSprite.spriteWithBatchNode(batchNode, frame.rect);
+                this._timeBonus.setDisplayFrame(frame);
                 this._timeBonus.anchorPoint = new CGPoint(0.5f, 0.1f);
                 position = new CGPoint(0f, -this._timeBonus.contentSize.height);
                 this._timeBonus.position = position;
-                cCSpriteBatchNode.addChild(this._timeBonus);
-                num = StdC.fmaxf(num, this._timeBonus.contentSize.width);
-                cCSpriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("timeBonusHL.png");
-                this._timeBonusWhite = CCSprite.spriteWithBatchNode(cCSpriteBatchNode, cCSpriteFrame.rect);
-                this._timeBonusWhite.setDisplayFrame(cCSpriteFrame);
+                batchNode.addChild(this._timeBonus);
+                maxWidth = StdC.fmaxf(maxWidth, this._timeBonus.contentSize.width);
+                frame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("timeBonusHL.png");
+                this._timeBonusWhite = CCSprite.spriteWithBatchNode(batchNode, frame.rect);
+                this._timeBonusWhite.setDisplayFrame(frame);
                 this._timeBonusWhite.anchorPoint = new CGPoint(this._timeBonus.anchorPoint.x, 0.1f);
                 this._timeBonusWhite.position = position;
-                cCSpriteBatchNode.addChild(this._timeBonusWhite, 1);
-                num = StdC.fmaxf(num, this._timeBonusWhite.contentSize.width);
+                batchNode.addChild(this._timeBonusWhite, 1);
+                maxWidth = StdC.fmaxf(maxWidth, this._timeBonusWhite.contentSize.width);
                 string fileName = Manager.sharedManager().bundle.pathForResource("stageClearedFont", "fnt");
                 this._points = new CCBitmapFontAtlas().initWithString("+999999 points", fileName);
                 this._points.anchorPoint = new CGPoint(this._timeBonus.anchorPoint.x, 1f);
@@ -101,16 +101,16 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
                 this._pointsWhite = null;
             }
             base.visible = false;
-            CGSize winSize2 = CCDirector.sharedDirector().winSize();
-            base.position = new CGPoint(30f + num * 0.6f, winSize2.height * 0.25f);
+            CGSize winSize = CCDirector.sharedDirector().winSize();
+            base.position = new CGPoint(30f + maxWidth * 0.6f, winSize.height * 0.25f);
             this._levelClearedWhiteAction = null;
             this._levelClearedAction = null;
             this._timeBonusAction = null;
             this._timeBonusWhiteAction = null;
             this._pointsAction = null;
             this._pointsWhiteAction = null;
-            CCScaleTo action = CCScaleTo.actionWithDuration(SCALE_TIME, MAX_SCALE);
-            CCIntervalAction scaleSequence = CCSequence.actions(action, new object[]
+            CCScaleTo scaleUp = CCScaleTo.actionWithDuration(SCALE_TIME, MAX_SCALE);
+            CCIntervalAction scaleSequence = CCSequence.actions(scaleUp, new object[]
 			{
 				CCScaleTo.actionWithDuration(SCALE_TIME, 1f),
 				CCDelayTime.actionWithDuration(WAIT_TIME),
@@ -119,8 +119,8 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
 				CCCallFuncN.actionWithTarget(this, new SEL("hideCallback")),
 				null
 			});
-            CCFadeIn action2 = CCFadeIn.actionWithDuration(0.1f);
-            CCIntervalAction fadeSequence = CCSequence.actions(action2, new object[]
+            CCFadeIn fadeIn = CCFadeIn.actionWithDuration(0.1f);
+            CCIntervalAction fadeSequence = CCSequence.actions(fadeIn, new object[]
 			{
 				CCFadeOut.actionWithDuration(0.3f),
 				null
@@ -216,7 +216,7 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
         this._levelClearedWhite.opacity = 0;
         this._levelClearedWhite.runAction(this._levelClearedWhiteAction);
         this._levelCleared.runAction(this._levelClearedAction);
-        float num = 1.2f;
+        float time = 1.2f;
         if (this._timeBonusWhite != null)
         {
             this._timeBonusWhite.runAction(this._timeBonusWhiteAction);
@@ -229,12 +229,12 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
             this._pointsWhite.visible = false;
             this._pointsWhite.opacity = 0;
             this._points.visible = false;
-            num += POINTS_WAIT_TIME;
+            time += POINTS_WAIT_TIME;
         }
         node.runAction(CCSequence.actions(CCDelayTime.actionWithDuration(INITIAL_WAIT_TIME), new object[]
 		{
 			CCCallFunc.actionWithTarget(this, new SEL("startCallback")),
-			CCDelayTime.actionWithDuration(num),
+			CCDelayTime.actionWithDuration(time),
 			CCHide.action(),
 			null
 		}));
@@ -242,14 +242,14 @@ public class CheckpointClearedAnimation : CCNode, CCRGBAProtocol
 
     public void startWithScore(int score)
     {
-        string format = NSString.stringWithFormat("+%d points", new object[]
+        string pointsText = NSString.stringWithFormat("+%d points", new object[]
 		{
 			score
 		});
         if (this._timeBonusWhite != null)
         {
-            this._points.setString(format);
-            this._pointsWhite.setString(format);
+            this._points.setString(pointsText);
+            this._pointsWhite.setString(pointsText);
         }
         this.addAnimation(this);
     }
