@@ -27,29 +27,29 @@ public class NewHighscoreAnimation : CCNode, CCRGBAProtocol
         if (base.init() != null)
         {
             this._action = null;
-            string text = Manager.sharedManager().bundle.pathForResource("endless", "png");
-            CCSpriteBatchNode cCSpriteBatchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>(new CCSpriteBatchNode().initWithFile(text, 2u));
-            base.addChild(cCSpriteBatchNode, -10);
-            CCSpriteFrame cCSpriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("newEndlessHighscore.png");
-            this._levelCleared = CCSprite.spriteWithBatchNode(cCSpriteBatchNode, cCSpriteFrame.rect);
-            this._levelCleared.setDisplayFrame(cCSpriteFrame);
+            string path = Manager.sharedManager().bundle.pathForResource("endless", "png");
+            CCSpriteBatchNode batchNode = ObjectExtensions.autorelease<CCSpriteBatchNode>(new CCSpriteBatchNode().initWithFile(path, 2u));
+            base.addChild(batchNode, -10);
+            CCSpriteFrame frame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("newEndlessHighscore.png");
+            this._levelCleared = CCSprite.spriteWithBatchNode(batchNode, frame.rect);
+            this._levelCleared.setDisplayFrame(frame);
             this._levelCleared.anchorPoint = new CGPoint(0.5f, 0.5f);
             CGPoint position = CGPoint.Zero;
             this._levelCleared.position = position;
-            cCSpriteBatchNode.addChild(this._levelCleared);
-            cCSpriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("newEndlessHighscoreHL.png");
-            this._levelClearedWhite = CCSprite.spriteWithBatchNode(cCSpriteBatchNode, cCSpriteFrame.rect);
-            this._levelClearedWhite.setDisplayFrame(cCSpriteFrame);
+            batchNode.addChild(this._levelCleared);
+            frame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName("newEndlessHighscoreHL.png");
+            this._levelClearedWhite = CCSprite.spriteWithBatchNode(batchNode, frame.rect);
+            this._levelClearedWhite.setDisplayFrame(frame);
             this._levelClearedWhite.anchorPoint = new CGPoint(0.5f, 0.5f);
             this._levelClearedWhite.position = position;
-            cCSpriteBatchNode.addChild(this._levelClearedWhite, 1);
+            batchNode.addChild(this._levelClearedWhite, 1);
             base.visible = false;
             CGSize winSize = CCDirector.sharedDirector().winSize();
             base.position = new CGPoint(30f + this._levelCleared.contentSize.width * 0.6f, winSize.height * 0.25f);
             this._levelClearedWhiteAction = null;
             this._levelClearedAction = null;
-            CCScaleTo action = CCScaleTo.actionWithDuration(SCALE_TIME, MAX_SCALE);
-            CCIntervalAction scaleSequence = CCSequence.actions(action, new object[]
+            CCScaleTo scaleUp = CCScaleTo.actionWithDuration(SCALE_TIME, MAX_SCALE);
+            CCIntervalAction scaleSequence = CCSequence.actions(scaleUp, new object[]
 			{
 				CCScaleTo.actionWithDuration(SCALE_TIME, 1f),
 				CCDelayTime.actionWithDuration(WAIT_TIME),
@@ -58,8 +58,8 @@ public class NewHighscoreAnimation : CCNode, CCRGBAProtocol
 				CCCallFuncN.actionWithTarget(this, new SEL("hideCallback")),
 				null
 			});
-            CCFadeIn action2 = CCFadeIn.actionWithDuration(0.1f);
-            CCIntervalAction fadeSequence = CCSequence.actions(action2, new object[]
+            CCFadeIn fadeIn = CCFadeIn.actionWithDuration(0.1f);
+            CCIntervalAction fadeSequence = CCSequence.actions(fadeIn, new object[]
 			{
 				CCFadeOut.actionWithDuration(0.3f),
 				null
