@@ -66,8 +66,8 @@ public class PlayerShield : CCNode
 	public void updateShieldCount()
 	{
 		int num = StoreManager.sharedStoreManager().productQuantity("com.norronor.gravityguywp7.shield");
-		string nSString = NSString.stringWithFormat("%d", num);
-		_countLabel.setString(nSString);
+		string countText = NSString.stringWithFormat("%d", num);
+		_countLabel.setString(countText);
 		if (num == 0)
 		{
 			_countLabel.visible = false;
@@ -80,16 +80,16 @@ public class PlayerShield : CCNode
 
 	public void connectToController(Controller c)
 	{
-		CGSize cGSize = CCDirector.sharedDirector().winSize();
+		CGSize winSize = CCDirector.sharedDirector().winSize();
 		CCSpriteFrame spriteFrame = Utils.getSpriteFrame("ShieldBaseHighlight.png");
-		CCSprite cCSprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
+		CCSprite highlightSprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
 		spriteFrame = Utils.getSpriteFrame("ShieldBase.png");
-		CCSprite cCSprite2 = CCSprite.spriteWithSpriteFrame(spriteFrame);
-		_button = ((CCMenuItemSprite)new CCMenuItemSprite().initFromNormalSprite(cCSprite, cCSprite2, null, this, new SEL("shieldButtonPressed"))).autorelease();
-		_button.position = new CGPoint((0f - cGSize.width) * 0.5f + cCSprite.contentSize.width * 0.5f, cGSize.height * 0.5f - cCSprite.contentSize.height * 0.5f);
+		CCSprite baseSprite = CCSprite.spriteWithSpriteFrame(spriteFrame);
+		_button = ((CCMenuItemSprite)new CCMenuItemSprite().initFromNormalSprite(highlightSprite, baseSprite, null, this, new SEL("shieldButtonPressed"))).autorelease();
+		_button.position = new CGPoint((0f - winSize.width) * 0.5f + highlightSprite.contentSize.width * 0.5f, winSize.height * 0.5f - highlightSprite.contentSize.height * 0.5f);
 		spriteFrame = Utils.getSpriteFrame("GravitySnailLigths.png");
 		_neonLight = CCSprite.spriteWithSpriteFrame(spriteFrame);
-		_neonLight.position = new CGPoint(cCSprite.contentSize.width * 0.5f, cGSize.height - cCSprite.contentSize.height);
+		_neonLight.position = new CGPoint(highlightSprite.contentSize.width * 0.5f, winSize.height - highlightSprite.contentSize.height);
 		_neonLight.visible = false;
 		_neonLight.rotation = 180f;
 		_neonLight.anchorPoint = new CGPoint(0.5f, 1f);
@@ -97,13 +97,13 @@ public class PlayerShield : CCNode
 		c.addChild(_neonLight, 51);
 		spriteFrame = Utils.getSpriteFrame("ShieldIcon.png");
 		_shield = CCSprite.spriteWithSpriteFrame(spriteFrame);
-		_shield.position = new CGPoint(cCSprite.contentSize.width * 0.5f, cGSize.height - cCSprite.contentSize.height * 0.5f);
+		_shield.position = new CGPoint(highlightSprite.contentSize.width * 0.5f, winSize.height - highlightSprite.contentSize.height * 0.5f);
 		_shield.visible = false;
 		c.addChild(_shield, 51);
 		string path = Manager.sharedManager().bundle.processResourceName("scoreFont", "fnt");
 		_countLabel = new CCBitmapFontAtlas().initWithString("0", path);
 		_countLabel.anchorPoint = new CGPoint(0f, 0f);
-		_countLabel.position = new CGPoint(_shield.position.x + cCSprite.contentSize.width * 0.5f, cGSize.height - _countLabel.contentSize.height - 14f * global.IPADTOLOCAL);
+		_countLabel.position = new CGPoint(_shield.position.x + highlightSprite.contentSize.width * 0.5f, winSize.height - _countLabel.contentSize.height - 14f * global.IPADTOLOCAL);
 		c.addChild(_countLabel, 50);
 		updateShieldCount();
 		AnimationDefinition animationDefinition = (AnimationDefinition)Manager.sharedManager().playerEffects.objectForKey("shield");
@@ -173,10 +173,10 @@ public class PlayerShield : CCNode
 			_state = ShieldState.kUnpoweringShield;
 			_sprite.runAction(CCFadeOut.actionWithDuration(0.15f));
 			Player frontPlayer = Manager.sharedManager().controller.frontPlayer;
-			CCSprite cCSprite = CCSprite.spriteWithSpriteFrameName("Shield_Dessipate.png");
-			frontPlayer.addChild(cCSprite);
-			CCSpawn pAction = CCSpawn.actionOne(CCFadeOut.actionWithDuration(0.15f), CCScaleTo.actionWithDuration(0.15f, 1.8f));
-			cCSprite.runAction(pAction);
+			CCSprite dissipateSprite = CCSprite.spriteWithSpriteFrameName("Shield_Dessipate.png");
+			frontPlayer.addChild(dissipateSprite);
+			CCSpawn action = CCSpawn.actionOne(CCFadeOut.actionWithDuration(0.15f), CCScaleTo.actionWithDuration(0.15f, 1.8f));
+			dissipateSprite.runAction(action);
 			stopShieldSound();
 			SoundManager.sharedManager().playSound("gs_shieldDown.mp3", true);
 		}
@@ -223,8 +223,8 @@ public class PlayerShield : CCNode
 
 	public void buyCancelled()
 	{
-		Countdown321Object pChild = Countdown321Object.countdownWithTarget(Manager.sharedManager().controller, new SEL("unpauseGame"));
-		Manager.sharedManager().controller.addChild(pChild, 199);
+		Countdown321Object countdown = Countdown321Object.countdownWithTarget(Manager.sharedManager().controller, new SEL("unpauseGame"));
+		Manager.sharedManager().controller.addChild(countdown, 199);
 	}
 
 	public void buyShield()
