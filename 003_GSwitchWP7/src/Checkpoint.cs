@@ -138,14 +138,14 @@ public class Checkpoint : CCNode
         CheckpointNode checkpointNode = this._nodes.objectAtIndex(0);
         CGPoint pos = new CGPoint(checkpointNode.pos.x, checkpointNode.pos.y - Manager.sharedManager().configuration.tileHeight / 2f - Manager.sharedManager().controller.frontPlayer.polygon.bottom + 1f);
         p.setStartingPosition(pos, speed, Gravity.kGravityDown);
-        bool flag = ObjectRTTID.isMemberOfClass(p, typeof(PursuitGuy));
-        foreach (CheckpointNode current in this._nodes)
+        bool isPursuitGuy = ObjectRTTID.isMemberOfClass(p, typeof(PursuitGuy));
+        foreach (CheckpointNode node in this._nodes)
         {
-            current.trigger();
+            node.trigger();
         }
         p.checkPointId = this._id;
-        Checkpoint checkpointByNumber = Manager.sharedManager().controller.collider.getCheckpointByNumber(this._id + 1);
-        if (checkpointByNumber == null)
+        Checkpoint nextCheckpoint = Manager.sharedManager().controller.collider.getCheckpointByNumber(this._id + 1);
+        if (nextCheckpoint == null)
         {
             if (Manager.sharedManager().controller.gameMode == GameMode.kPracticeMode)
             {
@@ -156,12 +156,12 @@ public class Checkpoint : CCNode
                 Manager.sharedManager().controller.setupLevelEnding();
             }
         }
-        if (!this._canTriggerAnimation || flag)
+        if (!this._canTriggerAnimation || isPursuitGuy)
         {
             return;
         }
         Manager.sharedManager().controller.storeCheckpointData(this);
-        string value = Utils.gameModeToString(Manager.sharedManager().controller.gameMode);
+        string gameMode = Utils.gameModeToString(Manager.sharedManager().controller.gameMode);
         NSArray keys = NSArray.arrayWithObjects(new object[]
 		{
 			"gameMode",
@@ -170,7 +170,7 @@ public class Checkpoint : CCNode
 		});
         NSArray values = NSArray.arrayWithObjects(new object[]
 		{
-			value,
+			gameMode,
 			NSNumber.numberWithInt(Manager.sharedManager().controller.currentAct).stringValue(),
 			null
 		});
@@ -201,24 +201,24 @@ public class Checkpoint : CCNode
 
     public float getYValueForFactor(float factor)
     {
-        float num = 1E+09f;
-        float num2 = -num;
-        float num3 = 0f;
-        foreach (CheckpointNode current in this._nodes)
+        float minY = 1E+09f;
+        float maxY = -minY;
+        float range = 0f;
+        foreach (CheckpointNode node in this._nodes)
         {
-            if (num > current.pos.y)
+            if (minY > node.pos.y)
             {
-                num = current.pos.y;
+                minY = node.pos.y;
             }
-            if (num2 < current.pos.y)
+            if (maxY < node.pos.y)
             {
-                num2 = current.pos.y;
+                maxY = node.pos.y;
             }
         }
-        num2 -= -Manager.sharedManager().configuration.tileHeight / 2f + Player.halfPolySize();
-        num += -Manager.sharedManager().configuration.tileHeight / 2f + Player.halfPolySize();
-        num3 = num2 - num;
-        return num + num3 * factor;
+        maxY -= -Manager.sharedManager().configuration.tileHeight / 2f + Player.halfPolySize();
+        minY += -Manager.sharedManager().configuration.tileHeight / 2f + Player.halfPolySize();
+        range = maxY - minY;
+        return minY + range * factor;
     }
 
     public void forceAnimationComplete()
