@@ -223,7 +223,7 @@ public class PatrolGuy : CCNode, AnimationTarget
         float recoilAngle = 0;
         CGPoint moveBy = CGPoint.Zero;
 
-        if((angleDeg < PATROL_RECOIL_SQRT_DISTANCE && angleDeg >= -PATROL_FRONT_SHOOTING_RANGE))
+        if(angleDeg >= -PATROL_FRONT_SHOOTING_RANGE)
         {
             killAnim = "killFront";
 
@@ -245,12 +245,6 @@ public class PatrolGuy : CCNode, AnimationTarget
                 killAnim = "killUp";
                 recoilAngle = 90;
             }
-        }
-        else
-        {
-            killAnim = "killFront";
-
-            moveBy.x -= PATROL_RECOIL_DISTANCE;
         }
 
         moveBy.y *= flipYMult2;
