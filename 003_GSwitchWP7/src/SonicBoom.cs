@@ -114,9 +114,9 @@ using CocosDenshion;
 		{
 			byte opacity = 0;
 			if (speed > 800) {
-				opacity = (byte)System.Math.Min(255f, speed * 255 / 6000f * 1.1f);
+				opacity = (byte)StdC.fminf(255f, speed * 255 / 6000f * 1.1f);
 			}
-			opacity = (byte)System.Math.Min(255f, opacity * 1.9f);
+			opacity = (byte)StdC.fminf(255f, opacity * 1.9f);
 			this.changeOpacityTo(opacity);
 		}
 		
@@ -124,7 +124,7 @@ using CocosDenshion;
 		{
 			byte opacity = 0;
 			if (speed > 800) {
-				opacity = (byte)System.Math.Min(255f, speed * 255 / 6000f);
+				opacity = (byte)StdC.fminf(255f, speed * 255 / 6000f);
 			}
 			LevelState levelState = Manager.sharedManager().controller != null ? Manager.sharedManager().controller.levelState : LevelState.kLevelStateManual;
 			this._sprite.opacity = (levelState == LevelState.kLevelStateRunning) ? opacity : (byte)0;
