@@ -23,7 +23,7 @@ namespace DLCFramework
                 {
                     ZipArchiveEntry entry = archive.Entries[i];
                     string entryPath = entry.FullName.Replace('\\', '/');
-                    if (entryPath.StartsWith("/") || Path.IsPathRooted(entryPath) || Array.IndexOf(entryPath.Split('/'), "..") >= 0)
+                    if (Path.IsPathRooted(entryPath) || Array.IndexOf(entryPath.Split('/'), "..") >= 0)
                     {
                         throw new InvalidDataException("Invalid entry path in archive: " + entry.FullName);
                     }
