@@ -392,5 +392,16 @@ public class PurchaseTests
 			Assert.Empty(dlc.GetAssetBalences());
 			Assert.False(dlc.HaveValidOfferData);
 		}
+
+		// A start resumed from a tombstone that left no data for the DLC manager still registers and reads its caches.
+		using (Game game = new Game())
+		{
+			app.ConstructDLC(0, new LaunchParameters { { "SessionID", "rehydrate" } });
+			app.InitDLC(game);
+			MyDLCManager dlc = (MyDLCManager)game.Components[0];
+			dlc.Initialize();
+			Assert.True(DLCStatesManager.Instance.WasLaunchedFromTombstoned);
+			Assert.Empty(dlc.GetAssetBalences());
+		}
 	}
 }

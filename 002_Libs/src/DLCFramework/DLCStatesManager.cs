@@ -79,7 +79,7 @@ namespace DLCFramework
                 }
             }
 
-            IsoStorageHelpers.IsoStore.DeleteFile(GetTombstoneFileName(pair.Key));
+            IsoStorageHelpers.SafeDeleteFile(component_filename);
         }
 
         public bool WasLaunchedFromTombstoned
