@@ -58,7 +58,7 @@ namespace Performance_Tests.Nodes
             }
             else
             {
-                _leftSprite = CCSprite.spriteWithBatchNode(_sheet, frame.rect);
+                _leftSprite = (CCSprite)new AntiPortalSprite().initWithBatchNode(_sheet, frame.rect);
             }
 
             _leftSprite.setDisplayFrame(frame);
@@ -109,7 +109,7 @@ namespace Performance_Tests.Nodes
                 }
                 else
                 {
-                    image = CCSprite.spriteWithBatchNode(_sheet, frame.rect);
+                    image = (CCSprite)new AntiPortalSprite().initWithBatchNode(_sheet, frame.rect);
                 }
 
                 image.setDisplayFrame(frame);
