@@ -132,13 +132,14 @@ public static class ObjectExtensions
 		return ObjectRTTID.isKindOfClass(obj, type);
 	}
 
-	// Without wait the message is queued for the game thread, as Objective-C queues it on the main run loop.
+	// Without wait the message is queued for the game thread, as Objective-C queues it on the main run loop;
+	// with wait it runs on the game thread and the caller returns once it has run.
 	public static void performSelectorOnMainThread(this object obj, string selector, object arg, bool wait)
 	{
 		SEL sel = new SEL(selector);
 		if (wait)
 		{
-			ObjectRTTID.performSelector(obj, sel, arg);
+			XnaTaskQueue.RunOnMainThreadAndWait(() => ObjectRTTID.performSelector(obj, sel, arg));
 		}
 		else
 		{
